@@ -1,0 +1,7 @@
+#region Using Statements
+using AllaLin;
+#endregion
+
+namespace RenraLor
+{
+}
