@@ -38,12 +38,14 @@ public class AllaLinTests
 	}
 
 	[Fact]
-	public void BoundPushesACircleOutOfItsEdge()
+	public void BoundPushesACircleOutOfItsCorner()
 	{
-		// Bound.cs uses CreateMagnitude and AngleAToB for the push out of a corner.
+		// Physics resolves circle overlaps with this push: from the nearest corner towards the centre.
 		var bound = new Bound(0, 0, 10, 10);
-		Assert.True(bound.Contains(new Vector2(5, 5)));
-		Assert.Equal(3, Float.Round(2.5f));
-		Assert.True(0.00001f.NearZero());
+		Assert.True(bound.OverlapCircleProjection(new Vector2(13, 14), 6, out Vector2 push));
+		Assert.Equal(0.6f, push.X, 4);
+		Assert.Equal(0.8f, push.Y, 4);
+		// The enclosing squares overlap but the circle misses the corner.
+		Assert.False(bound.OverlapCircleProjection(new Vector2(14, 14), 5, out push));
 	}
 }

@@ -188,10 +188,10 @@ namespace Calranix.Audio
                     if (vol < MinAudibleVolume)
                         vol = 0.0f;
 
-                    // Panning based off X axis only.
+                    // Panning based off X axis only, squared like the microphone's pan distances.
 
                     float x = Position.X - mic.Position.X;
-                    dist = Math.Abs(x);
+                    dist = x * x;
 
                     if (dist >= mic._PanDropOff)
                         pan = 1.0f;
