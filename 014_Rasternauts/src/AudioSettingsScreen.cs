@@ -54,7 +54,7 @@ namespace Rasternauts
             // Menu
             //
             this.Menu = new Menu("Menu", 0, 0, 600, 350, 30, options);
-            this.Menu.MenuFormat = GuiFormat.JustifiedFill;
+            this.Menu.MenuFormat = GuiFormat.Centre;
             this.Menu.ValueWidth = 150;
 
             // Each volume runs 0 to 10 and starts at 10. The second argument is the item's id, 0
@@ -98,7 +98,7 @@ namespace Rasternauts
                     {
                         switch (guiEvent.EventType)
                         {
-                            case EventType.ValueSelect:
+                            case EventType.MenuItemChanged:
                                 {
                                     // Data carries the id given to the item, cast to MenuOption.
                                     // The chosen value arrives in X.
@@ -123,7 +123,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Cancel:
+                        case EventType.BackScreen:
                             rasternauts.Options.ReturnFromSubMenu();
                             break;
                     }

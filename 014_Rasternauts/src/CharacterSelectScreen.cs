@@ -57,7 +57,7 @@ namespace Rasternauts
             AddPanel(gui.GetPanel("ScreenNamePanel"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
             
             DigitalCharacterSelectMenu = new Menu("CharacterSelectMenu", 0, 0, 400, 350, 30, panel);
-            DigitalCharacterSelectMenu.MenuFormat = GuiFormat.Vertical | GuiFormat.Scroll;
+            DigitalCharacterSelectMenu.MenuFormat = GuiFormat.Centre;
             // Two "360 Aiming" help lines. RefreshCharacters shows one line for each listed
             // analogue-aiming character, up to two.
             Analogue1 = new Label("", AnalogueMessage, "Help", 0, 320, 400, 30, GuiFormat.Right, panel);
@@ -86,7 +86,7 @@ namespace Rasternauts
             _Occupation = new Label("", "", "SPEECH", 158, 45, _DetailsPanel.Area.Width - 173, 15, GuiFormat.Left, _DetailsPanel);
             _Occupation.ColorElement = ColorElement.Quaternary;
             
-            _Bio = new Label("", "", "SPEECH", 15, 178, _DetailsPanel.Area.Width - 30, 150, GuiFormat.LineWrap, _DetailsPanel);
+            _Bio = new Label("", "", "SPEECH", 15, 178, _DetailsPanel.Area.Width - 30, 150, GuiFormat.Multiline, _DetailsPanel);
             _Bio.ColorElement = ColorElement.Quinary;
             
             _WeaponImage = new Image("", _WeaponPhotos[0], _DetailsPanel.Area.Width - 144, 67, _DetailsPanel);
@@ -103,7 +103,7 @@ namespace Rasternauts
             weaponSpecTitle = new Label("", "Weapon", "Badge Small", _DetailsPanel.Area.Width - 144, 155, 126, 10, GuiFormat.Left, _DetailsPanel);
             weaponSpecTitle.ColorElement = ColorElement.Quaternary;
 
-            _ID = new Label("", "", "Badge Small", 15, 325, _DetailsPanel.Area.Width - 30, 10, GuiFormat.Center, _DetailsPanel);
+            _ID = new Label("", "", "Badge Small", 15, 325, _DetailsPanel.Area.Width - 30, 10, GuiFormat.Centre, _DetailsPanel);
             _ID.ColorElement = ColorElement.Quaternary;
             #endregion
         }
@@ -231,18 +231,18 @@ namespace Rasternauts
                 case "CharacterSelectMenu":
                     switch (guiEvent.EventType)
                     {
-                        // Click falls through to ControllerSelect, so mouse and pad both select.
-                        case EventType.Click:
+                        // MouseSelect falls through to Select, so mouse and pad both select.
+                        case EventType.MouseSelect:
 
-                        case EventType.ControllerSelect:
+                        case EventType.Select:
                             gameObject.CharacterSelect.SelectCharacter(guiEvent.Data);
                             break;
 
-                        // Highlight and value change both update the profile preview without
+                        // Cursor and mouse highlights both update the profile preview without
                         // choosing a character.
-                        case EventType.HighlightOn:
+                        case EventType.CursorOver:
 
-                        case EventType.ItemValueChanged:
+                        case EventType.MouseEnter:
                             gameObject.CharacterSelect.RefreshCharacterProfile(guiEvent.Data);
                             break;
                     }
@@ -252,7 +252,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.ControllerBack:
+                        case EventType.BackScreen:
                             gameObject.CharacterSelect.GoBack();
                             break;
                     }

@@ -47,7 +47,7 @@ namespace Rasternauts {
             AddPanel(controlPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - controlPanel.Area.Height);
             /// Credits Menu
             Menu = new Menu("Credits Menu", 0, 0, 400, 350, 30, mainPanel);
-            Menu.MenuFormat = GuiFormat.CentreCentre;
+            Menu.MenuFormat = GuiFormat.Centre;
             Menu.AddItem(new MenuItem("Game", (int)MenuOption.Game));
             Menu.AddItem(new MenuItem("Help", (int)MenuOption.Playtesting));
             Menu.AddItem(new MenuItem("PC Help", (int)MenuOption.PCTesting));
@@ -70,104 +70,104 @@ namespace Rasternauts {
                 page.Hidden = true;
                 _Pages[i] = page;
                 // Website
-                label = new Label("", "Follow More Development At", "SPEECH", 15, page.Area.Height - 65, page.Area.Width - 30, 20, GuiFormat.CentreCentre, page);
+                label = new Label("", "Follow More Development At", "SPEECH", 15, page.Area.Height - 65, page.Area.Width - 30, 20, GuiFormat.Centre, page);
                 label.ColorElement = ColorElement.Highlight;
-                label = new Label("", "www.studio-site.example", "Badge", 15, page.Area.Height - 45, page.Area.Width - 30, 30, GuiFormat.CentreCentre, page);
+                label = new Label("", "www.studio-site.example", "Badge", 15, page.Area.Height - 45, page.Area.Width - 30, 30, GuiFormat.Centre, page);
             }
             // Lead Programmer
             page = _Pages[0];
             // The width of page 0 is reused for every page, which holds because all pages are
             // created the same size.
             int width = page.Area.Width - 30;
-            label = new Label("", "Design, Programming & Graphics", "SPEECH", 15, 15, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "Design, Programming & Graphics", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
-            label = new Label("", "Owen Barrow", "Badge", 15, 35, width, 30, GuiFormat.CentreLeft, page);
+            label = new Label("", "Owen Barrow", "Badge", 15, 35, width, 30, GuiFormat.Left, page);
             // Musician
-            label = new Label("", "Music", "SPEECH", 15, 95, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "Music", "SPEECH", 15, 95, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
-            label = new Label("", "Felix Hartley", "Badge", 15, 115, width, 30, GuiFormat.CentreLeft, page);
+            label = new Label("", "Felix Hartley", "Badge", 15, 115, width, 30, GuiFormat.Left, page);
             // Version
-            label = new Label("", String.Format("Version {0}.{1}", Rasternauts.Version, Rasternauts.Revision), "SPEECH", 15, page.Area.Height - 85, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", String.Format("Version {0}.{1}", Rasternauts.Version, Rasternauts.Revision), "SPEECH", 15, page.Area.Height - 85, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
             // Playtesting
             page = _Pages[1];
-            label = new Label("", "Playtesting", "SPEECH", 15, 15, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "Playtesting", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
-            label = new Label("", "Ross Delaney", "Badge", 15, 35, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Helen Ashby", "Badge", 15, 65, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Gavin Shore", "Badge", 15, 95, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Peter Winslow", "Badge", 15, 125, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Neil Carver", "Badge", 15, 155, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "The XBLIG Community", "Badge", 15, 185, width, 30, GuiFormat.CentreLeft, page);
+            label = new Label("", "Ross Delaney", "Badge", 15, 35, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Helen Ashby", "Badge", 15, 65, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Gavin Shore", "Badge", 15, 95, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Peter Winslow", "Badge", 15, 125, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Neil Carver", "Badge", 15, 155, width, 30, GuiFormat.Left, page);
+            label = new Label("", "The XBLIG Community", "Badge", 15, 185, width, 30, GuiFormat.Left, page);
             // Video
-            label = new Label("", "Video", "SPEECH", 15, 230, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "Video", "SPEECH", 15, 230, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
-            label = new Label("", "Rachel Barrow", "Badge", 15, 250, width, 30, GuiFormat.CentreLeft, page);
+            label = new Label("", "Rachel Barrow", "Badge", 15, 250, width, 30, GuiFormat.Left, page);
             // PC Testing
             page = _Pages[2];
-            label = new Label("", "Additional PC Testing", "SPEECH", 15, 15, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "Additional PC Testing", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
-            label = new Label("", "Gavin Shore", "Badge", 15, 35, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Peter Winslow", "Badge", 15, 65, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Tom Whitlock", "Badge", 15, 95, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Paul Linden", "Badge", 15, 125, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Simon Farrow", "Badge", 15, 155, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Karl Bennett", "Badge", 15, 185, width, 30, GuiFormat.CentreLeft, page);
+            label = new Label("", "Gavin Shore", "Badge", 15, 35, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Peter Winslow", "Badge", 15, 65, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Tom Whitlock", "Badge", 15, 95, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Paul Linden", "Badge", 15, 125, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Simon Farrow", "Badge", 15, 155, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Karl Bennett", "Badge", 15, 185, width, 30, GuiFormat.Left, page);
             // SFX
             page = _Pages[3];
-            label = new Label("", "SFX From Freesound", "SPEECH", 15, 15, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "SFX From Freesound", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
             // Each file name is matched with its author by sharing the same Y coordinate, with
             // left and right alignment across one row. Keep the pairs in step when editing.
-            label = new Label("", "SFX_MAGIC_FIREBALL_001.wav", "SPEECH", 15, 35, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "hurt2.wav", "SPEECH", 15, 55, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "thumb 1.wav", "SPEECH", 15, 75, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "Thud-dry.wav", "SPEECH", 15, 95, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "Weapons-Synth-Blast-01.wav", "SPEECH", 15, 115, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "submachinegun.wav", "SPEECH", 15, 135, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "flak_hit.wav", "SPEECH", 15, 155, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "gasp.aif", "SPEECH", 15, 175, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "brn121.wav", "SPEECH", 15, 195, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "deathr", "SPEECH", 15, 215, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "water_splash.wav", "SPEECH", 15, 235, width, 20, GuiFormat.BottomLeft, page);
-            label = new Label("", "Toby Sounds", "SPEECH", 15, 35, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "thebreadmaker", "SPEECH", 15, 55, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "ClickClackHush", "SPEECH", 15, 75, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "minnowkid", "SPEECH", 15, 95, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "R K", "SPEECH", 15, 115, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "TV", "SPEECH", 15, 135, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "foleyfox", "SPEECH", 15, 155, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "gearwright", "SPEECH", 15, 175, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "wobbleton", "SPEECH", 15, 195, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "Harbor77", "SPEECH", 15, 215, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "noisecraft.example", "SPEECH", 15, 235, width, 20, GuiFormat.BottomRight, page);
+            label = new Label("", "SFX_MAGIC_FIREBALL_001.wav", "SPEECH", 15, 35, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "hurt2.wav", "SPEECH", 15, 55, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "thumb 1.wav", "SPEECH", 15, 75, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "Thud-dry.wav", "SPEECH", 15, 95, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "Weapons-Synth-Blast-01.wav", "SPEECH", 15, 115, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "submachinegun.wav", "SPEECH", 15, 135, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "flak_hit.wav", "SPEECH", 15, 155, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "gasp.aif", "SPEECH", 15, 175, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "brn121.wav", "SPEECH", 15, 195, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "deathr", "SPEECH", 15, 215, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "water_splash.wav", "SPEECH", 15, 235, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
+            label = new Label("", "Toby Sounds", "SPEECH", 15, 35, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "thebreadmaker", "SPEECH", 15, 55, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "ClickClackHush", "SPEECH", 15, 75, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "minnowkid", "SPEECH", 15, 95, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "R K", "SPEECH", 15, 115, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "TV", "SPEECH", 15, 135, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "foleyfox", "SPEECH", 15, 155, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "gearwright", "SPEECH", 15, 175, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "wobbleton", "SPEECH", 15, 195, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "Harbor77", "SPEECH", 15, 215, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "noisecraft.example", "SPEECH", 15, 235, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
             // Ambient
             page = _Pages[4];
-            label = new Label("", "Ambient Sounds From Freesound", "SPEECH", 15, 15, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "Ambient Sounds From Freesound", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
             // Names that wrap use a 300-wide, 40-high label. The author on the same row gets a
             // 40-high label to match, so the rows below start 40 pixels lower.
-            label = new Label("", "AMBIENT - Rain on Forest Canopy - Light (LOOP).mp3", "SPEECH", 15, 35, 300, 40, GuiFormat.BottomJustify, page);
-            label = new Label("", "Ambient Wind.wav", "SPEECH", 15, 75, 300, 20, GuiFormat.BottomJustify, page);
-            label = new Label("", "Ewater_drip-echo.mp3", "SPEECH", 15, 95, 300, 20, GuiFormat.BottomJustify, page);
-            label = new Label("", "asynth 30 bomb.wav", "SPEECH", 15, 115, 300, 20, GuiFormat.BottomJustify, page);
-            label = new Label("", "Layers 004 2 Phase Space Explorer", "SPEECH", 15, 135, 300, 40, GuiFormat.BottomJustify, page);
-            label = new Label("", "Borealix", "SPEECH", 15, 35, width, 40, GuiFormat.BottomRight, page);
-            label = new Label("", "DerHase", "SPEECH", 15, 75, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "milotune", "SPEECH", 15, 95, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "KJM", "SPEECH", 15, 115, width, 20, GuiFormat.BottomRight, page);
-            label = new Label("", "Darian", "SPEECH", 15, 135, width, 40, GuiFormat.BottomRight, page);
+            label = new Label("", "AMBIENT - Rain on Forest Canopy - Light (LOOP).mp3", "SPEECH", 15, 35, 300, 40, GuiFormat.Bottom, page);
+            label = new Label("", "Ambient Wind.wav", "SPEECH", 15, 75, 300, 20, GuiFormat.Bottom, page);
+            label = new Label("", "Ewater_drip-echo.mp3", "SPEECH", 15, 95, 300, 20, GuiFormat.Bottom, page);
+            label = new Label("", "asynth 30 bomb.wav", "SPEECH", 15, 115, 300, 20, GuiFormat.Bottom, page);
+            label = new Label("", "Layers 004 2 Phase Space Explorer", "SPEECH", 15, 135, 300, 40, GuiFormat.Bottom, page);
+            label = new Label("", "Borealix", "SPEECH", 15, 35, width, 40, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "DerHase", "SPEECH", 15, 75, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "milotune", "SPEECH", 15, 95, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "KJM", "SPEECH", 15, 115, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
+            label = new Label("", "Darian", "SPEECH", 15, 135, width, 40, GuiFormat.Bottom | GuiFormat.Right, page);
             // Thanks
             page = _Pages[5];
-            label = new Label("", "Special Thanks", "SPEECH", 15, 15, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "Special Thanks", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
-            label = new Label("", "Helen Ashby", "Badge", 15, 35, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Peter Winslow", "Badge", 15, 65, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "The XBLIG Community", "Badge", 15, 95, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "All My Family and Friends", "Badge", 15, 125, width, 30, GuiFormat.CentreLeft, page);
-            label = new Label("", "Science Team", "SPEECH", 15, 185, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", "Helen Ashby", "Badge", 15, 35, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Peter Winslow", "Badge", 15, 65, width, 30, GuiFormat.Left, page);
+            label = new Label("", "The XBLIG Community", "Badge", 15, 95, width, 30, GuiFormat.Left, page);
+            label = new Label("", "All My Family and Friends", "Badge", 15, 125, width, 30, GuiFormat.Left, page);
+            label = new Label("", "Science Team", "SPEECH", 15, 185, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Highlight;
-            label = new Label("", "Ross, Helen, Peter W, Tom W, Fiona, Bernard, Lisa, Shore, Rachel, Owen, Joe, Simon, Karl, Carver, Niamh, Alan & Ted", "SPEECH", 15, 205, width, 80, GuiFormat.TopJustify, page);
+            label = new Label("", "Ross, Helen, Peter W, Tom W, Fiona, Bernard, Lisa, Shore, Rachel, Owen, Joe, Simon, Karl, Carver, Niamh, Alan & Ted", "SPEECH", 15, 205, width, 80, GuiFormat.Top, page);
             //
             // Select...
             CursorDefault = Menu;
@@ -193,7 +193,7 @@ namespace Rasternauts {
             switch (guiEvent.SourceName) {
             case "Credits Menu":
                 switch (guiEvent.EventType) {
-                case EventType.Scroll:
+                case EventType.CursorOver:
                 case EventType.Select:
                     SetPage(guiEvent.Data);
                     break;
@@ -202,7 +202,7 @@ namespace Rasternauts {
             default:
                 switch (guiEvent.EventType) {
                 // Go To Title
-                case EventType.Cancel:
+                case EventType.BackScreen:
                     r.FrontEnd.ReturnFromCredits();
                     break;
                 }

@@ -55,7 +55,7 @@ namespace Rasternauts
             // The menu item data (0 to 3) is cast straight to DifficultyLevel and used as an index
             // into _Icons. The enum values and the item order must stay in step.
             DifficultyMenu = new Menu("DifficultyMenu", 0, 0, 460, 350, 30, menuPanel);
-            DifficultyMenu.MenuFormat = GuiFormat.TopLeft;
+            DifficultyMenu.MenuFormat = GuiFormat.Top | GuiFormat.Left;
             DifficultyMenu.AddItem(new MenuItem(RoseDifficulty.GetDifficultyName(DifficultyLevel.Easy), 0));
             DifficultyMenu.AddItem(new MenuItem(RoseDifficulty.GetDifficultyName(DifficultyLevel.Normal), 1));
             DifficultyMenu.AddItem(new MenuItem(RoseDifficulty.GetDifficultyName(DifficultyLevel.Hard), 2));
@@ -65,9 +65,9 @@ namespace Rasternauts
             _DetailsPanel = new Panel("Difficulty Details", menuPanel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.DialogPanel, menuPanel);
             _DetailsPanel.SetColorScheme("ID Card", true);
 
-            _DifficultyName = new Label("", "", "Badge", 15, 15, _DetailsPanel.Area.Width - 30, 30, GuiFormat.LeftMiddle, _DetailsPanel);
-            _DifficultySummary = new Label("", "", "SPEECH", 15, 50, _DetailsPanel.Area.Width - 30, 20, GuiFormat.LeftMiddle, _DetailsPanel);
-            _Description = new Label("", "", "SPEECH", 15, 155, _DetailsPanel.Area.Width - 30, 180, GuiFormat.Word_Wrap_Align_Left, _DetailsPanel);
+            _DifficultyName = new Label("", "", "Badge", 15, 15, _DetailsPanel.Area.Width - 30, 30, GuiFormat.Left, _DetailsPanel);
+            _DifficultySummary = new Label("", "", "SPEECH", 15, 50, _DetailsPanel.Area.Width - 30, 20, GuiFormat.Left, _DetailsPanel);
+            _Description = new Label("", "", "SPEECH", 15, 155, _DetailsPanel.Area.Width - 30, 180, GuiFormat.Multiline | GuiFormat.Left, _DetailsPanel);
 
             _DifficultySummary.ColorElement = ColorElement.TEXT;
             _Description.ColorElement = ColorElement.TEXT_SHADOW;
@@ -140,8 +140,8 @@ namespace Rasternauts
                 case "DifficultyMenu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Click:
-                        case EventType.Activate:
+                        case EventType.MouseSelect:
+                        case EventType.Select:
                             // The difficulty is saved before moving on, both when starting a game
                             // and when coming back to options.
                             rasternauts.Options.SetDifficulty((DifficultyLevel)guiEvent.Data);
@@ -151,8 +151,8 @@ namespace Rasternauts
                                 rasternauts.Options.ReturnFromSubMenu();
                             break;
 
-                        case EventType.Change:
-                        case EventType.Refocus:
+                        case EventType.CursorOver:
+                        case EventType.MouseEnter:
                             UpdatePanel(guiEvent.Data);
                             break;
                     }
@@ -163,7 +163,7 @@ namespace Rasternauts
                     {
                         // Cancel comes from any source. It steps back in the start-game flow or
                         // returns to the options menu, matching where the screen was opened from.
-                        case EventType.Cancel:
+                        case EventType.BackScreen:
                             if (_StartGamePathway)
                                 rasternauts.StartGame.DoPreviousStep();
                             else

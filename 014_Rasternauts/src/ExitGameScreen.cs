@@ -37,7 +37,7 @@ namespace Rasternauts
       new Label("", "Are you sure you want to exit the game?", 0, 250, GameOverPanel.Area.Width, 30, GameOverPanel);
 
       Menu = new Menu("Menu", 0, 0, SQUARE_WIDTH, MEDIUM_WIDTH, 30, GameOverPanel);
-      Menu.MenuFormat = GuiFormat.CenterHorizontal;
+      Menu.MenuFormat = GuiFormat.Centre;
 
       // The byte stored with each item is what EventHandler casts back to MenuOption, so the enum
       // order must match these items.
@@ -54,7 +54,7 @@ namespace Rasternauts
     }
 
     /// <summary>
-    /// Menu Released or Clicked either returns to the previous screen or quits. An Activated event
+    /// A menu Select or MouseSelect either returns to the previous screen or quits. A BackScreen event
     /// from any other source also goes back. Every event is then passed to the base handler.
     /// </summary>
     public override void EventHandler(GuiEvent guiEvent, object game)
@@ -65,8 +65,8 @@ namespace Rasternauts
         case "Menu":
           switch (guiEvent.EventType)
           {
-            case EventType.Released:
-            case EventType.Clicked:
+            case EventType.MouseSelect:
+            case EventType.Select:
               {
                 switch ((MenuOption)guiEvent.Data)
                 {
@@ -84,7 +84,7 @@ namespace Rasternauts
         default:
           switch (guiEvent.EventType)
           {
-            case EventType.Activated:
+            case EventType.BackScreen:
               myGame.Gui.BackScreen();
               break;
           }

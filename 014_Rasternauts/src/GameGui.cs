@@ -196,7 +196,7 @@ namespace Rasternauts
 
             Calranix.GUI.Panel scrnamepanel = new Panel("ScreenNamePanel", _Gui.TitleSafeArea.Width, 25, GuiSkinDisplay.BackImage);
             _Gui.AddPanel(scrnamepanel);
-            _ScreenName = new Label("", "", "Help", 0, 0, scrnamepanel.Area.Width, scrnamepanel.Area.Height, GuiFormat.MidHeightJustifyRight, scrnamepanel);
+            _ScreenName = new Label("", "", "Help", 0, 0, scrnamepanel.Area.Width, scrnamepanel.Area.Height, GuiFormat.Right, scrnamepanel);
             _ScreenName.ColorElement = ColorElement.Text;
 
             // // // 
@@ -251,7 +251,7 @@ namespace Rasternauts
             // Spans the full title-safe width as a 30-pixel strip along its bottom edge.
             _ErrorDialog = new Panel("Error Display", _Gui.TitleSafeArea.Left, _Gui.TitleSafeArea.Bottom - 30, _Gui.TitleSafeArea.Width, 30, GuiSkinDisplay.BackImage);
             _ErrorMessage = new Label("Error Message", "",
-                0, 0, _ErrorDialog.Area.Width, _ErrorDialog.Area.Height, GuiFormat.MidHeightJustifyCenterFit, _ErrorDialog);
+                0, 0, _ErrorDialog.Area.Width, _ErrorDialog.Area.Height, GuiFormat.Centre, _ErrorDialog);
             _ErrorMessage.ColorElement = ColorElement.Text;
 
             _Gui.AddPanel(_ErrorDialog);
@@ -369,7 +369,7 @@ namespace Rasternauts
                 {
                     // Back is posted as a GUI event rather than handled directly, so the current
                     // screen's handler decides what back means.
-                    _Gui.PostEvent(EventType.Back, null, 0, 0, 0);
+                    _Gui.PostEvent(EventType.BackScreen, null, 0, 0, 0);
                     Rasternauts.Audio.PlaySoundEffect(GameAudio.MenuEffect.Select);
                     _ButtonInput = true;
                 }
@@ -477,7 +477,7 @@ namespace Rasternauts
                 case "Back Out":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Select: _Gui.PostEvent(EventType.Back, null, 0, 0, 0); break;
+                        case EventType.Select: _Gui.PostEvent(EventType.BackScreen, null, 0, 0, 0); break;
                     }
 
                     break;

@@ -70,7 +70,7 @@ namespace Rasternauts
                 30,
                 dynamicPanel
                 );
-            Menu.MenuFormat = GuiFormat.Middle;
+            Menu.MenuFormat = GuiFormat.Centre;
             // Each item's data is the MenuOption value, which EventHandler passes straight to
             // SetPage as a page index, so the enum order must match the order of _Pages.
             Menu.AddItem(new MenuItem("Movement", (int)MenuOption.Movement));
@@ -332,10 +332,10 @@ namespace Rasternauts
                 case "Help Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.ItemSelected:
+                        case EventType.Select:
                         // Both selection and highlight changes switch the page, so the page
                         // follows the cursor even though selection is disabled.
-                        case EventType.ItemChanged:
+                        case EventType.CursorOver:
                             SetPage(guiEvent.Data);
                             break;
                     }
@@ -344,7 +344,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.ButtonPressed:
+                        case EventType.BackScreen:
                             rGame.Options.ReturnFromSubMenu();
                             break;
                     }

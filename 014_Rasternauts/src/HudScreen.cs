@@ -162,7 +162,7 @@ namespace Rasternauts
 
             TokenPanel = new Panel("Tokens", 0, 0, 140, 80, GuiSkinDisplay.None, HudPanel);
             TokenImage = new Image("TokenImage", _TokenTexture, 4, 4, TokenPanel);
-            Tokens = new  StringBuilderLabel("Gems", "X0", 80, 64, 60, 20, GuiFormat.ResizeTextRightJustify, TokenPanel);
+            Tokens = new  StringBuilderLabel("Gems", "X0", 80, 64, 60, 20, GuiFormat.Right, TokenPanel);
 
             #endregion
 
@@ -188,7 +188,7 @@ namespace Rasternauts
 
             // The time panel sits directly below the token panel.
             TimePanel = new Panel("Time", 0, TokenPanel.Area.Height, 250, 50, GuiSkinDisplay.None, HudPanel);
-            Time      = new StringBuilderLabel("Time", "", 4, 4, 100, 20, GuiFormat.ResizeTextLeftJustify, TimePanel);
+            Time      = new StringBuilderLabel("Time", "", 4, 4, 100, 20, GuiFormat.Left, TimePanel);
 
             #endregion
 
@@ -196,7 +196,7 @@ namespace Rasternauts
 
             TargetPanel = new Panel("Targets", HudPanel.Area.Width / 2 - 70, 0, 140, 86, GuiSkinDisplay.None, HudPanel);
             TargetImage = new Image("TargetImage", _TargetTexture, 4, 2, TargetPanel);
-            Targets     = new StringBuilderLabel("Targets", "x0", 72, 64, 74, 20, GuiFormat.ResizeTextRightJustify, TargetPanel);
+            Targets     = new StringBuilderLabel("Targets", "x0", 72, 64, 74, 20, GuiFormat.Right, TargetPanel);
 
             #endregion
 
@@ -213,7 +213,7 @@ namespace Rasternauts
             #region Level Titles
 
             LevelTitlePanel = new Panel("Level Title", gui.TitleSafeArea.Width, 50, GuiSkinDisplay.None, null);
-            LevelTitle      = new Label("Title", "", 0, 25, gui.TitleSafeArea.Width, 50, GuiFormat.ResizeTextCentre, LevelTitlePanel);
+            LevelTitle      = new Label("Title", "", 0, 25, gui.TitleSafeArea.Width, 50, GuiFormat.Centre, LevelTitlePanel);
             LevelTitlePanel.Hidden = true;
             
             #endregion
@@ -222,8 +222,8 @@ namespace Rasternauts
 
             DoorIndicatorPanel = new Panel("Door Indicator", 400, 35, GuiSkinDisplay.None, null);
             DoorButton         = new Image("", _YIcon, 100, 0, DoorIndicatorPanel);
-            DoorKey            = new Label("", "Test:", "Help", 0, 0, 150, 35, GuiFormat.ShrinkToFit, DoorIndicatorPanel);
-            new Label("Door Indicate", "Enter Door", "Help", 155, 0, 245, 35, GuiFormat.ResizeTextCentre, DoorIndicatorPanel);
+            DoorKey            = new Label("", "Test:", "Help", 0, 0, 150, 35, GuiFormat.Centre, DoorIndicatorPanel);
+            new Label("Door Indicate", "Enter Door", "Help", 155, 0, 245, 35, GuiFormat.Centre, DoorIndicatorPanel);
 
             DoorIndicatorPanel.Hidden = true;
             // The key labels start hidden and the pad icons visible; SetKeyboardControlIndicators
@@ -236,8 +236,8 @@ namespace Rasternauts
 
             SkipSceneIndicatorPanel = new Panel("Skip Scene Indicator", 400, 35, GuiSkinDisplay.None, null);
             SkipButton              = new Image("", _YIcon, 100, 0, SkipSceneIndicatorPanel);
-            SkipKey                 = new Label("", "Test:", "Help", 0, 0, 150, 35, GuiFormat.ShrinkToFit, SkipSceneIndicatorPanel);
-            new Label("Scene Indicate", "Skip Scene", "Help", 155, 0, 245, 35, GuiFormat.ResizeTextCentre, SkipSceneIndicatorPanel);
+            SkipKey                 = new Label("", "Test:", "Help", 0, 0, 150, 35, GuiFormat.Centre, SkipSceneIndicatorPanel);
+            new Label("Scene Indicate", "Skip Scene", "Help", 155, 0, 245, 35, GuiFormat.Centre, SkipSceneIndicatorPanel);
 
             SkipSceneIndicatorPanel.Hidden = true;
             SkipKey.Hidden                 = true;
@@ -260,12 +260,12 @@ namespace Rasternauts
             new Label("", "Sounds", MetricsFont, 5, 35, 100, AdjustmentScaleFactor, Metrics);
             new Label("", "Focus", MetricsFont, 5, 45, 100, AdjustmentScaleFactor, Metrics);
             new Label("", "Camera Pos", MetricsFont, 5, 55, 100, AdjustmentScaleFactor, Metrics);
-            Camera        = new Label<float, float>("Camera", 0f, 0f, "{0:0.00}x{1:0.00}", MetricsFont, 155, 5, 95, AdjustmentScaleFactor, GuiFormat.ResizeTextLeftJustify, Metrics);
-            PhysicalItems = new Label<int>("Physical", 0, null, MetricsFont, 155, 15, 95, AdjustmentScaleFactor, GuiFormat.ResizeTextLeftJustify, Metrics);
-            VisualItems   = new Label<int>("Visual", 0, null, MetricsFont, 155, 25, 95, AdjustmentScaleFactor, GuiFormat.ResizeTextLeftJustify, Metrics);
-            Sounds        = new Label<int>("Sounds", 0, null, MetricsFont, 155, 35, 95, AdjustmentScaleFactor, GuiFormat.ResizeTextLeftJustify, Metrics);
-            FocusItems    = new Label<int>("In Focus", 0, null, MetricsFont, 155, 45, 95, AdjustmentScaleFactor, GuiFormat.ResizeTextLeftJustify, Metrics);
-            CameraPosition = new Label<float, float>("Camera Position", 0f, 0f, "{0:0.00}x{1:0.00}", MetricsFont, 155, 55, 95, AdjustmentScaleFactor, GuiFormat.ResizeTextLeftJustify, Metrics);
+            Camera        = new Label<float, float>("Camera", 0f, 0f, "{0:0.00}x{1:0.00}", MetricsFont, 155, 5, 95, AdjustmentScaleFactor, GuiFormat.Left, Metrics);
+            PhysicalItems = new Label<int>("Physical", 0, null, MetricsFont, 155, 15, 95, AdjustmentScaleFactor, GuiFormat.Left, Metrics);
+            VisualItems   = new Label<int>("Visual", 0, null, MetricsFont, 155, 25, 95, AdjustmentScaleFactor, GuiFormat.Left, Metrics);
+            Sounds        = new Label<int>("Sounds", 0, null, MetricsFont, 155, 35, 95, AdjustmentScaleFactor, GuiFormat.Left, Metrics);
+            FocusItems    = new Label<int>("In Focus", 0, null, MetricsFont, 155, 45, 95, AdjustmentScaleFactor, GuiFormat.Left, Metrics);
+            CameraPosition = new Label<float, float>("Camera Position", 0f, 0f, "{0:0.00}x{1:0.00}", MetricsFont, 155, 55, 95, AdjustmentScaleFactor, GuiFormat.Left, Metrics);
 
             Metrics.Hidden = true;
             gui.AddPanel(Metrics);

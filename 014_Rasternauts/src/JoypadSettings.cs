@@ -339,7 +339,7 @@ namespace Rasternauts
                 case "Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.ValueEvent:
+                        case EventType.MenuItemChanged:
                             // The event Data holds the item id passed to the TextValueMenuItem
                             // constructor, and X holds the selected value index.
                             switch ((MenuOption)guiEvent.Data)
@@ -369,7 +369,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.BackEvent:
+                        case EventType.BackScreen:
                             gameClass.Options.ReturnFromSubMenu();
                             break;
                     }

@@ -78,7 +78,7 @@ namespace Rasternauts
             AddPanel(gui.GetPanel("ScreenNamePanel"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
             // Menu
             Menu = new Menu("Menu", 0, 0, 650, 475, 30, mainPanel);
-            Menu.MenuFormat = GuiFormat.GadgetFooterHeader;
+            Menu.MenuFormat = GuiFormat.Centre;
             Menu.ValueWidth = 275;
 
             TextValueMenuItem up = new TextValueMenuItem("Up", (int)MenuOption.Up);
@@ -198,9 +198,9 @@ namespace Rasternauts
                 case "Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Confirm:
-                        case EventType.ValueChanged:
-                            // Confirm and ValueChanged both start a redefinition; the chosen
+                        case EventType.Select:
+                        case EventType.MouseSelect:
+                            // Select and MouseSelect both start a redefinition; the chosen
                             // item's id is cast straight back to MenuOption.
                             KeyboardSettings.MenuOption selection = (KeyboardSettings.MenuOption)guiEvent.Data;
                             if (selection == MenuOption.Reset)
@@ -218,7 +218,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Return:
+                        case EventType.BackScreen:
                             // The edited keys reach the options only when leaving this screen.
                             rasternauts.Options.SetKeyboardControls(_KeyboardControls);
                             rasternauts.Options.ReturnFromSubMenu();

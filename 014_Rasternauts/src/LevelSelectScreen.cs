@@ -63,7 +63,7 @@ namespace Rasternauts
             AddPanel(screenName, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
 
             LevelSelectMenu = new Menu("LevelSelectMenu", 0, 0, 400, 350, 30, levelSelectPanel);
-            LevelSelectMenu.MenuFormat = GuiFormat.Middle;
+            LevelSelectMenu.MenuFormat = GuiFormat.Centre;
             // The details panel is 555 wide and pinned to the right edge of the select panel.
             _DetailsPanel = new Panel("Level Details", levelSelectPanel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.NoHighlight, levelSelectPanel);
             _DetailsPanel.SetColorScheme("ID Card", true);
@@ -92,11 +92,11 @@ namespace Rasternauts
 
             // The description shares its top edge with the hub label and wraps into a 125-high
             // box. It is shown in place of the score row at 175.
-            _Description = new Label("", "", "SPEECH", 15, 70, _DetailsPanel.Area.Width - 30, 125, GuiFormat.Wrap | GuiFormat.Top, _DetailsPanel);
+            _Description = new Label("", "", "SPEECH", 15, 70, _DetailsPanel.Area.Width - 30, 125, GuiFormat.Multiline | GuiFormat.Top, _DetailsPanel);
             _Description.ColorElement = ColorElement.Small;
 
             _LevelCharacter = new Label("", "", "SPEECH", 15, 175, 200, 20, GuiFormat.Left, _DetailsPanel);
-            _LevelDifficulty = new Label("", "", "SPEECH", 0, 175, _DetailsPanel.Area.Width, 20, GuiFormat.Centred, _DetailsPanel);
+            _LevelDifficulty = new Label("", "", "SPEECH", 0, 175, _DetailsPanel.Area.Width, 20, GuiFormat.Centre, _DetailsPanel);
             // Shows minutes and seconds. For example, (1, 5.3f) displays as "1:05.3".
             _LevelTime = new Label<int, float>("", 0, 0, "{0}:{1:00.0}", "SPEECH", _DetailsPanel.Area.Width - 215, 175, 200, 20, GuiFormat.Right, _DetailsPanel);
 
@@ -267,17 +267,17 @@ namespace Rasternauts
                 case "LevelSelectMenu":
                     switch (guiEvent.EventType)
                     {
-                        // Life and MenuSelect both choose the item. guiEvent.Data carries the item
+                        // Select and MouseSelect both choose the item. guiEvent.Data carries the item
                         // index.
-                        case EventType.Life:
-                        case EventType.MenuSelect:
+                        case EventType.MouseSelect:
+                        case EventType.Select:
                             rasternauts.LevelSelect.SelectItem((int)guiEvent.Data);
                             break;
 
-                        // Highlight or index changes only refresh the details panel and do not
+                        // Cursor or mouse highlights only refresh the details panel and do not
                         // select.
-                        case EventType.MenuHighlight:
-                        case EventType.MenuIndex:
+                        case EventType.CursorOver:
+                        case EventType.MouseEnter:
                             rasternauts.LevelSelect.UpdateLevelDetailsPanel((int)guiEvent.Data);
                             break;
                     }
@@ -286,7 +286,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Back:
+                        case EventType.BackScreen:
                             rasternauts.LevelSelect.GoBack();
                             break;
                     }

@@ -94,7 +94,7 @@ namespace Rasternauts
             base.AddPanel(gui.GetPanel("ScreenNamePanel"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom-60); 
 
             Menu = new Menu("Menu", 0, 0, 400, 350, 30, page);
-            Menu.MenuFormat = GuiFormat.IgnoreX + GuiFormat.OneVerticalColumn + GuiFormat.CentreX;
+            Menu.MenuFormat = GuiFormat.Centre;
             Menu.AddItem(new MenuItem("Continue Game", (Int32)MenuOption.Continue));
             Menu.AddItem(new MenuItem("New Game", (Int32)MenuOption.New));
             Menu.AddItem(new MenuItem("Level Select", (Int32)MenuOption.LevelSelect));
@@ -111,21 +111,21 @@ namespace Rasternauts
             _MoveCursorControl = new Panel( "Move Cursor", 200, 35, GuiSkinDisplay.NoBackground, _ControlsPanel);
             _MoveCursorControl.Position = new Point(0,0);
             _MoveIcon = new Image( "", _MoveIcons[0], 0, 0, _MoveCursorControl);
-            Label _MoveLabel = new Label( "", "Move", "Help", 50, 0, 200, 35, GuiFormat.IgnoreX + GuiFormat.CentreY, _MoveCursorControl);
+            Label _MoveLabel = new Label( "", "Move", "Help", 50, 0, 200, 35, GuiFormat.Left, _MoveCursorControl);
             _AdjustControl = new Panel( "Change Value", 200, 35, GuiSkinDisplay.NoBackground, _ControlsPanel);
             _AdjustControl.Position = new Point(225,0);
             _AdjustIcon = new Image( "", _AdjustIcons[0], 0, 0, _AdjustControl);
-            Label _AdjustLabel = new Label( "", "Adjust", "Help", 50, 0, 200, 35, GuiFormat.IgnoreX + GuiFormat.CentreY, _AdjustControl);
+            Label _AdjustLabel = new Label( "", "Adjust", "Help", 50, 0, 200, 35, GuiFormat.Left, _AdjustControl);
             _SelectItemControl = new Panel( "Select Item", 134, 35, GuiSkinDisplay.NoBackground, _ControlsPanel);
             // Right-aligned. The Back panel takes the last 104 pixels, so Select starts 355 from
             // the right edge. That leaves a 117 pixel gap before Back.
             _SelectItemControl.Position = new Point(_ControlsPanel.Area.Width-355,0);
             _SelectIcon = new Image( "", _SelectIcons[0], 0, 0, _SelectItemControl);
-            Label _SelectLabel = new Label( "", "Select", "Help", 0, 0, 134, 35, GuiFormat.CentreX + GuiFormat.CentreY, _SelectItemControl);
+            Label _SelectLabel = new Label( "", "Select", "Help", 0, 0, 134, 35, GuiFormat.Centre, _SelectItemControl);
             _BackOutControl = new Panel( "Back Out", 104, 35, GuiSkinDisplay.NoBackground, _ControlsPanel);
             _BackOutControl.Position = new Point(_ControlsPanel.Area.Width-104, 0);
             _BackIcon = new Image( "", _BackIcons[0], 0, 0, _BackOutControl);
-            Label _BackLabel = new Label( "", "Back", "Help", 0, 0, 104, 35, GuiFormat.CentreX + GuiFormat.CentreY, _BackOutControl);
+            Label _BackLabel = new Label( "", "Back", "Help", 0, 0, 104, 35, GuiFormat.Centre, _BackOutControl);
             _BackOutControl.AllowMouse = true;
             // The panel is registered with the GUI and also placed on this screen, flush with the
             // safe-area bottom.
@@ -136,12 +136,12 @@ namespace Rasternauts
             // screens can use it. It always shows the gamepad adjust icon.
             _ChangePageControl = new Panel( "Change Page", 200, 35, GuiSkinDisplay.NoBackground);
             Image _ChangePageIcon = new Image( "", _AdjustIcons[0], 0, 0, _ChangePageControl);
-            Label _ChangePageLabel = new Label( "", "Change Page", "Help", 50, 0, 200, 35, GuiFormat.IgnoreX + GuiFormat.CentreY, _ChangePageControl);
+            Label _ChangePageLabel = new Label( "", "Change Page", "Help", 50, 0, 200, 35, GuiFormat.Left, _ChangePageControl);
             gui.AddPanel(_ChangePageControl);
 
             _GamertagPanel = new Panel("Gamertag", gui.TitleSafeArea.Width, 25, GuiSkinDisplay.NoBackground);
             // Placeholder text that SetGamertag replaces.
-            _Gamertag = new Label( "", "WINDOWS USER!", "Help", 0, 0, _GamertagPanel.Area.Width, _GamertagPanel.Area.Height, GuiFormat.CentreX+GuiFormat.CentreY, _GamertagPanel);
+            _Gamertag = new Label( "", "WINDOWS USER!", "Help", 0, 0, _GamertagPanel.Area.Width, _GamertagPanel.Area.Height, GuiFormat.Centre, _GamertagPanel);
             _Gamertag.ColorElement = ColorElement.ItemNrm;
             gui.AddPanel(_GamertagPanel);
             // Uses the same offset as ScreenNamePanel, so both sit 60 pixels above the bottom.
@@ -208,7 +208,7 @@ namespace Rasternauts
 
       
         /// <summary>
-        /// Menu selections dispatch on the item id. Escape from any source other than the menu
+        /// Menu selections dispatch on the item id. Back from any source other than the menu
         /// returns to the title. The base handler always runs afterwards.
         /// </summary>
         public override void EventHandler(GuiEvent guiEvent, object game)
@@ -220,7 +220,7 @@ namespace Rasternauts
                 case "Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Return:
+                        case EventType.Select:
                         case EventType.MouseSelect:
                             // Data is cast straight to MenuOption. An id with no case is ignored.
                             switch ((MenuOption)guiEvent.Data)
@@ -258,7 +258,7 @@ namespace Rasternauts
                     break;
                 
                 default:
-                    if (guiEvent.EventType == EventType.Escape)
+                    if (guiEvent.EventType == EventType.BackScreen)
                     {
                         GameObject.ReturnToTitle();
                     }

@@ -69,7 +69,7 @@ namespace Rasternauts
             AddPanel(screenName, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
 
             Menu = new Menu("Menu", 0, 0, 650, 475, 30, settingsPanel);
-            Menu.MenuFormat = GuiFormat.Middle;
+            Menu.MenuFormat = GuiFormat.Centre;
             Menu.ValueWidth = 275;
             var upItem = new TextValueMenuItem("Up", (int)MenuOption.Up);
             upItem.Values.Add("");
@@ -164,8 +164,8 @@ namespace Rasternauts
                 case "Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Life:
-                        case EventType.MenuSelect:
+                        case EventType.MouseSelect:
+                        case EventType.Select:
                             var option = (MenuOption)guiEvent.Data;
                             if (option == MenuOption.Reset)
                             {
@@ -187,7 +187,7 @@ namespace Rasternauts
                     switch (guiEvent.EventType)
                     {
                         // Going back pushes the current bindings to Options before returning.
-                        case EventType.Back:
+                        case EventType.BackScreen:
                             rasternauts.Options.SetMouseControls(_MouseControls);
                             rasternauts.Options.ReturnFromSubMenu();
                             break;

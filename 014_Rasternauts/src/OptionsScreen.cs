@@ -55,7 +55,7 @@ namespace Rasternauts
 
             // OPTIONS MENU
             Menu = new Menu("Menu", 0, 0, 550, 350, 30, pn);
-            Menu.MenuFormat = GuiFormat.ValueRight | GuiFormat.Shaded;
+            Menu.MenuFormat = GuiFormat.Right;
             Menu.ValueWidth = 150;
             Menu.AddItem(new MenuItem("How To Play", (int)MenuOption.Help));
             Menu.AddItem(new MenuItem("Difficulty", (int)MenuOption.Difficulty));
@@ -103,7 +103,7 @@ namespace Rasternauts
             case "Menu":
                 switch (guiEvent.EventType)
                 {
-                case EventType.ChangeValue:
+                case EventType.MenuItemChanged:
                     switch ((MenuOption)guiEvent.Data)
                     {
                     case MenuOption.AutoSignIn:
@@ -113,8 +113,8 @@ namespace Rasternauts
                         break;
                     }
                     break;
-                case EventType.Click:
-                case EventType.Start:
+                case EventType.MouseSelect:
+                case EventType.Select:
                     switch ((MenuOption)guiEvent.Data)
                     {
                     case MenuOption.Help:
@@ -158,7 +158,7 @@ namespace Rasternauts
             //========================
             default:
                 // Back
-                if (guiEvent.EventType == EventType.Back)
+                if (guiEvent.EventType == EventType.BackScreen)
                     rose.Options.GoBack();
                 break;
             }

@@ -69,7 +69,7 @@ namespace Rasternauts
             AddPanel(gui.GetPanel("Gamertag"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
             AddPanel(gui.GetPanel("ScreenNamePanel"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
             Menu = new Menu("Menu", 0, 0, 400, 350, 30, panelMenu);
-            Menu.MenuFormat = GuiFormat.HCenter | GuiFormat.VCenter;
+            Menu.MenuFormat = GuiFormat.Centre;
             Menu.AddItem(new MenuItem("Resume Game", (int)MenuOption.Resume));
             Menu.AddItem(new MenuItem("Skip Intro", (int)MenuOption.SkipIntro));
             Menu.AddItem(new MenuItem("Return to Hub", (int)MenuOption.Hub));
@@ -120,8 +120,8 @@ namespace Rasternauts
                 case "Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Activate:
-                        case EventType.MenuSelect:
+                        case EventType.Select:
+                        case EventType.MouseSelect:
                             // Data is cast straight to MenuOption; a value with no case here does
                             // nothing.
                             switch ((MenuOption)guiEvent.Data)
@@ -163,7 +163,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Cancel:
+                        case EventType.BackScreen:
                             currentGame.SetPreviousGameState(1);
                             break;
                     }

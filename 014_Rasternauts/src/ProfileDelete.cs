@@ -40,7 +40,7 @@ namespace Rasternauts
             // panel.
             Label sure = new Label("", "Are you sure you want to delete this profile?", 0, 250, mainPanel.Area.Width, 30, mainPanel);
             Menu = new Menu("Menu", 0, 0, 400, 350, 30, mainPanel);
-            Menu.MenuFormat = GuiFormat.CentreBoth;
+            Menu.MenuFormat = GuiFormat.Centre;
             Menu.AddItem(new MenuItem("No", (int)MenuOption.No));
             Menu.AddItem(new MenuItem("Yes", (int)MenuOption.Yes));
 
@@ -59,8 +59,8 @@ namespace Rasternauts
                 case "Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.LeftClick:
-                        case EventType.MenuSelect:
+                        case EventType.MouseSelect:
+                        case EventType.Select:
                             switch ((MenuOption)guiEvent.Data)
                             {
                                 case MenuOption.No:
@@ -78,7 +78,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.MenuCancel:
+                        case EventType.BackScreen:
                             // Cancel from any control backs out without deleting.
                             rasternauts.Gui.SetScreen(rasternauts.Gui.ProfileOptions);
                             break;

@@ -47,10 +47,10 @@ namespace Rasternauts
             AddPanel( gui.GetPanel( "ScreenNamePanel" ), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60 );
 
             // List
-            new Label( "", "Enter Profile Name", 0, 0, gui.TitleSafeArea.Width, 50, GuiFormat.Center, nameListPanel );
-            _ProfileName = new Label( "Profile Name", "_", 0, 50, gui.TitleSafeArea.Width, 50, GuiFormat.Center, nameListPanel );
+            new Label( "", "Enter Profile Name", 0, 0, gui.TitleSafeArea.Width, 50, GuiFormat.Centre, nameListPanel );
+            _ProfileName = new Label( "Profile Name", "_", 0, 50, gui.TitleSafeArea.Width, 50, GuiFormat.Centre, nameListPanel );
             _ProfileName.ColorElement = ColorElement.Highlight;
-            _InvalidName = new Label( "Invalid", "This profile name is already in use", "Help", 0, 150, gui.TitleSafeArea.Width, 30, GuiFormat.Center, nameListPanel );
+            _InvalidName = new Label( "Invalid", "This profile name is already in use", "Help", 0, 150, gui.TitleSafeArea.Width, 30, GuiFormat.Centre, nameListPanel );
             
             Panel controlsHelp = gui.GetPanel( "Controls" );
             AddPanel( controlsHelp, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - controlsHelp.Area.Height );
@@ -146,7 +146,7 @@ namespace Rasternauts
             string source = guiEvent.SourceName;
             EventType evType = guiEvent.EventType;
 
-            if ( evType == EventType.Back )
+            if ( evType == EventType.BackScreen )
             {
                 GoBack( rasternauts );
             }

@@ -64,8 +64,8 @@ namespace Rasternauts
 				case "Menu":
 					switch (guiEvent.EventType)
 					{
-						case EventType.GoActivate:
-						case EventType.GoEnter:
+						case EventType.Select:
+						case EventType.MouseSelect:
 							switch ((MenuOption)guiEvent.Data)
 							{
 								case MenuOption.Load: rasternauts.ProfileSelect.SetProfile(); break;
@@ -78,7 +78,7 @@ namespace Rasternauts
 
 				// Back from any source returns to profile selection.
 				default:
-					if (guiEvent.EventType == EventType.GoBack)
+					if (guiEvent.EventType == EventType.BackScreen)
 					{
 						rasternauts.Gui.SetScreen(rasternauts.Gui.ProfileSelect);
 					}

@@ -53,7 +53,7 @@ namespace Rasternauts
 			AddPanel(gui.GetPanel("ScreenNamePanel"),gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - 60);
 
 			Menu = new Menu("Menu",0,0,400,Panel.Area.Height,30,Panel);
-			Menu.MenuFormat = GuiFormat.Alignment;
+			Menu.MenuFormat = GuiFormat.Centre;
 			controls = gui.GetPanel("Controls");
 			AddPanel(controls,gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - controls.Area.Height);
 
@@ -99,8 +99,8 @@ namespace Rasternauts
 				case "Menu":
 					switch(guiEvent.EventType)
 						{
-						case EventType.MenuItemActivated:
-						case EventType.MenuItemSelected:
+						case EventType.Select:
+						case EventType.MouseSelect:
 							switch ((MenuOption)guiEvent.Data)
 								{
 								case MenuOption.CreateNew:
@@ -125,7 +125,7 @@ namespace Rasternauts
 				default:
 					switch(guiEvent.EventType)
 						{
-						case EventType.ControllerB:
+						case EventType.BackScreen:
 							rasternauts.ProfileSelect.GoBack();
 							break;
 						}

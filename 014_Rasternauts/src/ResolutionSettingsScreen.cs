@@ -71,7 +71,7 @@ public class ResolutionSettingsScreen : Screen
         // indices.
         Menu = new Menu("Menu", 0, 0, 600, 350, 30, panel)
         {
-            MenuFormat = GuiFormat.LabelRight,
+            MenuFormat = GuiFormat.Right,
             ValueWidth = 300,
         };
 
@@ -203,15 +203,15 @@ public class ResolutionSettingsScreen : Screen
             case "Menu":
                 switch (guiEvent.EventType)
                 {
-                    case EventType.MenuNavigated:
+                    case EventType.CursorOver:
                         break;
-                    case EventType.MenuSelected:
+                    case EventType.MenuItemChanged:
                         var menuSelected = (MenuOption)guiEvent.Data;
                         if (menuSelected == MenuOption.Mode)
                             DisplayResolutionOption(guiEvent.X > 0);
                         break;
-                    case EventType.ButtonA:
-                    case EventType.MenuClicked:
+                    case EventType.Select:
+                    case EventType.MouseSelect:
                         var menuOption = (MenuOption)guiEvent.Data;
                         if (menuOption == MenuOption.SaveChanges)
                         {
@@ -225,7 +225,7 @@ public class ResolutionSettingsScreen : Screen
             default:
                 switch (guiEvent.EventType)
                 {
-                    case EventType.Cancel:
+                    case EventType.BackScreen:
                         rasternauts.Options.ReturnFromSubMenu();
                         break;
                 }

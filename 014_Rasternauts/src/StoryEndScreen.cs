@@ -52,15 +52,15 @@ namespace Rasternauts
 			AddPanel(gui.GetPanel("Gamertag"),gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - 60);
 			AddPanel(gui.GetPanel("ScreenNamePanel"),gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - 60);
 
-			StoryEndMethod = new Label("",TrialFrankTitle,0,0,StoryEndPanel.Area.Width,30,GuiFormat.Center,StoryEndPanel);
-			StoryEndMessage = new Label("",TrialFrankMessage,0,30,StoryEndPanel.Area.Width,220,GuiFormat.AutoCenter,StoryEndPanel);
+			StoryEndMethod = new Label("",TrialFrankTitle,0,0,StoryEndPanel.Area.Width,30,GuiFormat.Centre,StoryEndPanel);
+			StoryEndMessage = new Label("",TrialFrankMessage,0,30,StoryEndPanel.Area.Width,220,GuiFormat.Centre,StoryEndPanel);
 			StoryEndMessage.ColorElement = ColorElement.Text_3;
 
 			Menu = new Menu("Menu",0,0,400,StoryEndPanel.Area.Height,30,StoryEndPanel);
-			Menu.MenuFormat = GuiFormat.Alignment;
+			Menu.MenuFormat = GuiFormat.Centre;
 			Menu.AddItem(new MenuItem("Quit to Menu",(int)MenuOption.Quit));
 			// Hidden until UnlockCharacter asks for it; the starting text is only a placeholder.
-			CharacterUnlocked = new Label("",FrankUnlocked,0,280,StoryEndPanel.Area.Width,30,GuiFormat.AutoCenter,StoryEndPanel);
+			CharacterUnlocked = new Label("",FrankUnlocked,0,280,StoryEndPanel.Area.Width,30,GuiFormat.Centre,StoryEndPanel);
 			CharacterUnlocked.ColorElement = ColorElement.Text_3;
 			CharacterUnlocked.Hidden = true;
 
@@ -125,8 +125,8 @@ namespace Rasternauts
 				case "Menu":
 					switch(guiEvent.EventType)
 						{
-						case EventType.MenuItemActivated:
-						case EventType.MenuItemSelected:
+						case EventType.Select:
+						case EventType.MouseSelect:
 							// The menu has only the Quit item, so any selection leads here.
 							MenuOption choice = (MenuOption)guiEvent.Data;
 							if (choice == MenuOption.Quit)
@@ -137,7 +137,7 @@ namespace Rasternauts
 				default:
 					switch(guiEvent.EventType)
 						{
-						case EventType.ControllerB:
+						case EventType.BackScreen:
 							// B leaves the screen the same way as choosing Quit.
 							rasternauts.GameProgress.ExitStoryEnd();							
 							break;

@@ -62,13 +62,13 @@ namespace Rasternauts
 			AddPanel(gui.GetPanel("ScreenNamePanel"),gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - 60);
 
 			StoryMenu = new Menu("StoryMenu",0,0,400,storyPanel.Area.Height,30,storyPanel);
-			StoryMenu.MenuFormat = GuiFormat.Alignment;
+			StoryMenu.MenuFormat = GuiFormat.Centre;
 
 			//Story Details
 			_DetailsPanel = new Panel("Story Details",storyPanel.Area.Width - 555,0,555,storyPanel.Area.Height,GuiSkinDisplay.Outline_3_0,storyPanel);
 			_DetailsPanel.SetColorScheme("ID Card",true);
-			_StoryName = new Label("","","Badge",15,15,_DetailsPanel.Area.Width - 30,30,GuiFormat.Center,_DetailsPanel);
-			_Description = new Label("","","SPEECH",15,70,_DetailsPanel.Area.Width - 30,125,GuiFormat.AutoCenter,_DetailsPanel);
+			_StoryName = new Label("","","Badge",15,15,_DetailsPanel.Area.Width - 30,30,GuiFormat.Centre,_DetailsPanel);
+			_Description = new Label("","","SPEECH",15,70,_DetailsPanel.Area.Width - 30,125,GuiFormat.Centre,_DetailsPanel);
 			// Needs LoadContent to have run first, because _Thumbnails[0] is read here.
 			_Thumbnail = new Image("",_Thumbnails[0],15,200,_DetailsPanel);
 
@@ -133,13 +133,13 @@ namespace Rasternauts
 				case "StoryMenu":
 					switch (guiEvent.EventType)
 						{
-						case EventType.MenuItemActivated:
-						case EventType.MenuItemSelected:
+						case EventType.Select:
+						case EventType.MouseSelect:
 							// Data holds the list index set in RefreshStories.
 							rasternauts.StartGame.SetStory(guiEvent.Data);
 							break;
-						case EventType.MenuItemHighlighted:
-						case EventType.MenuItemHighlightedCancelled:
+						case EventType.CursorOver:
+						case EventType.MouseEnter:
 							UpdatePanel(guiEvent.Data);
 							break;
 						}
@@ -147,7 +147,7 @@ namespace Rasternauts
 				default:
 					switch(guiEvent.EventType)
 						{
-						case EventType.ControllerB:
+						case EventType.BackScreen:
 							rasternauts.StartGame.DoPreviousStep();
 							break;
 						}

@@ -47,15 +47,15 @@ namespace Rasternauts
 
             // Default text assumes the screen was reached from the menu; UpdatePlayingState
             // replaces it before showing.
-            TrialEndMethod = new Label("", TrialEndFromMenu, 0, 0, mainPanel.Area.Width, 30, GuiFormat.CentreH, mainPanel);
-            TrialEndMessage = new Label("", TrialEndCanPurchase, 0, 30, mainPanel.Area.Width, 220, GuiFormat.CentreH | GuiFormat.Wrap, mainPanel);
+            TrialEndMethod = new Label("", TrialEndFromMenu, 0, 0, mainPanel.Area.Width, 30, GuiFormat.Centre, mainPanel);
+            TrialEndMessage = new Label("", TrialEndCanPurchase, 0, 30, mainPanel.Area.Width, 220, GuiFormat.Multiline, mainPanel);
             // Menu values are the MenuOption integers, which EventHandler casts back, so item
             // order and enum values must stay in step.
             Menu = new Menu("Menu", 0, 0, 400, 350, 30, mainPanel);
-            Menu.MenuFormat = GuiFormat.CentreBoth;
+            Menu.MenuFormat = GuiFormat.Centre;
             Menu.AddItem(new MenuItem("Purchase Full Game", (int)MenuOption.Purchase));
             Menu.AddItem(new MenuItem("Quit to Menu", (int)MenuOption.Quit));
-            ThankYou = new Label("", TrialEndThanks, 0, 280, mainPanel.Area.Width, 30, GuiFormat.Wrap, mainPanel);
+            ThankYou = new Label("", TrialEndThanks, 0, 280, mainPanel.Area.Width, 30, GuiFormat.Multiline, mainPanel);
             // Hidden until UpdateBought(true) replaces the menu with it.
             ThankYou.Hidden = true;
 
@@ -115,8 +115,8 @@ namespace Rasternauts
                 case "Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.LeftClick:
-                        case EventType.MenuSelect:
+                        case EventType.MouseSelect:
+                        case EventType.Select:
                             // Data carries the MenuOption value given to each item in Initialise.
                             switch ((MenuOption)guiEvent.Data)
                             {
@@ -135,7 +135,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.MenuCancel:
+                        case EventType.BackScreen:
                             rasternauts.GameProgress.RefusePurchase();
                             break;
                     }

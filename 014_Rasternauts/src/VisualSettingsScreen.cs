@@ -63,7 +63,7 @@ namespace Rasternauts
             AddPanel(gui.GetPanel("ScreenNamePanel"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
             AddPanel(gui.GetPanel("Title"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Top);
             Menu = new Menu("Menu", 0, 0, 700, 350, 30, panelMenu);
-            Menu.MenuFormat = GuiFormat.HCenter | GuiFormat.VCenter;
+            Menu.MenuFormat = GuiFormat.Centre;
             // 250 of the 700-wide menu is given to the value column.
             Menu.ValueWidth = 250;
             Menu.AddItem(new MenuItem("Display Resolution", (int)MenuOption.Resolution));
@@ -159,8 +159,8 @@ namespace Rasternauts
                 case "Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Activate:
-                        case EventType.MenuSelect:
+                        case EventType.Select:
+                        case EventType.MouseSelect:
                             switch ((MenuOption)guiEvent.Data)
                             {
                                 case MenuOption.HudPosition:
@@ -173,7 +173,7 @@ namespace Rasternauts
                             }
                             break;
 
-                        case EventType.ValueChanged:
+                        case EventType.MenuItemChanged:
                             switch ((MenuOption)guiEvent.Data)
                             {
                                 case MenuOption.SpeechSpeed:
@@ -209,7 +209,7 @@ namespace Rasternauts
                 default:
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Cancel:
+                        case EventType.BackScreen:
                             // Cancel from any source other than the menu returns to the parent
                             // options menu.
                             currentGame.Options.ReturnFromSubMenu();

@@ -632,7 +632,7 @@ namespace Rasternauts
 
             // Initialise main menu
             Menu = new Menu("Menu", 0, 0, 600, 350, 30, panel);
-            Menu.MenuFormat = GuiFormat.AlignTop | GuiFormat.NoDecoration;
+            Menu.MenuFormat = GuiFormat.Top;
             Menu.ValueWidth = 150;
 
             // Item indices must match the MenuOption values, so the items must be added in enum
@@ -676,11 +676,11 @@ namespace Rasternauts
                 switch (guiEvent.EventType)
                 {
                         #region Cursor Moved
-                    case EventType.CursorMoved:
+                    case EventType.CursorMove:
                         break;
                         #endregion
                         #region Value Changed
-                    case EventType.ValueChanged:
+                    case EventType.MenuItemChanged:
                         switch ((MenuOption)guiEvent.Data)
                         {
                             case MenuOption.Horizontal:
@@ -697,14 +697,14 @@ namespace Rasternauts
                         break;
                         #endregion
                         #region Selection Made
-                    case EventType.SelectionMade:
-                    case EventType.SelfValueSet:
+                    case EventType.Select:
+                    case EventType.MouseSelect:
                         MenuOption option = (MenuOption)guiEvent.Data;
                         switch (option)
                         {
                             case MenuOption.Default:
                                 // The HUD screen is moved directly here, because SetValues alone
-                                // is not shown to reach the options through a ValueChanged event.
+                                // is not shown to reach the options through a MenuItemChanged event.
                                 SetValues(0, 0, 0);
                                 main.Gui.HudScreen.AdjustPosition(0, 0, 0);
                                 break;
@@ -719,7 +719,7 @@ namespace Rasternauts
             {
                 switch (guiEvent.EventType)
                 {
-                    case EventType.CancelPressed:
+                    case EventType.BackScreen:
                         main.Options.ReturnFromSubMenu();
                         break;
                 }
@@ -779,7 +779,7 @@ namespace Rasternauts
 
             // Initialise main menu
             Menu = new Menu("Menu", 0, 0, 750, 475, 30, panel);
-            Menu.MenuFormat = GuiFormat.AlignTop | GuiFormat.NoDecoration;
+            Menu.MenuFormat = GuiFormat.Top;
             Menu.ValueWidth = 375;
 
             // As on the HUD screen, items are added in MenuOption order, because the menu is
@@ -878,11 +878,11 @@ namespace Rasternauts
                 switch (guiEvent.EventType)
                 {
                         #region Cursor Moved
-                    case EventType.CursorMoved:
+                    case EventType.CursorMove:
                         break;
                         #endregion
                         #region Value Changed
-                    case EventType.ValueChanged:
+                    case EventType.MenuItemChanged:
                         MenuOption option = (MenuOption)guiEvent.Data;
                         switch (option)
                         {
@@ -898,8 +898,8 @@ namespace Rasternauts
                         break;
                         #endregion
                         #region Selection Made
-                    case EventType.SelectionMade:
-                    case EventType.SelfValueSet:
+                    case EventType.Select:
+                    case EventType.MouseSelect:
                         switch ((MenuOption)guiEvent.Data)
                         {
                             case MenuOption.StartGame:
@@ -930,7 +930,7 @@ namespace Rasternauts
             {
                 switch (guiEvent.EventType)
                 {
-                    case EventType.CancelPressed:
+                    case EventType.BackScreen:
                         // Cancel goes back one step when the screen was reached by starting a
                         // game, and otherwise back to the options menu.
                         if (_StartGamePathway)
