@@ -35,7 +35,7 @@ namespace Rasternauts
             this.AddPanel(gui.GetPanel("Title"),
                 gui.TitleSafeArea.Left, gui.TitleSafeArea.Top);
 
-            Panel options = new Panel("Audio Settings Panel", gui.TitleSafeArea.Width, 350);
+            Panel options = new Panel("Audio Settings Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.None);
             gui.AddPanel(options);
 
             // Anchored to the bottom of the title safe area, leaving 75 pixels below the 350-high

@@ -75,7 +75,7 @@ namespace Rasternauts
             #region Details Panel
             // The details panel is 555 px wide and right-aligned inside the main panel. Child
             // positions below are offsets within it.
-            _DetailsPanel = new Panel("Character Details", panel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.PanelFrame, panel);
+            _DetailsPanel = new Panel("Character Details", panel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.Both, panel);
             _DetailsPanel.SetColorScheme("ID Card", true);
 
             // The index-0 textures are placeholders until RefreshSelectedCharacter runs, so

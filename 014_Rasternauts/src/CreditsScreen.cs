@@ -65,7 +65,7 @@ namespace Rasternauts {
             for (int i = 0; i < 6; ++i) {
                 // Each page is 555 wide and aligned to the right edge of the main panel, leaving
                 // room on the left for the 400-wide menu.
-                page = new Panel(String.Format("Credits {0}", i), mainPanel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.Regular, mainPanel);
+                page = new Panel(String.Format("Credits {0}", i), mainPanel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.Both, mainPanel);
                 page.SetColorScheme("ID Card", true);
                 page.Hidden = true;
                 _Pages[i] = page;

@@ -44,7 +44,7 @@ namespace Rasternauts
 
         private void Initialise(CalranixGUI gui)
         {
-            Panel menuPanel = new Panel("DifficultySelectPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Plain, null);
+            Panel menuPanel = new Panel("DifficultySelectPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Background, null);
             gui.AddPanel(menuPanel);
 
             AddPanel(menuPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (menuPanel.Area.Height + 75));
@@ -62,7 +62,7 @@ namespace Rasternauts
             DifficultyMenu.AddItem(new MenuItem(RoseDifficulty.GetDifficultyName(DifficultyLevel.Extreme), 3));
 
             //create panel for the details
-            _DetailsPanel = new Panel("Difficulty Details", menuPanel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.DialogPanel, menuPanel);
+            _DetailsPanel = new Panel("Difficulty Details", menuPanel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.Both, menuPanel);
             _DetailsPanel.SetColorScheme("ID Card", true);
 
             _DifficultyName = new Label("", "", "Badge", 15, 15, _DetailsPanel.Area.Width - 30, 30, GuiFormat.Left, _DetailsPanel);

@@ -18,7 +18,7 @@ namespace Rasternauts
     private void Initialise(CalranixGUI gui)
     {
       // create surround panel
-      Panel GameOverPanel = new Panel("Exit Game Menu Panel", gui.TitleSafeArea.Width, Panel.MEDIUM_HEIGHT);
+      Panel GameOverPanel = new Panel("Exit Game Menu Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.None);
       gui.AddPanel(GameOverPanel);
       // The panel sits 75 units above the bottom of the title-safe area, clear of the gamertag and
       // controls panels below it.
@@ -36,7 +36,7 @@ namespace Rasternauts
 
       new Label("", "Are you sure you want to exit the game?", 0, 250, GameOverPanel.Area.Width, 30, GameOverPanel);
 
-      Menu = new Menu("Menu", 0, 0, SQUARE_WIDTH, MEDIUM_WIDTH, 30, GameOverPanel);
+      Menu = new Menu("Menu", 0, 0, 400, GameOverPanel.Area.Height, 30, GameOverPanel);
       Menu.MenuFormat = GuiFormat.Centre;
 
       // The byte stored with each item is what EventHandler casts back to MenuOption, so the enum

@@ -194,7 +194,7 @@ namespace Rasternauts
 
             Cursor = _Gui.AddCursor();
 
-            Calranix.GUI.Panel scrnamepanel = new Panel("ScreenNamePanel", _Gui.TitleSafeArea.Width, 25, GuiSkinDisplay.BackImage);
+            Calranix.GUI.Panel scrnamepanel = new Panel("ScreenNamePanel", _Gui.TitleSafeArea.Width, 25, GuiSkinDisplay.Background);
             _Gui.AddPanel(scrnamepanel);
             _ScreenName = new Label("", "", "Help", 0, 0, scrnamepanel.Area.Width, scrnamepanel.Area.Height, GuiFormat.Right, scrnamepanel);
             _ScreenName.ColorElement = ColorElement.Text;
@@ -242,14 +242,14 @@ namespace Rasternauts
 
             // Anchored to the bottom-right corner of the title-safe area, 48x51 to fit the storage
             // icon.
-            StorageAccessDialog = new Panel("StorageAccess", _Gui.TitleSafeArea.Right - 48, _Gui.TitleSafeArea.Bottom - 51, 48, 51, GuiSkinDisplay.BackImage);
+            StorageAccessDialog = new Panel("StorageAccess", _Gui.TitleSafeArea.Right - 48, _Gui.TitleSafeArea.Bottom - 51, 48, 51, GuiSkinDisplay.Background);
             _SaveIcon = new Image("",
                 Game.Content.Load<Texture2D>("Skin/Graphics/Storage"),
                 0, 0, StorageAccessDialog);
             _Gui.AddPanel(StorageAccessDialog);
 
             // Spans the full title-safe width as a 30-pixel strip along its bottom edge.
-            _ErrorDialog = new Panel("Error Display", _Gui.TitleSafeArea.Left, _Gui.TitleSafeArea.Bottom - 30, _Gui.TitleSafeArea.Width, 30, GuiSkinDisplay.BackImage);
+            _ErrorDialog = new Panel("Error Display", _Gui.TitleSafeArea.Left, _Gui.TitleSafeArea.Bottom - 30, _Gui.TitleSafeArea.Width, 30, GuiSkinDisplay.Background);
             _ErrorMessage = new Label("Error Message", "",
                 0, 0, _ErrorDialog.Area.Width, _ErrorDialog.Area.Height, GuiFormat.Centre, _ErrorDialog);
             _ErrorMessage.ColorElement = ColorElement.Text;

@@ -42,7 +42,7 @@ namespace Rasternauts
                 "Help Panel",
                 gui.TitleSafeArea.Width,
                 350,
-                GuiSkinDisplay.Raised
+                GuiSkinDisplay.Both
                 );
             gui.AddPanel(dynamicPanel);
             // The help panel sits 75 pixels above the bottom of the title-safe area, leaving room
@@ -101,7 +101,7 @@ namespace Rasternauts
                     0,
                     555,
                     350,
-                    GuiSkinDisplay.Inset,
+                    GuiSkinDisplay.Both,
                     dynamicPanel
                     );
                 panel.SetColorScheme("ID Card");

@@ -91,7 +91,7 @@ namespace Rasternauts
         {
             // Setup
             Panel basePanel = new Panel("Joypad Settings Panel",
-                gui.TitleSafeArea.Width, 475, GuiSkinDisplay.NoSkin, null);
+                gui.TitleSafeArea.Width, 475, GuiSkinDisplay.None, null);
             gui.AddPanel(basePanel);
 
             // The menu panel sits 75 pixels above the bottom of the title-safe area, which leaves
@@ -153,7 +153,7 @@ namespace Rasternauts
             // Help
             Panel controllerPanel = new Panel("JoypadHelpPanel",
                 0, 0, basePanel.Area.Width, _Controller.Height,
-                GuiSkinDisplay.NoSkin, null);
+                GuiSkinDisplay.None, null);
             gui.AddPanel(controllerPanel);
 
             AddPanel(controllerPanel, gui.TitleSafeArea.Left,

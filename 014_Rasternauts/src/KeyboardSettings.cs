@@ -71,7 +71,7 @@ namespace Rasternauts
         private void Initialise(CalranixGUI gui)
         {
             // Main panel
-            Panel mainPanel = new Panel("KeyboardSettingsPanel", gui.TitleSafeArea.Width, 475, GuiSkinDisplay.Display, null);
+            Panel mainPanel = new Panel("KeyboardSettingsPanel", gui.TitleSafeArea.Width, 475, GuiSkinDisplay.Both, null);
             gui.AddPanel(mainPanel);
             AddPanel(mainPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (mainPanel.Area.Height + 75));
             AddPanel(gui.GetPanel("Gamertag"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);

@@ -49,7 +49,7 @@ namespace Rasternauts
         {
             // The panel is 350 high and sits 75 above the bottom of the title-safe area, which
             // leaves room for the gamertag and controls panels placed below it.
-            var levelSelectPanel = new Panel("LevelSelectPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Invisible, null);
+            var levelSelectPanel = new Panel("LevelSelectPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.None, null);
             gui.AddPanel(levelSelectPanel);
             AddPanel(levelSelectPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (levelSelectPanel.Area.Height + 75));
 
@@ -65,7 +65,7 @@ namespace Rasternauts
             LevelSelectMenu = new Menu("LevelSelectMenu", 0, 0, 400, 350, 30, levelSelectPanel);
             LevelSelectMenu.MenuFormat = GuiFormat.Centre;
             // The details panel is 555 wide and pinned to the right edge of the select panel.
-            _DetailsPanel = new Panel("Level Details", levelSelectPanel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.NoHighlight, levelSelectPanel);
+            _DetailsPanel = new Panel("Level Details", levelSelectPanel.Area.Width - 555, 0, 555, 350, GuiSkinDisplay.Both, levelSelectPanel);
             _DetailsPanel.SetColorScheme("ID Card", true);
 
             // The picture and icon textures are placeholders at half-transparent grey.

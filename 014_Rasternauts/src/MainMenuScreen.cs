@@ -84,7 +84,7 @@ namespace Rasternauts
         /// </summary>
         private void Initialise( CalranixGUI gui )
         {
-            Panel page = new Panel("MenuPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.NoBackground);
+            Panel page = new Panel("MenuPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.None);
             gui.AddPanel(page);
             
             // Sits the 350-high menu page 75 pixels above the bottom edge. Its top is Bottom minus
@@ -107,22 +107,22 @@ namespace Rasternauts
             CursorDefault = Menu;
 
 
-            _ControlsPanel = new Panel( "Controls", gui.TitleSafeArea.Width, 35, GuiSkinDisplay.NoBackground);
-            _MoveCursorControl = new Panel( "Move Cursor", 200, 35, GuiSkinDisplay.NoBackground, _ControlsPanel);
+            _ControlsPanel = new Panel( "Controls", gui.TitleSafeArea.Width, 35, GuiSkinDisplay.None);
+            _MoveCursorControl = new Panel( "Move Cursor", 200, 35, GuiSkinDisplay.None, _ControlsPanel);
             _MoveCursorControl.Position = new Point(0,0);
             _MoveIcon = new Image( "", _MoveIcons[0], 0, 0, _MoveCursorControl);
             Label _MoveLabel = new Label( "", "Move", "Help", 50, 0, 200, 35, GuiFormat.Left, _MoveCursorControl);
-            _AdjustControl = new Panel( "Change Value", 200, 35, GuiSkinDisplay.NoBackground, _ControlsPanel);
+            _AdjustControl = new Panel( "Change Value", 200, 35, GuiSkinDisplay.None, _ControlsPanel);
             _AdjustControl.Position = new Point(225,0);
             _AdjustIcon = new Image( "", _AdjustIcons[0], 0, 0, _AdjustControl);
             Label _AdjustLabel = new Label( "", "Adjust", "Help", 50, 0, 200, 35, GuiFormat.Left, _AdjustControl);
-            _SelectItemControl = new Panel( "Select Item", 134, 35, GuiSkinDisplay.NoBackground, _ControlsPanel);
+            _SelectItemControl = new Panel( "Select Item", 134, 35, GuiSkinDisplay.None, _ControlsPanel);
             // Right-aligned. The Back panel takes the last 104 pixels, so Select starts 355 from
             // the right edge. That leaves a 117 pixel gap before Back.
             _SelectItemControl.Position = new Point(_ControlsPanel.Area.Width-355,0);
             _SelectIcon = new Image( "", _SelectIcons[0], 0, 0, _SelectItemControl);
             Label _SelectLabel = new Label( "", "Select", "Help", 0, 0, 134, 35, GuiFormat.Centre, _SelectItemControl);
-            _BackOutControl = new Panel( "Back Out", 104, 35, GuiSkinDisplay.NoBackground, _ControlsPanel);
+            _BackOutControl = new Panel( "Back Out", 104, 35, GuiSkinDisplay.None, _ControlsPanel);
             _BackOutControl.Position = new Point(_ControlsPanel.Area.Width-104, 0);
             _BackIcon = new Image( "", _BackIcons[0], 0, 0, _BackOutControl);
             Label _BackLabel = new Label( "", "Back", "Help", 0, 0, 104, 35, GuiFormat.Centre, _BackOutControl);
@@ -134,12 +134,12 @@ namespace Rasternauts
     
             // This panel is registered with the GUI but not placed on this screen, so other
             // screens can use it. It always shows the gamepad adjust icon.
-            _ChangePageControl = new Panel( "Change Page", 200, 35, GuiSkinDisplay.NoBackground);
+            _ChangePageControl = new Panel( "Change Page", 200, 35, GuiSkinDisplay.None);
             Image _ChangePageIcon = new Image( "", _AdjustIcons[0], 0, 0, _ChangePageControl);
             Label _ChangePageLabel = new Label( "", "Change Page", "Help", 50, 0, 200, 35, GuiFormat.Left, _ChangePageControl);
             gui.AddPanel(_ChangePageControl);
 
-            _GamertagPanel = new Panel("Gamertag", gui.TitleSafeArea.Width, 25, GuiSkinDisplay.NoBackground);
+            _GamertagPanel = new Panel("Gamertag", gui.TitleSafeArea.Width, 25, GuiSkinDisplay.None);
             // Placeholder text that SetGamertag replaces.
             _Gamertag = new Label( "", "WINDOWS USER!", "Help", 0, 0, _GamertagPanel.Area.Width, _GamertagPanel.Area.Height, GuiFormat.Centre, _GamertagPanel);
             _Gamertag.ColorElement = ColorElement.ItemNrm;

@@ -58,7 +58,7 @@ namespace Rasternauts
 
         private void Initialise(CalranixGUI gui)
         {
-            var settingsPanel = new Panel("MouseSettingsPanel", gui.TitleSafeArea.Width, 475, GuiSkinDisplay.Invisible, null);
+            var settingsPanel = new Panel("MouseSettingsPanel", gui.TitleSafeArea.Width, 475, GuiSkinDisplay.None, null);
             gui.AddPanel(settingsPanel);
             AddPanel(settingsPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (settingsPanel.Area.Height+75));
 

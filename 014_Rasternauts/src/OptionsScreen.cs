@@ -39,7 +39,7 @@ namespace Rasternauts
         private void Initialise(CalranixGUI gui, bool debugMode)
         {
             // PANEL
-            Panel pn = new Panel("OptionsMenuPanel", gui.TitleSafeArea.Width, 350, Panel.Display.None);
+            Panel pn = new Panel("OptionsMenuPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.None);
             gui.AddPanel(pn);
             // Places the options panel 75 pixels above the bottom of the title safe area.
             AddPanel(pn, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (pn.Area.Height + 75));

@@ -58,7 +58,7 @@ namespace Rasternauts
         private void Initialise(CalranixGUI gui)
         {
             //Menu
-            Panel panelMenu = new Panel("PauseMenuPanel", gui.TitleSafeArea.Width, 350);
+            Panel panelMenu = new Panel("PauseMenuPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.None);
             gui.AddPanel(panelMenu);
             // The 350-high menu panel ends 75 above the bottom of the safe area, leaving room for
             // the footer panels.

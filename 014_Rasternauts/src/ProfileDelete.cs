@@ -28,7 +28,7 @@ namespace Rasternauts
 
         private void Initialise(CalranixGUI gui)
         {
-            Panel mainPanel = new Panel("Profile Delete Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Dialog, null);
+            Panel mainPanel = new Panel("Profile Delete Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Both, null);
             gui.AddPanel(mainPanel);
             AddPanel(mainPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (mainPanel.Area.Height + 75));
 

@@ -38,7 +38,7 @@ namespace Rasternauts
             int panelDepth = 350;
 
             // Layout
-            Panel nameListPanel = new Panel( "Profile Name Panel", gui.TitleSafeArea.Width, panelDepth, GuiSkinDisplay.Standard, null );
+            Panel nameListPanel = new Panel( "Profile Name Panel", gui.TitleSafeArea.Width, panelDepth, GuiSkinDisplay.Both, null );
             gui.AddPanel( nameListPanel );
             AddPanel( nameListPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - ( nameListPanel.Area.Height + 75 ) );
 

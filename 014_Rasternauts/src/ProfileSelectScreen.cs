@@ -44,7 +44,7 @@ namespace Rasternauts
 			Panel Panel;
 			Panel controls;
 
-			Panel = new Panel("ProfileSelectPanel",gui.TitleSafeArea.Width,350,GuiSkinDisplay.None_0_0,null);
+			Panel = new Panel("ProfileSelectPanel",gui.TitleSafeArea.Width,350,GuiSkinDisplay.None,null);
 			gui.AddPanel(Panel);
 
 			AddPanel(Panel,gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - (Panel.Area.Height + 75));

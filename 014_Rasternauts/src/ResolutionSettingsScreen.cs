@@ -58,7 +58,7 @@ public class ResolutionSettingsScreen : Screen
 
     private void Initialise(CalranixGUI gui)
     {
-        var panel = new Panel("Resolution Settings Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.TextBorder);
+        var panel = new Panel("Resolution Settings Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Border);
         gui.AddPanel(panel);
         AddPanel(panel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (panel.Area.Height + 75));
 

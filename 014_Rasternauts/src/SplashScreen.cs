@@ -77,7 +77,7 @@ namespace Rasternauts
         private void Initialise(CalranixGUI gui)
         {
             //Registered panels (required due to dynamically-sized text widgets )
-            Panel panelSplash = new Panel("Splash", gui.TitleSafeArea.Width, gui.TitleSafeArea.Height);
+            Panel panelSplash = new Panel("Splash", gui.TitleSafeArea.Width, gui.TitleSafeArea.Height, GuiSkinDisplay.None);
             gui.AddPanel(panelSplash);
             AddPanel(panelSplash, gui.TitleSafeArea.Left, gui.TitleSafeArea.Top);
             // The texture is static and set by LoadContent, which must run before this screen is
@@ -91,7 +91,7 @@ namespace Rasternauts
             _Splash.Hidden = true;
             // The 198 by 120 panel is offset by half its size (99, 60), which centres it in the
             // splash panel.
-            _Loading = new Panel("Loading", panelSplash.Area.Width / 2 - 99, panelSplash.Area.Height / 2 - 60, 198, 120, panelSplash);
+            _Loading = new Panel("Loading", panelSplash.Area.Width / 2 - 99, panelSplash.Area.Height / 2 - 60, 198, 120, GuiSkinDisplay.None, panelSplash);
             // The label at y 90 with height 30 fills the bottom strip of the 120-high panel, below
             // the image at 0, 0.
             new Label("", "Loading...", 0, 90, _Loading.Area.Width, 30, _Loading);

@@ -44,7 +44,7 @@ namespace Rasternauts
 			Panel StoryEndPanel;
 			Panel controls;
 
-			StoryEndPanel = new Panel("Story End Panel",gui.TitleSafeArea.Width,350,GuiSkinDisplay.None_0_0,null);
+			StoryEndPanel = new Panel("Story End Panel",gui.TitleSafeArea.Width,350,GuiSkinDisplay.None,null);
 			gui.AddPanel(StoryEndPanel);
 
 			AddPanel(StoryEndPanel,gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - (StoryEndPanel.Area.Height + 75));

@@ -51,7 +51,7 @@ namespace Rasternauts
 			Panel storyPanel;
 			Panel controls;
 
-			storyPanel = new Panel("StorySelectPanel",gui.TitleSafeArea.Width,350,GuiSkinDisplay.None_0_0,null);
+			storyPanel = new Panel("StorySelectPanel",gui.TitleSafeArea.Width,350,GuiSkinDisplay.None,null);
 			gui.AddPanel(storyPanel);
 
 			// Placed 75 pixels above the bottom of the title-safe area, which leaves room for the
@@ -65,7 +65,7 @@ namespace Rasternauts
 			StoryMenu.MenuFormat = GuiFormat.Centre;
 
 			//Story Details
-			_DetailsPanel = new Panel("Story Details",storyPanel.Area.Width - 555,0,555,storyPanel.Area.Height,GuiSkinDisplay.Outline_3_0,storyPanel);
+			_DetailsPanel = new Panel("Story Details",storyPanel.Area.Width - 555,0,555,storyPanel.Area.Height,GuiSkinDisplay.Border,storyPanel);
 			_DetailsPanel.SetColorScheme("ID Card",true);
 			_StoryName = new Label("","","Badge",15,15,_DetailsPanel.Area.Width - 30,30,GuiFormat.Centre,_DetailsPanel);
 			_Description = new Label("","","SPEECH",15,70,_DetailsPanel.Area.Width - 30,125,GuiFormat.Centre,_DetailsPanel);

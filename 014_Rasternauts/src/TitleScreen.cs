@@ -52,10 +52,10 @@ namespace Rasternauts
         private void Initialise(CalranixGUI gui)
         {
             //Registered panels (required due to dynamically-sized text widgets )
-            Panel panelTitle = new Panel("Title", gui.TitleSafeArea.Width, _SmallLogoTexture.Height);
+            Panel panelTitle = new Panel("Title", gui.TitleSafeArea.Width, _SmallLogoTexture.Height, GuiSkinDisplay.None);
             // Both logo textures are static and read here, so LoadContent must run before any
             // TitleScreen is built, or this throws on a null texture.
-            Panel panelBigTitle = new Panel("Large Title", gui.TitleSafeArea.Width, _LargeLogoTexture.Height);
+            Panel panelBigTitle = new Panel("Large Title", gui.TitleSafeArea.Width, _LargeLogoTexture.Height, GuiSkinDisplay.None);
             gui.AddPanel(panelTitle);
             // The origin is set to the texture centre below, so this places the large logo centred
             // in its panel.
@@ -67,7 +67,7 @@ namespace Rasternauts
             _SmallLogo.SetOrigin(new Point(_SmallLogoTexture.Width, _SmallLogoTexture.Height / 2));
 
             //Registered panels (required due to dynamically-sized text widgets )
-            Panel panelStart = new Panel("Start", gui.TitleSafeArea.Width, 400);
+            Panel panelStart = new Panel("Start", gui.TitleSafeArea.Width, 400, GuiSkinDisplay.None);
             gui.AddPanel(panelStart);
             // The panel is 400 high and placed 400 above the safe-area bottom, so its bottom edge
             // lines up with the safe area's bottom.

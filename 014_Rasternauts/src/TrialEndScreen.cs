@@ -35,7 +35,7 @@ namespace Rasternauts
         {
             // The dialog spans the title-safe width and sits 75 pixels above the safe area's
             // bottom edge, leaving room for the shared footer panels.
-            Panel mainPanel = new Panel("Purchase Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Dialog, null);
+            Panel mainPanel = new Panel("Purchase Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Both, null);
             gui.AddPanel(mainPanel);
             AddPanel(mainPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (mainPanel.Area.Height + 75));
 

@@ -56,7 +56,7 @@ namespace Rasternauts
         private void Initialise(CalranixGUI gui, bool debugMode)
         {
             //Menu
-            Panel panelMenu = new Panel("Visual Settings Panel", gui.TitleSafeArea.Width, 350);
+            Panel panelMenu = new Panel("Visual Settings Panel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.None);
             gui.AddPanel(panelMenu);
             AddPanel(panelMenu, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (panelMenu.Area.Height + 75));
             AddPanel(gui.GetPanel("Gamertag"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);

@@ -621,7 +621,7 @@ namespace Rasternauts
 
         private void Initialise(CalranixGUI gui)
         {
-            Panel panel = new Panel("HudPositionPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Normal);
+            Panel panel = new Panel("HudPositionPanel", gui.TitleSafeArea.Width, 350, GuiSkinDisplay.Both);
             gui.AddPanel(panel);
             // Add the main panel to the GUI
             AddPanel(panel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (panel.Area.Height + 75));
@@ -769,7 +769,7 @@ namespace Rasternauts
 
         private void Initialise(CalranixGUI gui)
         {
-            Panel panel = new Panel("ControlSettingsPanel", gui.TitleSafeArea.Width, 475, GuiSkinDisplay.Normal);
+            Panel panel = new Panel("ControlSettingsPanel", gui.TitleSafeArea.Width, 475, GuiSkinDisplay.Both);
             gui.AddPanel(panel);
             // Add the main panel to the GUI
             AddPanel(panel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (panel.Area.Height + 75));
@@ -813,14 +813,14 @@ namespace Rasternauts
             AddPanel(JoypadDisplay, gui.TitleSafeArea.Left, gui.TitleSafeArea.Top);
 
             // Setup keyboard panel
-            KeyboardDisplay = new Panel("KeyboardDisplayPanel", 0, 0, gui.TitleSafeArea.Width, _KeyboardTexture.Height, GuiSkinDisplay.Normal, null);
+            KeyboardDisplay = new Panel("KeyboardDisplayPanel", 0, 0, gui.TitleSafeArea.Width, _KeyboardTexture.Height, GuiSkinDisplay.Both, null);
             // This centres the picture: the panel's half width minus the texture's half width.
             new Image("", _KeyboardTexture, (KeyboardDisplay.Area.Width / 2) - (_KeyboardTexture.Width / 2), 0, KeyboardDisplay);
             gui.AddPanel(KeyboardDisplay);
             AddPanel(KeyboardDisplay, gui.TitleSafeArea.Left, gui.TitleSafeArea.Top);
 
             // Setup mouse panel
-            MouseDisplay = new Panel("MouseDisplayPanel", 0, 0, gui.TitleSafeArea.Width, _KeyboardTexture.Height, GuiSkinDisplay.Normal, null);
+            MouseDisplay = new Panel("MouseDisplayPanel", 0, 0, gui.TitleSafeArea.Width, _KeyboardTexture.Height, GuiSkinDisplay.Both, null);
             new Image("", _KeyboardTexture, 0, 0, MouseDisplay);
             // The mouse picture is pinned to the bottom-right corner over the keyboard picture.
             new Image("", _MouseTexture, MouseDisplay.Area.Width - _MouseTexture.Width, MouseDisplay.Area.Height - _MouseTexture.Height, MouseDisplay);
