@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using AllaLin;
-using Calranix.Pools;
 
 namespace Calranix.GUI
 {

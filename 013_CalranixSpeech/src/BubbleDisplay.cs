@@ -19,7 +19,7 @@ namespace Calranix.Speech {
     /// <param name="resolution">Resolution of the screen</param>
     /// <param name="titleSafeArea">Title safe area on the screen</param>
     /// <param name="parent">Parent gadget</param>
-    public BubbleDisplay(string name, Vector2 resolution, Rectangle titleSafeArea, Gadget parent = null) : base(name, 0, 0, GuiSkinDisplay.ShowNone, parent){
+    public BubbleDisplay(string name, Vector2 resolution, Rectangle titleSafeArea, Gadget parent = null) : base(name, 0, 0, GuiSkinDisplay.None, parent){
       Resolution = resolution;
       // The title safe area becomes this panel's area, and bubbles are clamped inside it.
       _Area = titleSafeArea;

@@ -60,7 +60,7 @@ namespace Calranix.Speech {
     // Create the speech display object with a GUI
     public SpeechBubble() : base("") {
       Font = Speech.SpeechFont;
-      _ColorScheme = Speech.BubbleColorScheme;
+      SetColorScheme(Speech.BubbleColorScheme);
       _Hidden = true;
       _Refresh = true;
     }
@@ -93,14 +93,14 @@ namespace Calranix.Speech {
       Refresh(gui, x, y);
       if (_Hidden) return;
       // Get the colors
-      var fore = Color.Multiply(GetColor(ColorElement.Bubble, ColorType.Fore), parentFade * _FadeValue);
-      var back = Color.Multiply(GetColor(ColorElement.Bubble, ColorType.Back), parentFade * _FadeValue);
+      var fore = Color.Multiply(GetColor(ColorElement.Main, ColorType.Background), parentFade * _FadeValue);
+      var back = Color.Multiply(GetColor(ColorElement.Main, ColorType.Text), parentFade * _FadeValue);
       var font = GetFont();
       Rectangle r = _Area;
       r.X += x; r.Y += y;
       // Render to the GUI
       gui.BeginSprites(BlendState, SamplerState);
-      gui.Skin.Graphics.Render(gui, r, fore, GuiSkinDisplay.ShowMiddle);
+      gui.Skin.Graphics.Render(gui, r, fore, GuiSkinDisplay.Background);
       if (Arrow != null) {
         // Draw the arrow pointing at the character
         float arrowX = r.X, arrowY = r.Y;

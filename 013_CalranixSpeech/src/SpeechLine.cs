@@ -123,14 +123,14 @@ namespace Calranix.Speech {
       // Every line is wrapped to the same maximum box, so all lines of the set share one bubble
       // size.
       foreach (var t in Text) {
-        t.Format(maxW, maxH, GuiFormat.Box, SpeechBubble.SpriteFont);
+        t.Format(maxW, maxH, GuiFormat.Standard | GuiFormat.Multiline, SpeechBubble.SpriteFont);
         var dim = t.GetDimensions(SpeechBubble.SpriteFont);
         maxDim.X = System.Math.Max(dim.X, maxDim.X);
         maxDim.Y = System.Math.Max(dim.Y, maxDim.Y);
       }
       // Position to the text the same for all lines
       foreach (var t in Text)
-        t.UpdatePosition((int)maxDim.X, (int)maxDim.Y, GuiFormat.Box, SpeechBubble.SpriteFont);
+        t.UpdatePosition((int)maxDim.X, (int)maxDim.Y, GuiFormat.Standard | GuiFormat.Multiline, SpeechBubble.SpriteFont);
       // Store the size of the bubble for drawing
       BubbleW = (int)(maxDim.X + (SpeechBubble.BorderSize * 2));
       // The border is added on both sides; SpeechBubble.SetDimensions receives these values.
