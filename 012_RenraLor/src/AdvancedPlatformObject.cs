@@ -82,19 +82,19 @@ namespace RenraLor
 		/// <summary>
 		/// The platform mode the platform is currently in.
 		/// </summary>
-		public PlatformMode PlatformMode = Platform.PlatformMode.None;
+		public PlatformMode PlatformMode = PlatformMode.None;
 
 		/// <summary>
 		/// What platform modes are supported by the CollisionSupport value.
 		/// </summary>
-		public PlatformMode ModeSupport = Platform.PlatformMode.None;
+		public PlatformMode ModeSupport = PlatformMode.None;
 		
 		// Mesh variables
 
 		/// <summary>
 		/// Where a mesh is nearby to the platform.
 		/// </summary>
-		public NearbyMesh NearbyMesh = Platform.NearbyMesh.None;
+		public NearbyMesh NearbyMesh = NearbyMesh.None;
 
 		/// <summary>
 		/// The bounding area of the mesh.
@@ -420,7 +420,7 @@ namespace RenraLor
 								{
 									FloorType floorType;
 									if (responseFloor.Terrain is TerrainClimbingMesh) floorType = FloorType.Mesh;
-									else if (responseFloor.Terrain is TerrainSpikes) floorType = Platform.FloorType.Spikes;
+									else if (responseFloor.Terrain is TerrainSpikes) floorType = FloorType.Spikes;
 									else floorType = FloorType.Normal;
 
 									// Built from FloorAngle before it is overwritten below, so it
@@ -493,7 +493,7 @@ namespace RenraLor
 
 							// The climbing check runs even when nothing else touched during this
 							// pass.
-							if ((ModeSupport & Platform.PlatformMode.Climbing) != 0)
+							if ((ModeSupport & PlatformMode.Climbing) != 0)
 							{
 								float sensorHeight = this.Bound.Height * ClimbingBoundHeight;
 								float sensorIndent = this.Bound.Width * ClimbingBoundIndent;
@@ -509,8 +509,8 @@ namespace RenraLor
 								{
 									// Around when the mesh top lies above the sensor's bottom
 									// edge, otherwise Below.
-									if (mesh.Bound.Top < meshSensorBound.Bottom) NearbyMesh = Platform.NearbyMesh.Around;
-									else NearbyMesh = Platform.NearbyMesh.Below;
+									if (mesh.Bound.Top < meshSensorBound.Bottom) NearbyMesh = NearbyMesh.Around;
+									else NearbyMesh = NearbyMesh.Below;
 
 									// Only upward climbing is stopped at the mesh fix, with
 									// vertical speed zeroed.
@@ -532,7 +532,7 @@ namespace RenraLor
 								else
 								{
 									nextMode &= ~PlatformMode.Climbing;
-									NearbyMesh = Platform.NearbyMesh.None;
+									NearbyMesh = NearbyMesh.None;
 								}
 
 							}
@@ -550,8 +550,8 @@ namespace RenraLor
 						{
 							// Terrain inside the broad bound with nothing nearby clears every
 							// mode, Climbing included. A later terrain can still set Floor.
-							nextMode = Platform.PlatformMode.None;
-							NearbyMesh = Platform.NearbyMesh.None;
+							nextMode = PlatformMode.None;
+							NearbyMesh = NearbyMesh.None;
 						}
 					}
 				}

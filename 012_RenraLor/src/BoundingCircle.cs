@@ -57,7 +57,7 @@ namespace RenraLor
 		{
 			// The handle is subtracted from the position directly to get the centre.
 			Vector2 centre = Vector2.Subtract(position, Handle);
-			return new Maths.Bound(centre.X - _Radius, centre.Y - _Radius, _Radius * 2f, _Radius * 2f);
+			return new Bound(centre.X - _Radius, centre.Y - _Radius, _Radius * 2f, _Radius * 2f);
 		}
 
 		/// <summary>

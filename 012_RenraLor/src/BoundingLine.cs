@@ -70,7 +70,7 @@ namespace RenraLor
         internal override Bound Bound(Vector2 position)
         {
             Vector2 centre = Centre(position);
-            return new Maths.Bound(centre.X - _HalfWidth, centre.Y - _HalfHeight, _HalfWidth * 2f, _HalfHeight * 2f);
+            return new Bound(centre.X - _HalfWidth, centre.Y - _HalfHeight, _HalfWidth * 2f, _HalfHeight * 2f);
         }
 
 		/// <summary>

@@ -70,7 +70,7 @@ namespace RenraLor
         internal override Bound Bound(Vector2 position)
         {
             Vector2 centre = Centre(position);
-            return new Maths.Bound(centre.X - _HalfX, centre.Y - _HalfY, _HalfX * 2f, _HalfY * 2f);
+            return new Bound(centre.X - _HalfX, centre.Y - _HalfY, _HalfX * 2f, _HalfY * 2f);
         }
 
 		/// <summary>

@@ -58,12 +58,12 @@ namespace RenraLor
 				// This only applies to objects flagged for normal liquid movement.
 				if ((_Object.CollisionSupport & CollisionSupport.NormalLiquidMovement) != 0)
 				{
-					// A change across the Shallow/SlightlyDeep boundary in either direction
-					// triggers the fix, assuming the enum orders depths.
-					if (Submersion >= LiquidSubmersion.Shallow)
-						return InitialSubmersion <= LiquidSubmersion.SlightlyDeep;
-					if (Submersion <= LiquidSubmersion.SlightlyDeep)
-						return InitialSubmersion >= LiquidSubmersion.Shallow;
+					// In the liquid, the fix applies unless the object was already fully
+					// submerged; out of it, only when it has just left the liquid.
+					if (Submersion >= LiquidSubmersion.Bottom)
+						return InitialSubmersion <= LiquidSubmersion.Partial;
+					if (Submersion <= LiquidSubmersion.Partial)
+						return InitialSubmersion >= LiquidSubmersion.Bottom;
 				}
 				return false;
 			}

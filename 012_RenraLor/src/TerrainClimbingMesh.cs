@@ -1,3 +1,5 @@
+using AllaLin;
+
 namespace RenraLor
 {
     /// <summary>
@@ -21,7 +23,7 @@ namespace RenraLor
         /// </summary>
         public TerrainClimbingMesh(Microsoft.Xna.Framework.Vector2 topLeft, Microsoft.Xna.Framework.Vector2 bottomRight, bool hasFloor)
         {
-			_Bound = new Maths.Bound(topLeft, bottomRight);
+			_Bound = new Bound(topLeft, bottomRight);
 			Floor = hasFloor;
 			// Mesh gets priority 3, the highest of liquid 0, spikes 1 and mesh 3.
 			Priority = 3;

@@ -1,9 +1,13 @@
+using AllaLin;
+
 namespace RenraLor
 {
+#if LIQUIDDAMAGE_STRONG // LiquidDamage is declared twice; the build takes LiquidDamage.cs and leaves this copy out.
     /// <summary>
     /// A level of damage to apply over time
     /// </summary>
     public enum LiquidDamage { None, Strong };
+#endif
 
     #region Physics
     /// <summary>
@@ -51,7 +55,7 @@ namespace RenraLor
 		/// </summary>
         public TerrainLiquid(Microsoft.Xna.Framework.Vector2 topLeft, Microsoft.Xna.Framework.Vector2 bottomRight, LiquidDamage damage)
         {
-            _Bound = new Maths.Bound(topLeft, bottomRight);
+            _Bound = new Bound(topLeft, bottomRight);
             Damage = damage;
             Viscosity = LiquidViscosity;
             // Liquids get priority 0, below spikes at 1 and climbing mesh at 3.

@@ -38,7 +38,7 @@ namespace RenraLor
 		/// </summary>
         public TerrainSpikes(Microsoft.Xna.Framework.Vector2 topLeft, Microsoft.Xna.Framework.Vector2 bottomRight, bool instantDeath, Angle direction)
         {
-            _Bound = new Maths.Bound(topLeft, bottomRight);
+            _Bound = new Bound(topLeft, bottomRight);
             // Floor holds the instant-death setting, which HitSpikes reads as instantDeath.
             Floor = instantDeath;
             Priority = 1;

@@ -74,7 +74,7 @@ namespace RenraLor
                 (sensor.Type != SensorType.Custom && Floor && sensor.Type != SensorType.Floor))
                 return collision;
 
-            collision = Line.SegmentIntersection(sensor.Line, _Line, out collisionPoint);
+            collision = (SurfaceCollision)Line.SegmentIntersection(sensor.Line, _Line, out collisionPoint);
 
             // A floor sensor that misses a rising slope can still be just past the slope's top
             // end; a flat line is run out from that end so the character does not drop off it.
@@ -99,7 +99,7 @@ namespace RenraLor
 
                 if (wallSafety)
                 {
-                    collision = Line.SegmentIntersection(sensor.Line, tempLine, out collisionPoint);
+                    collision = (SurfaceCollision)Line.SegmentIntersection(sensor.Line, tempLine, out collisionPoint);
                 }
             }
 
