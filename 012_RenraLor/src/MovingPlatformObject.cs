@@ -416,10 +416,12 @@ namespace RenraLor
                             if (BoundingArea is BoundingLine)
                             {
                                 Line terrainLine = ((BoundingLine)BoundingArea).Line;
-                                terrainLine.Start.X += boundWithinTerrain.X;
-                                terrainLine.Start.Y += boundWithinTerrain.Y;
-                                terrainLine.End.X += boundWithinTerrain.X;
-                                terrainLine.End.Y += boundWithinTerrain.Y;
+                                // The line is built about the origin and BoundingArea adds the position to it, so
+                                // here it goes to the bound's centre, not its corner.
+                                terrainLine.Start.X += boundWithinTerrain.Centre.X;
+                                terrainLine.Start.Y += boundWithinTerrain.Centre.Y;
+                                terrainLine.End.X += boundWithinTerrain.Centre.X;
+                                terrainLine.End.Y += boundWithinTerrain.Centre.Y;
                                 Sensor terrainSensor = new Sensor(SensorType.Custom, terrainLine.Start, terrainLine.End, boundWithinTerrain.Bottom);
                                 SensorResponse response = terrain.SenseTerrain (nearbyTerrain, terrainSensor, 
                                     basePoint, PlatformMode.None, ignoreTopOnly, QuickTerrainTest, Bound.Zero);
