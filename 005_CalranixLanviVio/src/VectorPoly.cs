@@ -57,28 +57,28 @@ namespace Calranix.LanviVio
             _Vertices[2].Line = PolyHideLine.Both;
             _Vertices[3].Line = PolyHideLine.Both;
 
-            // Each side clears FromStart on the vertex where the edge begins and FromEnd on the
+            // Each side clears Start on the vertex where the edge begins and End on the
             // vertex where it ends, so vertices 0 to 3 run top-left, top-right, bottom-right,
             // bottom-left.
             if ( top )
             {
-               _Vertices[0].Line &= ~PolyHideLine.FromStart;
-               _Vertices[1].Line &= ~PolyHideLine.FromEnd;
+               _Vertices[0].Line &= ~PolyHideLine.Start;
+               _Vertices[1].Line &= ~PolyHideLine.End;
             }
             if ( bottom )
             {
-               _Vertices[2].Line &= ~PolyHideLine.FromStart;
-               _Vertices[3].Line &= ~PolyHideLine.FromEnd;
+               _Vertices[2].Line &= ~PolyHideLine.Start;
+               _Vertices[3].Line &= ~PolyHideLine.End;
             }
             if ( left )
             {
-               _Vertices[0].Line &= ~PolyHideLine.FromEnd;
-               _Vertices[3].Line &= ~PolyHideLine.FromStart;
+               _Vertices[0].Line &= ~PolyHideLine.End;
+               _Vertices[3].Line &= ~PolyHideLine.Start;
             }
             if ( right )
             {
-               _Vertices[1].Line &= ~PolyHideLine.FromStart;
-               _Vertices[2].Line &= ~PolyHideLine.FromEnd;
+               _Vertices[1].Line &= ~PolyHideLine.Start;
+               _Vertices[2].Line &= ~PolyHideLine.End;
             }
 
             BuildPoly();
@@ -201,9 +201,9 @@ namespace Calranix.LanviVio
 					else
 						p2 = this._Vertices[i + 1];
 
-					// An edge is skipped only when its start vertex hides FromStart and its end
-					// vertex hides FromEnd; clearing either flag alone makes the edge draw again.
-					if ( ( p1.Line & PolyHideLine.FromStart ) != PolyHideLine.FromStart || ( p2.Line & PolyHideLine.FromEnd ) != PolyHideLine.FromEnd )
+					// An edge is skipped only when its start vertex hides Start and its end
+					// vertex hides End; clearing either flag alone makes the edge draw again.
+					if ( ( p1.Line & PolyHideLine.Start ) != PolyHideLine.Start || ( p2.Line & PolyHideLine.End ) != PolyHideLine.End )
 
 
 						Neon.DrawLine( this.LineTextureId, camera.SpriteBatch, new Vector2( p1.X, p1.Y ) + position, new Vector2( p2.X, p2.Y ) + position, this.NeonWidth, this.ShadedColor, true );
