@@ -62,8 +62,8 @@ namespace Rasternauts
             // analogue-aiming character, up to two.
             Analogue1 = new Label("", AnalogueMessage, "Help", 0, 320, 400, 30, GuiFormat.Right, panel);
             Analogue2 = new Label("", AnalogueMessage, "Help", 0, 290, 400, 30, GuiFormat.Right, panel);
-            Analogue1.ColorElement = ColorElement.Quaternary;
-            Analogue2.ColorElement = ColorElement.Quaternary;
+            Analogue1.ColorElement = ColorElement.Item;
+            Analogue2.ColorElement = ColorElement.Item;
             #endregion
             
             #region Controls Help Panel
@@ -84,10 +84,10 @@ namespace Rasternauts
             
             _FullName = new Label("", "", "Badge", 158, 15, _DetailsPanel.Area.Width - 173, 30, GuiFormat.Left, _DetailsPanel);
             _Occupation = new Label("", "", "SPEECH", 158, 45, _DetailsPanel.Area.Width - 173, 15, GuiFormat.Left, _DetailsPanel);
-            _Occupation.ColorElement = ColorElement.Quaternary;
+            _Occupation.ColorElement = ColorElement.Item;
             
             _Bio = new Label("", "", "SPEECH", 15, 178, _DetailsPanel.Area.Width - 30, 150, GuiFormat.Multiline, _DetailsPanel);
-            _Bio.ColorElement = ColorElement.Quinary;
+            _Bio.ColorElement = ColorElement.Selected;
             
             _WeaponImage = new Image("", _WeaponPhotos[0], _DetailsPanel.Area.Width - 144, 67, _DetailsPanel);
             _WeaponPower = new Image("", _WeaponPowerIcons[0], 307, 72, _DetailsPanel);
@@ -95,16 +95,16 @@ namespace Rasternauts
             _WeaponAiming = new Image("", _WeaponAimIcons[0], 160, 72, _DetailsPanel);
 
             Label weaponSpecTitle = new Label("", "Aim Mode", "Badge Small", 160, 155, 72, 10, GuiFormat.Left, _DetailsPanel);
-            weaponSpecTitle.ColorElement = ColorElement.Quaternary;
+            weaponSpecTitle.ColorElement = ColorElement.Item;
             weaponSpecTitle = new Label("", "Fire Rate", "Badge Small", 233, 155, 96, 10, GuiFormat.Left, _DetailsPanel);
-            weaponSpecTitle.ColorElement = ColorElement.Quaternary;
+            weaponSpecTitle.ColorElement = ColorElement.Item;
             weaponSpecTitle = new Label("", "Power", "Badge Small", 307, 155, 96, 10, GuiFormat.Left, _DetailsPanel);
-            weaponSpecTitle.ColorElement = ColorElement.Quaternary;
+            weaponSpecTitle.ColorElement = ColorElement.Item;
             weaponSpecTitle = new Label("", "Weapon", "Badge Small", _DetailsPanel.Area.Width - 144, 155, 126, 10, GuiFormat.Left, _DetailsPanel);
-            weaponSpecTitle.ColorElement = ColorElement.Quaternary;
+            weaponSpecTitle.ColorElement = ColorElement.Item;
 
             _ID = new Label("", "", "Badge Small", 15, 325, _DetailsPanel.Area.Width - 30, 10, GuiFormat.Centre, _DetailsPanel);
-            _ID.ColorElement = ColorElement.Quaternary;
+            _ID.ColorElement = ColorElement.Item;
             #endregion
         }
         #endregion

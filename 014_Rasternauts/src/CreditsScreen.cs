@@ -71,7 +71,7 @@ namespace Rasternauts {
                 _Pages[i] = page;
                 // Website
                 label = new Label("", "Follow More Development At", "SPEECH", 15, page.Area.Height - 65, page.Area.Width - 30, 20, GuiFormat.Centre, page);
-                label.ColorElement = ColorElement.Highlight;
+                label.ColorElement = ColorElement.Selected;
                 label = new Label("", "www.studio-site.example", "Badge", 15, page.Area.Height - 45, page.Area.Width - 30, 30, GuiFormat.Centre, page);
             }
             // Lead Programmer
@@ -80,19 +80,19 @@ namespace Rasternauts {
             // created the same size.
             int width = page.Area.Width - 30;
             label = new Label("", "Design, Programming & Graphics", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             label = new Label("", "Owen Barrow", "Badge", 15, 35, width, 30, GuiFormat.Left, page);
             // Musician
             label = new Label("", "Music", "SPEECH", 15, 95, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             label = new Label("", "Felix Hartley", "Badge", 15, 115, width, 30, GuiFormat.Left, page);
             // Version
             label = new Label("", String.Format("Version {0}.{1}", Rasternauts.Version, Rasternauts.Revision), "SPEECH", 15, page.Area.Height - 85, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             // Playtesting
             page = _Pages[1];
             label = new Label("", "Playtesting", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             label = new Label("", "Ross Delaney", "Badge", 15, 35, width, 30, GuiFormat.Left, page);
             label = new Label("", "Helen Ashby", "Badge", 15, 65, width, 30, GuiFormat.Left, page);
             label = new Label("", "Gavin Shore", "Badge", 15, 95, width, 30, GuiFormat.Left, page);
@@ -101,12 +101,12 @@ namespace Rasternauts {
             label = new Label("", "The XBLIG Community", "Badge", 15, 185, width, 30, GuiFormat.Left, page);
             // Video
             label = new Label("", "Video", "SPEECH", 15, 230, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             label = new Label("", "Rachel Barrow", "Badge", 15, 250, width, 30, GuiFormat.Left, page);
             // PC Testing
             page = _Pages[2];
             label = new Label("", "Additional PC Testing", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             label = new Label("", "Gavin Shore", "Badge", 15, 35, width, 30, GuiFormat.Left, page);
             label = new Label("", "Peter Winslow", "Badge", 15, 65, width, 30, GuiFormat.Left, page);
             label = new Label("", "Tom Whitlock", "Badge", 15, 95, width, 30, GuiFormat.Left, page);
@@ -116,7 +116,7 @@ namespace Rasternauts {
             // SFX
             page = _Pages[3];
             label = new Label("", "SFX From Freesound", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             // Each file name is matched with its author by sharing the same Y coordinate, with
             // left and right alignment across one row. Keep the pairs in step when editing.
             label = new Label("", "SFX_MAGIC_FIREBALL_001.wav", "SPEECH", 15, 35, width, 20, GuiFormat.Bottom | GuiFormat.Left, page);
@@ -144,7 +144,7 @@ namespace Rasternauts {
             // Ambient
             page = _Pages[4];
             label = new Label("", "Ambient Sounds From Freesound", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             // Names that wrap use a 300-wide, 40-high label. The author on the same row gets a
             // 40-high label to match, so the rows below start 40 pixels lower.
             label = new Label("", "AMBIENT - Rain on Forest Canopy - Light (LOOP).mp3", "SPEECH", 15, 35, 300, 40, GuiFormat.Bottom, page);
@@ -160,13 +160,13 @@ namespace Rasternauts {
             // Thanks
             page = _Pages[5];
             label = new Label("", "Special Thanks", "SPEECH", 15, 15, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             label = new Label("", "Helen Ashby", "Badge", 15, 35, width, 30, GuiFormat.Left, page);
             label = new Label("", "Peter Winslow", "Badge", 15, 65, width, 30, GuiFormat.Left, page);
             label = new Label("", "The XBLIG Community", "Badge", 15, 95, width, 30, GuiFormat.Left, page);
             label = new Label("", "All My Family and Friends", "Badge", 15, 125, width, 30, GuiFormat.Left, page);
             label = new Label("", "Science Team", "SPEECH", 15, 185, width, 20, GuiFormat.Left, page);
-            label.ColorElement = ColorElement.Highlight;
+            label.ColorElement = ColorElement.Selected;
             label = new Label("", "Ross, Helen, Peter W, Tom W, Fiona, Bernard, Lisa, Shore, Rachel, Owen, Joe, Simon, Karl, Carver, Niamh, Alan & Ted", "SPEECH", 15, 205, width, 80, GuiFormat.Top, page);
             //
             // Select...

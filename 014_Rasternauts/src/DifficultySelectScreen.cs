@@ -69,8 +69,8 @@ namespace Rasternauts
             _DifficultySummary = new Label("", "", "SPEECH", 15, 50, _DetailsPanel.Area.Width - 30, 20, GuiFormat.Left, _DetailsPanel);
             _Description = new Label("", "", "SPEECH", 15, 155, _DetailsPanel.Area.Width - 30, 180, GuiFormat.Multiline | GuiFormat.Left, _DetailsPanel);
 
-            _DifficultySummary.ColorElement = ColorElement.TEXT;
-            _Description.ColorElement = ColorElement.TEXT_SHADOW;
+            _DifficultySummary.ColorElement = ColorElement.Item;
+            _Description.ColorElement = ColorElement.Heading;
 
             // LoadContent must run before this screen is built, or _Icons is null.
             _DifficultyIcon = new Image("", _Icons[0], 15, 75, _DetailsPanel);

@@ -153,22 +153,22 @@ namespace Rasternauts
 
             // Set up colour schemes for label elements.
             GuiColorScheme ElementColors = new GuiColorScheme();
-            ElementColors.SetElement(ColorElement.Text, ColorType.Fore, new Color(192, 69, 0));
-            ElementColors.SetElement(ColorElement.Highlight, ColorType.Fore, new Color(224, 224, 0));
-            ElementColors.SetElement(ColorElement.Menu, Color.Black, new Color(224, 224, 0));
+            ElementColors.SetElement(ColorElement.Item, ColorType.Text, new Color(192, 69, 0));
+            ElementColors.SetElement(ColorElement.Selected, ColorType.Text, new Color(224, 224, 0));
+            ElementColors.SetElement(ColorElement.Main, Color.Black, new Color(224, 224, 0));
 
             guiskin.AddColorScheme("Default", ElementColors);
 
             GuiColorScheme ChatColors = new GuiColorScheme();
-            ChatColors.SetElement(ColorElement.Menu, Color.White, Color.Black);
+            ChatColors.SetElement(ColorElement.Main, Color.White, Color.Black);
 
             guiskin.AddColorScheme("SPEECH", ChatColors);
             
             GuiColorScheme IDCardColors = new GuiColorScheme();
-            IDCardColors.SetElement(ColorElement.Menu, new Color(228, 228, 192), Color.Black);
-            IDCardColors.SetElement(ColorElement.Text, ColorType.Fore, Color.DimGray);
-            IDCardColors.SetElement(ColorElement.Highlight, ColorType.Fore, Color.DarkSlateGray);
-            IDCardColors.SetElement(ColorElement.Label, ColorType.Fore, Color.DimGray);
+            IDCardColors.SetElement(ColorElement.Main, new Color(228, 228, 192), Color.Black);
+            IDCardColors.SetElement(ColorElement.Item, ColorType.Text, Color.DimGray);
+            IDCardColors.SetElement(ColorElement.Selected, ColorType.Text, Color.DarkSlateGray);
+            IDCardColors.SetElement(ColorElement.Heading, ColorType.Text, Color.DimGray);
             guiskin.AddColorScheme("ID Card", IDCardColors);
 
             // // // 
@@ -197,7 +197,7 @@ namespace Rasternauts
             Calranix.GUI.Panel scrnamepanel = new Panel("ScreenNamePanel", _Gui.TitleSafeArea.Width, 25, GuiSkinDisplay.Background);
             _Gui.AddPanel(scrnamepanel);
             _ScreenName = new Label("", "", "Help", 0, 0, scrnamepanel.Area.Width, scrnamepanel.Area.Height, GuiFormat.Right, scrnamepanel);
-            _ScreenName.ColorElement = ColorElement.Text;
+            _ScreenName.ColorElement = ColorElement.Item;
 
             // // // 
 
@@ -252,7 +252,7 @@ namespace Rasternauts
             _ErrorDialog = new Panel("Error Display", _Gui.TitleSafeArea.Left, _Gui.TitleSafeArea.Bottom - 30, _Gui.TitleSafeArea.Width, 30, GuiSkinDisplay.Background);
             _ErrorMessage = new Label("Error Message", "",
                 0, 0, _ErrorDialog.Area.Width, _ErrorDialog.Area.Height, GuiFormat.Centre, _ErrorDialog);
-            _ErrorMessage.ColorElement = ColorElement.Text;
+            _ErrorMessage.ColorElement = ColorElement.Item;
 
             _Gui.AddPanel(_ErrorDialog);
 
@@ -467,8 +467,8 @@ namespace Rasternauts
         }
 
         /// <summary>
-        /// Handles events only when no screen is current; a "Back Out" select is turned into a Back
-        /// event.
+        /// Handles events only when no screen is current; a "Back Out" click is turned into a
+        /// BackScreen event.
         /// </summary>
         public void EventHandler(GuiEvent guiEvent)
         {
@@ -477,7 +477,7 @@ namespace Rasternauts
                 case "Back Out":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Select: _Gui.PostEvent(EventType.BackScreen, null, 0, 0, 0); break;
+                        case EventType.MouseSelect: _Gui.PostEvent(EventType.BackScreen, null, 0, 0, 0); break;
                     }
 
                     break;

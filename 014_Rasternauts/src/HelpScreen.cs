@@ -104,7 +104,7 @@ namespace Rasternauts
                     GuiSkinDisplay.Both,
                     dynamicPanel
                     );
-                panel.SetColorScheme("ID Card");
+                panel.SetColorScheme("ID Card", true);
                 panel.Hidden = true;
                 _Pages[_i] = panel;
             }
@@ -132,7 +132,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
             img = new Image("", _Jumping, panel.Area.Width / 2, 200, panel);
             img.SetOrigin(new Point(_Jumping.Width / 2, 0));
             label = new Label(
@@ -146,7 +146,7 @@ namespace Rasternauts
                 GuiFormat.Left,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
 
             // Shooting
             panel = _Pages[1];
@@ -164,7 +164,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
             img = new Image("", _Aiming, panel.Area.Width / 2, 165, panel);
             img.SetOrigin(new Point(_Aiming.Width / 2, 0));
             label = new Label(
@@ -178,7 +178,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
 
             // Items
             panel = _Pages[2];
@@ -197,7 +197,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
             img = new Image("", _PowerUps, panel.Area.Width / 2, 195, panel);
             img.SetOrigin(new Point(_PowerUps.Width / 2, 0));
             label = new Label(
@@ -211,7 +211,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
 
             // Enemies
             panel = _Pages[3];
@@ -229,7 +229,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
 
             // Torches
             panel = _Pages[4];
@@ -247,7 +247,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
 
             // Pulsars
             panel = _Pages[5];
@@ -265,7 +265,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
 
             // Tutorial
             panel = _Pages[6];
@@ -283,7 +283,7 @@ namespace Rasternauts
                 GuiFormat.Centre,
                 panel
                 );
-            label.ColorElement = ColorElement.Label;
+            label.ColorElement = ColorElement.Heading;
 
             // The cursor starts on the menu so that moving it immediately changes the shown page.
             CursorDefault = Menu;

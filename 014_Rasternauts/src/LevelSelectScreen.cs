@@ -87,22 +87,22 @@ namespace Rasternauts
             _LevelHub = new Label("", "", "SPEECH", 15, 70, _DetailsPanel.Area.Width - 30, 20, GuiFormat.Top, _DetailsPanel);
             // The thumbnail starts as the default until UpdatePanel chooses one.
             _LevelImage = new Image("", _DefaultThumbnail, 15, 200, _DetailsPanel);
-            _LevelWorld.ColorElement = ColorElement.SubSubCaption;
-            _LevelHub.ColorElement = ColorElement.SubSubCaption;
+            _LevelWorld.ColorElement = ColorElement.Heading;
+            _LevelHub.ColorElement = ColorElement.Heading;
 
             // The description shares its top edge with the hub label and wraps into a 125-high
             // box. It is shown in place of the score row at 175.
             _Description = new Label("", "", "SPEECH", 15, 70, _DetailsPanel.Area.Width - 30, 125, GuiFormat.Multiline | GuiFormat.Top, _DetailsPanel);
-            _Description.ColorElement = ColorElement.Small;
+            _Description.ColorElement = ColorElement.Item;
 
             _LevelCharacter = new Label("", "", "SPEECH", 15, 175, 200, 20, GuiFormat.Left, _DetailsPanel);
             _LevelDifficulty = new Label("", "", "SPEECH", 0, 175, _DetailsPanel.Area.Width, 20, GuiFormat.Centre, _DetailsPanel);
             // Shows minutes and seconds. For example, (1, 5.3f) displays as "1:05.3".
             _LevelTime = new Label<int, float>("", 0, 0, "{0}:{1:00.0}", "SPEECH", _DetailsPanel.Area.Width - 215, 175, 200, 20, GuiFormat.Right, _DetailsPanel);
 
-            _LevelCharacter.ColorElement = ColorElement.Small;
-            _LevelDifficulty.ColorElement = ColorElement.Small;
-            _LevelTime.ColorElement = ColorElement.Small;
+            _LevelCharacter.ColorElement = ColorElement.Item;
+            _LevelDifficulty.ColorElement = ColorElement.Item;
+            _LevelTime.ColorElement = ColorElement.Item;
 
             var controlsPanel = gui.GetPanel("Controls");
             AddPanel(controlsPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - controlsPanel.Area.Height);

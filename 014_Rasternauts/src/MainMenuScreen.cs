@@ -142,7 +142,7 @@ namespace Rasternauts
             _GamertagPanel = new Panel("Gamertag", gui.TitleSafeArea.Width, 25, GuiSkinDisplay.None);
             // Placeholder text that SetGamertag replaces.
             _Gamertag = new Label( "", "WINDOWS USER!", "Help", 0, 0, _GamertagPanel.Area.Width, _GamertagPanel.Area.Height, GuiFormat.Centre, _GamertagPanel);
-            _Gamertag.ColorElement = ColorElement.ItemNrm;
+            _Gamertag.ColorElement = ColorElement.Item;
             gui.AddPanel(_GamertagPanel);
             // Uses the same offset as ScreenNamePanel, so both sit 60 pixels above the bottom.
             base.AddPanel(_GamertagPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60); 

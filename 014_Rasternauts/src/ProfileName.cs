@@ -49,7 +49,7 @@ namespace Rasternauts
             // List
             new Label( "", "Enter Profile Name", 0, 0, gui.TitleSafeArea.Width, 50, GuiFormat.Centre, nameListPanel );
             _ProfileName = new Label( "Profile Name", "_", 0, 50, gui.TitleSafeArea.Width, 50, GuiFormat.Centre, nameListPanel );
-            _ProfileName.ColorElement = ColorElement.Highlight;
+            _ProfileName.ColorElement = ColorElement.Selected;
             _InvalidName = new Label( "Invalid", "This profile name is already in use", "Help", 0, 150, gui.TitleSafeArea.Width, 30, GuiFormat.Centre, nameListPanel );
             
             Panel controlsHelp = gui.GetPanel( "Controls" );

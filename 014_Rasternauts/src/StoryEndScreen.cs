@@ -54,14 +54,14 @@ namespace Rasternauts
 
 			StoryEndMethod = new Label("",TrialFrankTitle,0,0,StoryEndPanel.Area.Width,30,GuiFormat.Centre,StoryEndPanel);
 			StoryEndMessage = new Label("",TrialFrankMessage,0,30,StoryEndPanel.Area.Width,220,GuiFormat.Centre,StoryEndPanel);
-			StoryEndMessage.ColorElement = ColorElement.Text_3;
+			StoryEndMessage.ColorElement = ColorElement.Item;
 
 			Menu = new Menu("Menu",0,0,400,StoryEndPanel.Area.Height,30,StoryEndPanel);
 			Menu.MenuFormat = GuiFormat.Centre;
 			Menu.AddItem(new MenuItem("Quit to Menu",(int)MenuOption.Quit));
 			// Hidden until UnlockCharacter asks for it; the starting text is only a placeholder.
 			CharacterUnlocked = new Label("",FrankUnlocked,0,280,StoryEndPanel.Area.Width,30,GuiFormat.Centre,StoryEndPanel);
-			CharacterUnlocked.ColorElement = ColorElement.Text_3;
+			CharacterUnlocked.ColorElement = ColorElement.Item;
 			CharacterUnlocked.Hidden = true;
 
 			CursorDefault = Menu;

@@ -72,7 +72,7 @@ namespace Rasternauts
 			// Needs LoadContent to have run first, because _Thumbnails[0] is read here.
 			_Thumbnail = new Image("",_Thumbnails[0],15,200,_DetailsPanel);
 
-			_Description.ColorElement = ColorElement.Text_4;
+			_Description.ColorElement = ColorElement.Item;
 
 			controls = gui.GetPanel("Controls");
 			AddPanel(controls,gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - controls.Area.Height);
