@@ -108,11 +108,11 @@ namespace Rasternauts
 			}
 			else if (state.XButton1 == ButtonState.Pressed)
 			{
-				pressedButton = Calranix.Pad.MouseButton.X1;
+				pressedButton = Calranix.Pad.MouseButton.XButton1;
 			}
 			else if (state.XButton2 == ButtonState.Pressed)
 			{
-				pressedButton = Calranix.Pad.MouseButton.X2;
+				pressedButton = Calranix.Pad.MouseButton.XButton2;
 			}
 			else
 			{
@@ -157,8 +157,8 @@ namespace Rasternauts
 					case Calranix.Pad.MouseButton.Left: controlName = "Left Mouse"; break;
 					case Calranix.Pad.MouseButton.Middle: controlName = "Middle Mouse"; break;
 					case Calranix.Pad.MouseButton.Right: controlName = "Right Mouse"; break;
-					case Calranix.Pad.MouseButton.X1: controlName = "X1 Mouse"; break;
-					case Calranix.Pad.MouseButton.X2: controlName = "X2 Mouse"; break;
+					case Calranix.Pad.MouseButton.XButton1: controlName = "X1 Mouse"; break;
+					case Calranix.Pad.MouseButton.XButton2: controlName = "X2 Mouse"; break;
 				}
 			}
 			else

@@ -49,8 +49,8 @@ namespace Rasternauts
 
             AddPanel(menuPanel, gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - (menuPanel.Area.Height + 75));
             AddPanel(gui.GetPanel("Title"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Top);
-            AddPanel(gui.GetPanel("Gamertag"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - GuiSkin.RegularSkinHeight);
-            AddPanel(gui.GetPanel("ScreenNamePanel"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - GuiSkin.RegularSkinHeight);
+            AddPanel(gui.GetPanel("Gamertag"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
+            AddPanel(gui.GetPanel("ScreenNamePanel"), gui.TitleSafeArea.Left, gui.TitleSafeArea.Bottom - 60);
 
             // The menu item data (0 to 3) is cast straight to DifficultyLevel and used as an index
             // into _Icons. The enum values and the item order must stay in step.

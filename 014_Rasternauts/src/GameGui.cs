@@ -270,7 +270,7 @@ namespace Rasternauts
         /// </summary>
         public void SetupPad(PlayerIndex index)
         {
-            _Pad = new CalranixPad(index, 2, 1);
+            _Pad = new CalranixPad(index, 2, 1, false);
             _Pad.Stick[0].MapCursors();
             _Pad.Stick[0].MapThumbStick(ThumbStick.Left);
             _Pad.Stick[0].MapDPad();
@@ -355,7 +355,7 @@ namespace Rasternauts
 
                 // Update Direction
                 if (_Pad.Stick[0].Hit)
-                    Cursor.SetDirection(_Pad.Stick[0].Direction);
+                    Cursor.SetDirection((CursorDirection)_Pad.Stick[0].Direction);
 
                 // Check for input.
                 if (_Pad.Button[SelectButton].Hit)

@@ -593,8 +593,8 @@ namespace Rasternauts
             {
                 if( fadeIn )
                 {
-                    HudPanel.SetFade( GadgetFadeType.FadeUp, FadeTime, false );
-                    CrosshairDisplay.SetFade( GadgetFadeType.FadeUp, FadeTime, false );
+                    HudPanel.SetFade( GadgetFadeType.FadeIn, FadeTime, false );
+                    CrosshairDisplay.SetFade( GadgetFadeType.FadeIn, FadeTime, false );
                 }
                 else
                 {
@@ -624,7 +624,7 @@ namespace Rasternauts
                 }
                 else
                 {
-                    DoorIndicatorPanel.SetFade( GadgetFadeType.FadeUp, FadeTime, false );
+                    DoorIndicatorPanel.SetFade( GadgetFadeType.FadeIn, FadeTime, false );
                 }
             }
         }
@@ -644,7 +644,7 @@ namespace Rasternauts
                 }
                 else
                 {
-                    SkipSceneIndicatorPanel.SetFade( GadgetFadeType.FadeUp, FadeTime, false );
+                    SkipSceneIndicatorPanel.SetFade( GadgetFadeType.FadeIn, FadeTime, false );
                 }
             }
         }
@@ -662,7 +662,7 @@ namespace Rasternauts
         {
             LevelTitle.Text = title;
             LevelTitlePanel.Hidden = true;
-            LevelTitlePanel.SetFade(GadgetFadeType.FadeUp, FadeTime, false);
+            LevelTitlePanel.SetFade(GadgetFadeType.FadeIn, FadeTime, false);
         }
 
         public void HideLevelTitle( bool quick )

@@ -454,7 +454,7 @@ namespace Rasternauts
             _QuickSpeechSpeed = quick;
 
             // Tell the world to update the text
-            SpeechInfo info = (quick) ? SpeechInfo.QuickText : SpeechInfo.SlowText;
+            SpeechInfo info = (quick) ? SpeechInfo.Fast : SpeechInfo.Slow;
             ((Rasternauts)Game).Engine.Engine.World.SetSpeechSpeed(info);
         }
 
@@ -537,7 +537,7 @@ namespace Rasternauts
             _Rumble = on;
             CalranixPad.AllowGlobalVibration = on;
             // Vibration happens only when the option is being switched on, as live feedback.
-            if (vibrateNow) { if (on) CalranixPad.VibrateAll(200); }
+            if (vibrateNow) { if (on) CalranixPad.VibrateAll(200, CalranixPad.VibrationSpeed.Medium); }
         }
 
         public void SetMomentum(bool highMomentum)

@@ -422,15 +422,15 @@ namespace Rasternauts.Engine
                         SetAnimation((int)MouthAnim.ShortTalk, BodyPart.Mouth, _Speech.NewLine);
                         break;
 
-                    case Calranix.Speech.SpeechLine.SpeechAnim.Talk:
+                    case Calranix.Speech.SpeechLine.SpeechAnim.Talking:
                         SetAnimation((int)MouthAnim.Talk, BodyPart.Mouth);
                         break;
 
-                    case Calranix.Speech.SpeechLine.SpeechAnim.SemiOpen:
+                    case Calranix.Speech.SpeechLine.SpeechAnim.HalfOpen:
                         SetAnimation((int)MouthAnim.HalfOpen, BodyPart.Mouth);
                         break;
 
-                    case Calranix.Speech.SpeechLine.SpeechAnim.WideOpen:
+                    case Calranix.Speech.SpeechLine.SpeechAnim.Open:
                         SetAnimation((int)MouthAnim.Open, BodyPart.Mouth);
                         break;
 

@@ -742,7 +742,7 @@ namespace Rasternauts.Engine
                 _Speech.InUse = false;
             }
 
-            SpeechInfo info = (requireInput) ? SpeechInfo.RequireUserToFinish : SpeechInfo.None;
+            SpeechInfo info = (requireInput) ? SpeechInfo.Input : SpeechInfo.Normal;
 
             _Speech = engine.World.Talk(levelSpecific, id, _SubType, info, Position + _SpeechHandle);
             // InUse marks the bubble as held by this character until RefreshSpeech sees it finish.

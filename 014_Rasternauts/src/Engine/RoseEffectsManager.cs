@@ -100,18 +100,18 @@ namespace Rasternauts.Engine
                 _World.Audio.PlaySound(RoseSoundCategory.Explosion, (int)size, position);
 
                 // Vibrate when the explosion is near the screen (only if played a noise)
-                CalranixPad.VibrationSpeed speed = CalranixPad.VibrationSpeed.Fast;
+                CalranixPad.VibrationSpeed speed = CalranixPad.VibrationSpeed.High;
 
                 int time = 0;
 
-                // Bigger explosions rumble longer but with a slower vibration speed: Small, Tiny
-                // and Token give 200 ms Fast, Medium 300 ms Medium, Big 500 ms Slow.
+                // Bigger explosions rumble longer but with a weaker vibration: Small, Tiny
+                // and Token give 200 ms High, Medium 300 ms Medium, Big 500 ms Low.
                 switch (size)
                 {
                     case EffectSize.Small:
                     case EffectSize.Tiny:
                     case EffectSize.Token:
-                        speed = CalranixPad.VibrationSpeed.Fast;
+                        speed = CalranixPad.VibrationSpeed.High;
                         time = 200;
                         break;
 
@@ -121,7 +121,7 @@ namespace Rasternauts.Engine
                         break;
 
                     case EffectSize.Big:
-                        speed = CalranixPad.VibrationSpeed.Slow;
+                        speed = CalranixPad.VibrationSpeed.Low;
                         time = 500;
                         break;
                 }

@@ -681,7 +681,7 @@ namespace Rasternauts.Engine
                         KnockBack(angle, strength, false);
 
                     if (Pad != null)
-                        Pad.SetVibration(HurtVibrationTime, CalranixPad.VibrationSpeed.Fast);
+                        Pad.SetVibration(HurtVibrationTime, CalranixPad.VibrationSpeed.High);
 
                     // Damage is absorbed in this order: shield first, then tokens, then the bubble
                     // pops, and only then does the player die. The shield and token branches both
@@ -794,7 +794,7 @@ namespace Rasternauts.Engine
             if (fired)
             {
                 if (Pad != null)
-                    Pad.SetVibration(100, CalranixPad.VibrationSpeed.Slow);
+                    Pad.SetVibration(100, CalranixPad.VibrationSpeed.Low);
             }
             
             return fired;
@@ -932,7 +932,7 @@ namespace Rasternauts.Engine
             if (!vibration)
             {
                 if (Pad != null)
-                    Pad.SetVibration(_TeleportTimer, CalranixPad.VibrationSpeed.Slow);
+                    Pad.SetVibration(_TeleportTimer, CalranixPad.VibrationSpeed.Low);
             }
             
             return success;
