@@ -94,7 +94,7 @@ namespace Rasternauts
     public void HideStorageAccess()
     {
       // The dialog closes and the icon hides together.
-      _Gui.CloseDialog();
+      _Gui.CloseDialog(_Gui.GetPanel("StorageAccess"));
       _SaveIcon.Hidden = true;
     }
 
