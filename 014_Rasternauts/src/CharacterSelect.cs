@@ -35,7 +35,7 @@ namespace Rasternauts
         public void SelectCharacter(int character)
         {
             this.Rasternauts.StartGame.SetCharacter(character);
-            this.Rasternauts.SetPreviousGameState(GameState.StartGame);
+            this.Rasternauts.SetPreviousGameState(1);
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Rasternauts
         public void GoBack()
         {
             this.Rasternauts.StartGame.StepBack();
-            this.Rasternauts.SetPreviousGameState(GameState.StartGame);
+            this.Rasternauts.SetPreviousGameState(1);
         }
     }
 }

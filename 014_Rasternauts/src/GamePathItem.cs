@@ -6,25 +6,9 @@ using Calranix.GUI;
 using Calranix.Audio;
 
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Rasternauts
 {
-    /// <summary>
-    /// Bit flags; several can be set on one item, tested by the masked properties below.
-    /// </summary>
-    [Flags]
-    public enum GamePathFlags
-    {
-        None = 0,
-        ReturnToHub = ( 1 << 0 ),
-        SkipLevel = ( 1 << 1 ),
-        NoTitle = ( 1 << 2 ),
-        NoTrial = ( 1 << 3 ),
-        UpdateNauts = ( 1 << 4 ),
-        Playable = ( 1 << 5 )
-    }
-
     /// <summary>
     /// A node in the game path tree. Hubs hold child sections; leaves are levels. State and
     /// per-character scores are saved by ID, so IDs must be unique across the tree.

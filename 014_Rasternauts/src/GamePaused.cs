@@ -4,9 +4,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Calranix.Xna;
-using Calranix.Logging;
-using Calranix.Xml;
 using Calranix.GUI;
 
 namespace Rasternauts

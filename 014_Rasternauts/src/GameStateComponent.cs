@@ -4,7 +4,6 @@ using Calranix.Audio;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Rasternauts
 {

@@ -12,7 +12,7 @@ using Calranix.GUI;
 using Calranix.Pad;
 using Calranix.Speech;
 
-using RosePad;
+using static Rasternauts.RosePad;
 
 using Rasternauts.Engine;
 

@@ -4,11 +4,9 @@ using System.Linq;
 using System.Text;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Storage;
 
 using Calranix;
 using Calranix.GUI;
-using Calranix.IO;
 
 namespace Rasternauts
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 using Calranix.GUI;
-using Calranix.EasyContent;
 using RenraLor;
 
 namespace Rasternauts

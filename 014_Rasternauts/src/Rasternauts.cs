@@ -4,15 +4,15 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 using Calranix.LanviVio;
 using Calranix.Log;
 using Calranix.Pad;
 using RenraLor;
 using Calranix.Audio;
-using Calranix.String;
+#if WINDOWS
 using System.Windows.Forms;
+#endif
 
 namespace Rasternauts
 {
@@ -735,6 +735,7 @@ namespace Rasternauts
 
 #region Window Events
 
+#if WINDOWS
         /// <summary>
         /// A user close of the window is cancelled, and the game is treated as activated again.
         /// </summary>
@@ -746,8 +747,9 @@ namespace Rasternauts
                 this.OnActivated(this, EventArgs.Empty);
             }
         }
+#endif
 
-        protected override void OnExiting(Object sender, EventArgs args)
+        protected override void OnExiting(Object sender, ExitingEventArgs args)
         {
             // Stops the ambient sound and music before the base class shuts down.
             _Audio.StopAmbient();

@@ -1,6 +1,5 @@
 using System;
 using Calranix.GUI;
-using Calranix.EasyContent;
 using RenraLor;
 using Calranix;
 

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 using Calranix.GUI;
-using Calranix.EasyContent;
 using RenraLor;
 using Calranix;
 

@@ -2,13 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Calranix.Xna;
-using Calranix.Repository;
-using Calranix.Xml;
-using Calranix.Utility;
 using Calranix.GUI;
 
 namespace Rasternauts

@@ -9,8 +9,6 @@ namespace Rasternauts.Engine
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Audio;
-    using FrEng2D.Core;
-    using FrEng2D.Tiled;
 
 
 
@@ -310,7 +308,6 @@ namespace Rasternauts
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Windows.Forms;
     using System.IO;
 
     using Microsoft.Xna.Framework;
@@ -318,15 +315,12 @@ namespace Rasternauts
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
-    using Microsoft.Xna.Framework.Storage;
 
-    using FrEng2D.Core;
-    using FrEng2D.Tiled;
 
     using Calranix;
     using Calranix.GUI;
 
-    using Rasternauts.Engine;
+    using global::Rasternauts.Engine;
 
     public class PathItemScore
     {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Calranix;
 using Calranix.BMaxStream;
 using Calranix.LanviVio;
-using Calranix.LanviVio.Collision;
 using AllaLin;
 using RenraLor;
 using Microsoft.Xna.Framework;

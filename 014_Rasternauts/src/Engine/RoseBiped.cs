@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using NextGen.Forge.AssetData2D;
 using Calranix;
 using AllaLin;
 using RenraLor;

@@ -2,14 +2,12 @@ using System;
 using Microsoft.Xna.Framework;
 using Calranix;
 using Calranix.BMaxStream;
-using Calranix.Debug;
 using AllaLin;
 using Calranix.Pool;
 using Calranix.LanviVio;
 using RenraLor;
 using Calranix.Action;
 using Calranix.Speech;
-using Calranix.Game.Storage;
 
 namespace Rasternauts.Engine
 {

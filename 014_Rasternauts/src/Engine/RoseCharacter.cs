@@ -9,14 +9,10 @@ using Calranix.Action;
 using Calranix.BMaxStream;
 using Calranix.LanviVio;
 using AllaLin;
-using Calranix.Mission;
 using Calranix.Speech;
-using Calranix.String;
 using Calranix.Pool;
 using RenraLor;
 
-using CalranixMath = AllaLin.CalranixMath;
-using CalranixRenderType = Calranix.LanviVio.RenderType;
 
 namespace Rasternauts.Engine
 {

@@ -6,7 +6,6 @@ using AllaLin;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Rasternauts.View;
 using Rasternauts.Engine;
 using Calranix.LanviVio;
 

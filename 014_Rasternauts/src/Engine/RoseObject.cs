@@ -1,6 +1,5 @@
 using Calranix;
 using Calranix.BMaxStream;
-using Calranix.Content;
 using Calranix.LanviVio;
 using AllaLin;
 using RenraLor;
@@ -10,7 +9,6 @@ using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using CalranixRenderType = Calranix.LanviVio.RenderType;
 
 namespace Rasternauts.Engine
 {

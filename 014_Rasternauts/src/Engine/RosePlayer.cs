@@ -6,7 +6,6 @@ namespace Rasternauts.Engine
     using AllaLin;
     using Calranix.Pad;
     using RenraLor;
-    using Calranix.String;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;

@@ -1,6 +1,5 @@
 using Calranix;
 using Calranix.BMaxStream;
-using Calranix.Collider;
 using Calranix.LanviVio;
 using AllaLin;
 using Microsoft.Xna.Framework;

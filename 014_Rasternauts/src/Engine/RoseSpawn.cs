@@ -9,7 +9,6 @@ using Calranix;
 using Calranix.Action;
 using Calranix.BMaxStream;
 using Calranix.LanviVio;
-using Calranix.Graphics;
 using AllaLin;
 using RenraLor;
 

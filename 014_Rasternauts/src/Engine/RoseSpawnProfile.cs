@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using Calranix;
 using AllaLin;
-using Calranix.Content;
 using Calranix.Pool;
 using Calranix.BMaxStream;
 using Calranix.LanviVio;

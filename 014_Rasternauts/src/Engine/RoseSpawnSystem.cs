@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 
-using BMaxStream;
 
 namespace Rasternauts.Engine
 {

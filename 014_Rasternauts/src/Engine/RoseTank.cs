@@ -6,21 +6,15 @@ using System.Collections.Generic;
 using Calranix;
 using Calranix.Audio;
 using Calranix.BMaxStream;
-using Calranix.Console;
 using Calranix.LanviVio;
 using AllaLin;
-using Calranix.PAD;
 using RenraLor;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Rasternauts.Engine.Map;
 
 using Calranix.Action;
-using AllaLin.Functions;
-using Calranix.PAD.Animation;
 using Calranix.Pool;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 #endregion
 

@@ -4,8 +4,6 @@ using Calranix.BMaxStream;
 using Calranix.LanviVio;
 using AllaLin;
 using Calranix.Pool;
-using Calranix.Graphics2D;
-using Calranix.Debug;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Calranix.Action;

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Calranix;
 using Calranix.BMaxStream;
-using Calranix.Debug;
 using AllaLin;
 using Calranix.Pool;
 using RenraLor;

@@ -362,7 +362,7 @@ namespace Rasternauts.Engine
                     returnValue = ScriptAim(Angle.FromDegrees(vars[0]), ref blocking);
                     break;
                 // Fire uses the current orientation, so a script should Aim first.
-                case Rasternauts.Engine.RoseTurret.ActionType.Fire:    //Start straight away. We've already targeted the turret with the script (with Aim)
+                case global::Rasternauts.Engine.RoseTurret.ActionType.Fire:    //Start straight away. We've already targeted the turret with the script (with Aim)
                     SetAction(actionID, _Orientation, false);
                     returnValue = _ActionSet;
                     break;
@@ -463,7 +463,7 @@ namespace Rasternauts.Engine
                         case RoseTurret.ActionType.Aim:
                             ActionAim(engine, time, _Action.Angle);
                             break;
-                        case Rasternauts.Engine.RoseTurret.ActionType.Fire:
+                        case global::Rasternauts.Engine.RoseTurret.ActionType.Fire:
                             ActionFire(engine, time, _Action.Angle);
                             break;
                     }

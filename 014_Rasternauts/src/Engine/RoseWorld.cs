@@ -8,7 +8,6 @@ using RenraLor;
 using Calranix.Speech;
 using Calranix.Pad;
 using AllaLin;
-using Calranix.Graphics;
 using Calranix.BMaxStream;
 
 namespace Rasternauts.Engine
