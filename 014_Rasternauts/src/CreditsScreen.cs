@@ -87,7 +87,7 @@ namespace Rasternauts {
             label.ColorElement = ColorElement.Highlight;
             label = new Label("", "Felix Hartley", "Badge", 15, 115, width, 30, GuiFormat.CentreLeft, page);
             // Version
-            label = new Label("", String.Format("Version {0}.{1}", Rasternauts.Version, Rasternauts.Revision), "SPEECH", 15, page.Area.Height - 85, width, 20, GuiFormat.CentreLeft, page);
+            label = new Label("", String.Format("Version {0}.{1}", Rasternauts.MajorVersion, Rasternauts.MinorVersion), "SPEECH", 15, page.Area.Height - 85, width, 20, GuiFormat.CentreLeft, page);
             label.ColorElement = ColorElement.Highlight;
             // Playtesting
             page = _Pages[1];

@@ -2,6 +2,22 @@ using System;
 
 namespace Rasternauts
 	{
+	#region Characters
+	/// <summary>
+	/// Character ids, in the order of the character data and of CharacterSelectScreen's photos.
+	/// </summary>
+	public enum Characters
+		{
+		Rose = 0,
+		Joe = 1,
+		Clyde = 2,
+		Erica = 3,
+		Frank = 4,
+		Arnor = 5,
+		Miko = 6
+		}
+	#endregion
+
 	#region GamePathFlags
 	/// <summary>
 	/// Flags that can be combined; NoTrial lines up with GamePathStory.NoTrial, which hides a story

@@ -125,7 +125,7 @@ namespace Rasternauts
             buttons.Values.Add("X Fires");
             buttons.Values.Add("X Runs");
             buttons.Values.Add("Combined");
-            buttons.SetValue((int)RosePad.FaceButtonSystem.XFires);
+            buttons.SetValue((int)RosePad.FaceButtonSystem.XToShoot);
             Menu.AddItem(buttons);
 
             TextValueMenuItem shoulder = new TextValueMenuItem("Shoulder Buttons",
@@ -135,7 +135,7 @@ namespace Rasternauts
             shoulder.Values.Add("Both Aim");
             shoulder.Values.Add("Right Runs");
             shoulder.Values.Add("Left Runs");
-            shoulder.SetValue((int)RosePad.ShoulderButtonSystem.BothAim);
+            shoulder.SetValue((int)RosePad.ShoulderButtonSystem.TwinAiming);
             Menu.AddItem(shoulder);
 
             TextValueMenuItem vibration = new TextValueMenuItem("Vibration",
@@ -305,15 +305,15 @@ namespace Rasternauts
             // through and leaves the previous labels as they were.
             switch (shoulder)
             {
-                case (int)RosePad.ShoulderButtonSystem.BothAim:
+                case (int)RosePad.ShoulderButtonSystem.TwinAiming:
                     _LBControl[0].Hidden = _RBControl[0].Hidden = false;
                     _LBControl[1].Hidden = _RBControl[1].Hidden = true;
                     break;
-                case (int)RosePad.ShoulderButtonSystem.RightRuns:
+                case (int)RosePad.ShoulderButtonSystem.LeftAim:
                     _LBControl[0].Hidden = _RBControl[1].Hidden = false;
                     _LBControl[1].Hidden = _RBControl[0].Hidden = true;
                     break;
-                case (int)RosePad.ShoulderButtonSystem.LeftRuns:
+                case (int)RosePad.ShoulderButtonSystem.RightAim:
                     _LBControl[1].Hidden = _RBControl[0].Hidden = false;
                     _LBControl[0].Hidden = _RBControl[1].Hidden = true;
                     break;

@@ -74,7 +74,7 @@ namespace Rasternauts
             _LevelCharacterPic = new Image("", CharacterSelectScreen._CharacterPhotos[0], 15, 32, _DetailsPanel);
             _LevelCharacterPic.Color = new Color(128, 128, 128, 128);
 
-            _LevelDifficultyPic = new Image("", DifficultySelectScreen._Icons[(int)DifficultyLevel.XXX], 15, 98, _DetailsPanel);
+            _LevelDifficultyPic = new Image("", DifficultySelectScreen._Icons[(int)DifficultyLevel.Easy], 15, 98, _DetailsPanel);
             _LevelDifficultyPic.Color = new Color(128, 128, 128, 128);
             
             // The time icon is static and is set in LoadContent, so LoadContent must run before

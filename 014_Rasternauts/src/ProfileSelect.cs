@@ -30,7 +30,7 @@ namespace Rasternauts
             Rasternauts.Gui.SetScreen(Rasternauts.Gui.ProfileSelect);
 
             // Returning from a previous state keeps a load check already in progress.
-            if (code != (int)GameState.Previous)
+            if (code != EnterCodeBack)
             {
                 _TestLoadSuccess = false;
             }
