@@ -37,7 +37,18 @@ namespace Rasternauts.Engine
             Walk,
             TinyJump,
             Dead,
-            Work
+            Work,
+            Trip,
+            Turn,
+            BubbleTurn,
+            SpawnWork,
+            PlatformPopInLeft,
+            PlatformPopLeave,
+            Land,
+            Leap,
+            WallJump,
+            ClimbAttack,
+            ClimbUp
         }
 
         internal enum AnimType

@@ -371,7 +371,7 @@ namespace Rasternauts.Engine
                         if (Pad.Move(out moveAngle, _InBubble))
                             SetAction((int)RoseLand.ActionType.Climb, (double)moveAngle, false);
                         else
-                            SetAction((int)RoseLand.ActionType.Cling, (double)_Orientation, false);
+                            SetAction((int)RoseLand.ActionType.ClimbStop, (double)_Orientation, false);
 
                         if (Pad.Jump())
                         {
@@ -386,21 +386,21 @@ namespace Rasternauts.Engine
                     {
                         Angle moveAngle;
                         if (Pad.Move(out moveAngle, true))
-                            SetAction((int)RoseLand.ActionType.BubbleDriftMove, (double)moveAngle, false);
+                            SetAction((int)BubbleAction.Fly, (double)moveAngle, false);
                         else
-                            SetAction((int)RoseLand.ActionType.BubbleDriftStand, (double)_Orientation, false);
+                            SetAction((int)BubbleAction.Hover, (double)_Orientation, false);
                         _Jumped = false;
                     }
                     else
                     {
                         if (Pad.Move(StickDirection.Left))
-                            SetAction((int)RoseLand.ActionType.InAir, (double)Angle.Left, false);
+                            SetAction((int)RoseLand.ActionType.MoveAir, (double)Angle.Left, false);
                         else if (Pad.Move(StickDirection.Right))
-                            SetAction((int)RoseLand.ActionType.InAir, (double)Angle.Right, false);
+                            SetAction((int)RoseLand.ActionType.MoveAir, (double)Angle.Right, false);
                         else if (physical.NearbyMesh != NearbyMesh.None && Pad.Move(StickDirection.Up))
                             SetAction((int)RoseLand.ActionType.Climb, (double)Pad.MoveAngle(false), false);
                         else
-                            SetAction((int)RoseLand.ActionType.ZeroG, 0, false);
+                            SetAction((int)RoseLand.ActionType.Fall, 0, false);
 
                         // Floor leeway allows a late jump just after leaving the ground. Removing
                         // it afterwards stops the same leeway from giving a second jump.
@@ -414,7 +414,7 @@ namespace Rasternauts.Engine
                         // Releasing jump early cuts the ascent short, but only for a jump that
                         // this player started.
                         if (_Jumped && Pad.JumpCancelled())
-                            SetAction((int)RoseLand.ActionType.JumpCancel, 0, false);
+                            SetAction((int)RoseLand.ActionType.JumpStop, 0, false);
                     }
                 }
 
@@ -690,21 +690,21 @@ namespace Rasternauts.Engine
                         Visual.StopFlash();
                         _Shielded = false;
                         SetInvulnerable(false);
-                        SetAction((int)RoseLand.ActionType.Hurt, (double)character180, false);
+                        SetAction((int)RoseLand.ActionType.Reel, (double)character180, false);
 
                         engine.World.Audio.PlaySound(RoseSoundCategory.Pain, _PainSfx, Position);
                     }
                     else if (_Tokens > 0)
                     {
                         LoseTokens(engine);
-                        SetAction((int)RoseLand.ActionType.Hurt, (double)character180, false);
+                        SetAction((int)RoseLand.ActionType.Reel, (double)character180, false);
 
                         engine.World.Audio.PlaySound(RoseSoundCategory.Pain, _PainSfx, Position);
 
                         SetInvulnerable(false);
                     }
                     else if (_InBubble)
-                        SetAction((int)RoseLand.ActionType.Pop, 0, false);
+                        SetAction((int)BubbleAction.Pop, 0, false);
                     else
                     {
                         // A fatal hit applies a second knockback with its final flag set before
@@ -819,7 +819,7 @@ namespace Rasternauts.Engine
                 case RoseItem.PowerUp.Pop:
                     if (_InBubble)
                     {
-                        SetAction((int)RoseLand.ActionType.Pop, 0, false);
+                        SetAction((int)BubbleAction.Pop, 0, false);
                     }
                     break;
                 // Any other power-up is treated as a weapon modifier index, so its value must be a

@@ -150,7 +150,7 @@ namespace Rasternauts.Engine {
             //
             // Start the character with some idle action
             base.Initialise();
-            SetAction((int)RoseLand.ActionType.Idle, 0.0, false);
+            SetAction((int)RoseLand.ActionType.Stand, 0.0, false);
         }
 
         // Loading Function
@@ -232,7 +232,7 @@ namespace Rasternauts.Engine {
                     Orientation = reverse;
 
                     // Idle
-                    SetAction((int)RoseLand.ActionType.Idle, angle, true);
+                    SetAction((int)RoseLand.ActionType.Stand, angle, true);
                 }
                 break;
             default:
@@ -327,7 +327,7 @@ namespace Rasternauts.Engine {
                                 //
                                 // Look around
                                 if (searching && _TeleportTimer <= 0) {
-                                    SetAction((int)RoseLand.ActionType.Teleport, 0.0, false);
+                                    SetAction((int)ScientistAction.Teleport, 0.0, false);
                                     teleport = true;
                                 }
                                 //
@@ -339,9 +339,9 @@ namespace Rasternauts.Engine {
                         // Does the player seem close enough to turn around
                         if (searching && !teleport && playerDist >= PlayerMinRange) {
                             if (_Orientation.FacesLeft() && playerX > this.Position.X) {
-                                SetAction((int)RoseLand.ActionType.Idle, Angle.Right, false);
+                                SetAction((int)RoseLand.ActionType.Stand, Angle.Right, false);
                             } else if (_Orientation.FacesRight() && playerX < this.Position.X) {
-                                SetAction((int)RoseLand.ActionType.Idle, Angle.Left, false);
+                                SetAction((int)RoseLand.ActionType.Stand, Angle.Left, false);
                             }
                         }
                     }

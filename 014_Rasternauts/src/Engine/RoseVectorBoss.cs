@@ -155,6 +155,8 @@ namespace Rasternauts.Engine
 
         #region Static Variables
 
+        /// <summary>The pulse of the shield's red flash, as the player's shield</summary>
+        private const int ShieldFlashInterval = 1000;
         /// <summary>The speed at which the Vector moves</summary>
         private const float CharTopSpeed = 8f;
         /// <summary>The speed at which the boss moves vertically on a base level</summary>
@@ -329,7 +331,7 @@ namespace Rasternauts.Engine
         public override void Initialise()
         {
             base.Initialise();
-            SetAction((Int32)RoseCAction.Walk);
+            SetAction((Int32)ActionType.Walk);
         }
 
         /// <summary>
@@ -385,7 +387,7 @@ namespace Rasternauts.Engine
 
                     Visual.Color = Color.LightGreen;
                     ((CompositeSprite)Visual).SetScale(new Vector2(BaseScale));
-                    SetAction((Int32)RoseCAction.ClimbAttack);
+                    SetAction((Int32)ActionType.ClimbAttack);
 
                     _FireballHeight = FireballHeight * 1.5f;
                     _Health = new HitPoints(HPBaseBoss);
@@ -818,7 +820,7 @@ namespace Rasternauts.Engine
             else if (IsPhaseOver())
             {
                 IncrementPhase(engine);
-                SetAction((Int32)RoseCAction.TakeDamage);
+                SetAction((Int32)ActionType.Reel);
 
                 // Enable shielding
                 SetShield(true);
@@ -860,7 +862,7 @@ namespace Rasternauts.Engine
                         direction = Angle.Right;
                     }
 
-                    SetAction((Int32)RoseCAction.Fire, direction);
+                    SetAction((Int32)VectorAttack.Fireball, direction);
                 }
 
                 // If we attacked, then setup for an aerial assault!
@@ -915,7 +917,7 @@ namespace Rasternauts.Engine
                 if (IsPhaseOver())
                 {
                     IncrementPhase(engine);
-                    SetAction((Int32)RoseCAction.TakeDamage);
+                    SetAction((Int32)ActionType.Reel);
 
                     // Enable shielding
                     SetShield(true);
@@ -1077,7 +1079,7 @@ namespace Rasternauts.Engine
                 if (IsPhaseOver())
                 {
                     IncrementPhase(engine);
-                    SetAction((Int32)RoseCAction.TakeDamage);
+                    SetAction((Int32)ActionType.Reel);
 
                     // Enable shielding
                     SetShield(true);
@@ -1113,7 +1115,7 @@ namespace Rasternauts.Engine
                             }
                             else
                             {
-                                SetAction((Int32)RoseCAction.Climb, attackAngle);
+                                SetAction((Int32)ActionType.Climb, attackAngle);
                                 blocking = true;
                             }
                         }
@@ -1159,7 +1161,7 @@ namespace Rasternauts.Engine
                                     direction = Angle.Right;
                                 }
 
-                                SetAction((Int32)RoseCAction.Fire, direction);
+                                SetAction((Int32)VectorAttack.Fireball, direction);
                             }
                         }
                         else
@@ -1277,7 +1279,7 @@ namespace Rasternauts.Engine
                 // Jump when walking, otherwise wait until landed
                 if (noPlatformMode)
                 {
-                    SetAction((Int32)RoseCAction.Jump);
+                    SetAction((Int32)ActionType.Jump);
                     // Reduce attack timer
                     _AttackTimer %= patternTime;
                     // Set instruction flag to await ordering
@@ -1335,7 +1337,7 @@ namespace Rasternauts.Engine
                         _AttackTimer %= patternTime;
 
                         // Wind up attack animation
-                        SetAction((Int32)RoseCAction.ClimbUp);
+                        SetAction((Int32)ActionType.ClimbUp);
                     }
                 }
             }
@@ -1488,7 +1490,7 @@ namespace Rasternauts.Engine
                         if (stuckToMesh)
                         {
 
-                            SetAction((Int32)RoseCAction.ClimbUp);
+                            SetAction((Int32)ActionType.ClimbUp);
 
                             // Cancel gravity
                             _InstructionActionFlag = true;
@@ -1617,7 +1619,7 @@ namespace Rasternauts.Engine
 
             // Avoidance only starts when the player is vertically close: within 5, or within 6 if
             // the boss is already climbing, which keeps it from flickering at the edge.
-            if (floorDist < 5f || (floorDist < 6 && _Action.ID == (Int32)RoseCAction.Climb))
+            if (floorDist < 5f || (floorDist < 6 && _Action.ID == (Int32)ActionType.Climb))
             {
                 // Go up if player is above them (or level is below)
                 if (playerPos >= bossPos && playerPos > 18 || playerPos < bossPos && playerPos > 28)
@@ -1637,11 +1639,11 @@ namespace Rasternauts.Engine
 
             if (moveLogic)
             {
-                SetAction((Int32)RoseCAction.Climb, moveDirection);
+                SetAction((Int32)ActionType.Climb, moveDirection);
             }
             else
             {
-                SetAction((Int32)RoseCAction.ClimbAttack, attackAngle);
+                SetAction((Int32)ActionType.ClimbAttack, attackAngle);
             }
         }
 
@@ -1776,7 +1778,7 @@ namespace Rasternauts.Engine
             Move(time, angle, _WalkSpeed, _Acceleration);
 
             Orientation = angle;
-            SetAnimation(VectorBoss.Walk);
+            SetAnimation((Int32)AnimType.Walk);
         }
 
         /// <summary>
@@ -1898,7 +1900,7 @@ namespace Rasternauts.Engine
             if (!_Repositioning || _RepositionWaitTimer > 0)
             {
                 base.ActionReel(time, angle);
-                SetAnimation(VectorBoss.Hit);
+                SetAnimation((Int32)AnimType.Reel);
             }
         }
 
@@ -1910,7 +1912,7 @@ namespace Rasternauts.Engine
             KnockBack(angle, 1f, false);
             base.Kill(engine, VectorBossDeathTimer, angle, defeatFlags);
 
-            SetAction((Int32)RoseCAction.Die, angle);
+            SetAction((Int32)ActionType.Dead, angle);
             engine.World.Audio.PlaySound(RoseSoundCategory.Pain, 2, Position);
         }
 
@@ -1936,7 +1938,7 @@ namespace Rasternauts.Engine
         {
             if (on)
             {
-                Visual.IndefiniteFlash(Color.Red, (Int32)RoseStaticFlash.HardConstant);
+                Visual.IndefiniteFlash(Color.Red, ShieldFlashInterval);
                 _Shield = true;
             }
             else

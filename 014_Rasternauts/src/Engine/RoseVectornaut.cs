@@ -1805,7 +1805,7 @@ namespace Rasternauts.Engine
             base.Kill(engine, VectornautDeathTimer, angle, defeatFlags);
 
             // Enforce death action
-            SetAction((int)ActionType.Death, angle);
+            SetAction((int)ActionType.Dead, angle);
             _Idle = false;
 
             // Count down tokens
