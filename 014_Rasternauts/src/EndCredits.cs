@@ -51,6 +51,15 @@ namespace Rasternauts
         #endregion
 
         #region Enums
+        /// <summary>
+        /// Checkpoints of the last (moonbase) level that the credits go back to; 0 is the level start.
+        /// </summary>
+        private enum MoonbaseSections
+        {
+            Start = 0,
+            Fire = 1
+        };
+
         private enum State
         {
             PreCredits,

@@ -996,7 +996,7 @@ namespace Rasternauts.Engine
                 // screen placement.
                 engine.World.Camera.UpdateObjectRenderArea(Visual);
                 Vector2 spawnHandle = ((CompositeSprite)Visual).GetAltHandle((int)BodyPart.Torso, 1);
-                Vector2 spawnPosition = engine.World.Visual.GetLayer((int)RoseVisualLayer.Level).GetWorldCoordinates(spawnHandle);
+                Vector2 spawnPosition = engine.World.Visual.GetLayer(0).GetWorldCoordinates(spawnHandle);
                 Vector2 startingPosition = Position + spawnPosition;
                 return _Weapon.Fire(engine, startingPosition, angle, this);
             }
@@ -1037,7 +1037,7 @@ namespace Rasternauts.Engine
             {
                 // Rumble lasts the whole teleport because _TeleportTimer was just set to the full
                 // duration.
-                engine.Player.Pad.SetVibration(_TeleportTimer, RoseController.RumbleType);
+                engine.Player.Pad.SetVibration(_TeleportTimer, Calranix.Pad.CalranixPad.VibrationSpeed.Low);
             }
             return true;
         }

@@ -251,7 +251,7 @@ namespace Rasternauts.Engine
                         p.FlameSpark = true;
 
                         engine.ObjectManager.AddProjectile(p);
-                        engine.World.Audio.PlaySound(RoseSoundCategory.Weapon, (int)RoseSoundEffect.Boss_Fire, _Eye.Position);
+                        engine.World.Audio.PlaySound(RoseSoundCategory.Weapon, 4, _Eye.Position); // Fireball
                     }
 
                     _Timer = FireballTime;

@@ -33,6 +33,15 @@ namespace Rasternauts.Engine
             LevelExit
         }
 
+        /// <summary>
+        /// First value of the Door event: Open while the player stands at an unlocked door.
+        /// </summary>
+        internal enum DoorState
+        {
+            Closed = 0,
+            Open = 1
+        }
+
         internal enum DoorLight
         {
             Red,
@@ -139,7 +148,7 @@ namespace Rasternauts.Engine
             UpdateGraphics();
 
             // Set position and orientation
-            SetPosition(position, Layers.Bottom2);
+            SetPosition(position, Z_Door, 0);
         }
 
         /// <summary>
@@ -264,7 +273,7 @@ namespace Rasternauts.Engine
                 if (obj == engine.Player && !_Locked)
                 {
                     // Add an event to open the door
-                    engine.AddEvent(RoseEventId.Door, 1, 0);
+                    engine.AddEvent(RoseEventId.Door, (int)DoorState.Open, 0);
                 }
             }
         }

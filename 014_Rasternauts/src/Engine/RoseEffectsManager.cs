@@ -231,9 +231,9 @@ namespace Rasternauts.Engine
                     // Spicey liquid has its own impact sound; every other damage type uses the
                     // first water impact.
                     if (damage == LiquidDamage.Spicey)
-                        _World.Audio.PlaySound(RoseSoundCategory.Impact, (int)RoseSoundId.ImpactSpicey, position);
+                        _World.Audio.PlaySound(RoseSoundCategory.Impact, 4, position); // Lava Hiss
                     else
-                        _World.Audio.PlaySound(RoseSoundCategory.Impact, (int)RoseSoundId.ImpactWater1, position);
+                        _World.Audio.PlaySound(RoseSoundCategory.Impact, 3, position); // Big Splash
                 }
             }
         }

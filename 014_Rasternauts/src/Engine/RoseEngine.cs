@@ -659,7 +659,7 @@ namespace Rasternauts.Engine
         /// </summary>
         internal void UseDoor(RoseDoor door)
         {
-            if (door.Type == DoorType.IntoLevel)
+            if (door.Type == RoseDoor.DoorType.Area)
             {
                 RoseArea area = Level.GetArea(door.DoorInfo);
                 if (area != null)

@@ -107,7 +107,7 @@ namespace Rasternauts.Engine
             // as soon as it is created.
             Visual = new Sprite(_Texture, 0);
             Visual.BlendState = BlendState.Additive;
-            Visual.Z = RenderDepth.GeometryGraphics;
+            Visual.Z = Z_Geometry;
             Visual.Mode = LanviVioObject.RenderMode.Add;
             _CollisionDamage = new HitPoints(1.0f);
             this._Drowns = false;

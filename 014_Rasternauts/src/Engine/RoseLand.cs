@@ -96,6 +96,8 @@ namespace Rasternauts.Engine
         protected const float CharMaxSlideAngle = 60f;
 
         protected const float CharBigJumpSpeed = -35f;
+        // The gravity the world applies to characters, which the jump speeds are worked out from.
+        protected const float CharGravity = RoseWorld.Gravity;
         protected const float CharWalkSpeed = 0.5f;
 
         protected const float CharFallVelocityThreshold = 0.5f;

@@ -153,7 +153,7 @@ namespace Rasternauts.Engine
             SetState(state);
             _LightType = type;
 
-            SetZ(WorldZOrder.Lights);
+            SetZ(Z_Light);
         }
 
         #endregion

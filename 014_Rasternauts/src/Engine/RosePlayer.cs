@@ -78,6 +78,16 @@ namespace Rasternauts.Engine
             Extended
         }
 
+        /// <summary>
+        /// The weapon state a script's Weapon instruction passes to SetWeapon.
+        /// </summary>
+        private enum HideWeapon
+        {
+            AlwaysHare = 0,
+            NeverHare,
+            AlwaysPare
+        }
+
         protected Sprite GunArm
         {
             get
@@ -150,8 +160,8 @@ namespace Rasternauts.Engine
             // and bubble calls below, which work on those objects.
             SetCharacter(character);
             UpdateMomentum();
-            SetAnimation((int)BipedAnimation.StandTorch, BodyPart.Legs, false, 0);
-            SetAnimation((int)TorsoAnim.TorchStand, BodyPart.Torso, false, 0);
+            SetAnimation((int)AnimType.Stand, BodyPart.Legs, false, 0);
+            SetAnimation((int)TorsoAnim.Stand, BodyPart.Torso, false, 0);
             SetAction((int)RoseLand.ActionType.Stand, (double)Angle.Right, false);
 
             physical.WorldBoundary = PlatformBoundary.Vertical;
@@ -216,9 +226,9 @@ namespace Rasternauts.Engine
             _Health = HitPoints.Invincible;
 
             if (_SubType == 0 || _SubType == 3)
-                _PainSfx = (int)RoseAudio.PainSfx.Female;
+                _PainSfx = 1; // Pain/Woman
             else
-                _PainSfx = (int)RoseAudio.PainSfx.Male;
+                _PainSfx = 0; // Pain/Man
         }
 
         internal static void LoadContent(ContentManager content)
@@ -432,7 +442,7 @@ namespace Rasternauts.Engine
                         Angle aimAngle;
                         bool aiming;
 
-                        if (Pad.Controls == Controls.MouseTouch)
+                        if (Pad.Controls == RosePad.ControlMethod.Mouse)
                         {
                             Vector2 shoulderPosition;
                             if (_AnalogueAiming)
@@ -440,7 +450,7 @@ namespace Rasternauts.Engine
                                 // Alt handle 1 marks the shoulder on the torso frame. It is
                                 // converted to world units through layer 0, then offset from the
                                 // player's position.
-                                Vector2 shoulderHandle = ((CompositeSprite)Visual).GetAltHandle((int)Anims.StateTorch, 1);
+                                Vector2 shoulderHandle = ((CompositeSprite)Visual).GetAltHandle((int)BodyPart.Torso, 1);
                                 Vector2 shoulderOffset = engine.World.Visual.GetLayer(0).GetWorldCoordinates(shoulderHandle);
                                 shoulderPosition = Position + shoulderOffset;
                             }
@@ -773,7 +783,7 @@ namespace Rasternauts.Engine
                     // current frame's placement.
                     engine.World.Camera.UpdateObjectRenderArea(Visual);
 
-                    Vector2 shoulderHandle = ((CompositeSprite)Visual).GetAltHandle((int)Anims.StateTorch, 1);
+                    Vector2 shoulderHandle = ((CompositeSprite)Visual).GetAltHandle((int)BodyPart.Torso, 1);
                     Vector2 shoulderOffset = engine.World.Visual.GetLayer(0).GetWorldCoordinates(shoulderHandle);
                     Vector2 shoulderPosition = Position + shoulderOffset;
 
@@ -830,14 +840,14 @@ namespace Rasternauts.Engine
                     break;
             }
 
-            engine.World.Audio.PlaySound(RoseSoundCategory.Token, (int)RoseAudio.TokenPickup.Weapon, Position);
+            engine.World.Audio.PlaySound(RoseSoundCategory.Token, 2, Position); // power up
         }
 
         internal void CollectToken(RoseEngine engine, RoseToken token)
         {
             Tokens += 1;
 
-            engine.World.Audio.PlaySound(RoseSoundCategory.Token, (int)RoseAudio.TokenPickup.Normal, Position);
+            engine.World.Audio.PlaySound(RoseSoundCategory.Token, 0, Position); // Token 1
         }
 
         internal void LoseTokens(RoseEngine engine)

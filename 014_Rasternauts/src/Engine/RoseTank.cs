@@ -26,6 +26,8 @@ internal class RoseTank : RoseLand
 		CharFastSpeed = 8,
 		CharAcceleration = 20;
 	private const int CharFireRate = 2000;
+	// Sprite pixels per world unit.
+	private const float Unit_SizeTimes = 48f;
 	/// <summary>
 	/// Aiming attacks fire only when the player's direction is within about 0.262 of the current
 	/// aim.
@@ -252,7 +254,7 @@ internal class RoseTank : RoseLand
 		Visual.Mode = RenderMode.Blend;
 
 		_Weapon = new RoseWeapon(WeaponGroup.Vector, 0, 0);
-		SetZ(Z_Characters);
+		SetZ(Z_Tank);
 	}
 	private void Setup(
 		TankType subType, SpeedSetting speed = SpeedSetting.Normal, 
@@ -399,7 +401,7 @@ internal class RoseTank : RoseLand
 
 		LightOffset = Barrel.Position / Unit_SizeTimes;
 		UpdateColor();
-		Visual.Z = Z_Characters;
+		Visual.Z = Z_Tank;
 	}
 
 	internal void SetBehaviour(

@@ -1726,7 +1726,7 @@ namespace Rasternauts.Engine
 
             SetAction((int)ActionType.Fall);
 
-            engine.World.Audio.PlaySound(RoseSoundCategory.Impact, (int)RoseSounds.ImpactS, Position);
+            engine.World.Audio.PlaySound(RoseSoundCategory.Impact, 6, Position); // Bubble Pop
         }
 
         private void ActionReact(Angle angle, bool start)
