@@ -40,9 +40,9 @@ namespace Rasternauts.Engine
                 }
             }
 
-            // Continue means the current instruction is still running. Any other response, or
+            // Blocking means the current instruction is still running. Any other response, or
             // running out of instructions, marks the script finished.
-            if (response != InstructionResponse.Continue)
+            if (response != InstructionResponse.Blocking)
             {
                 Finished = true;
             }

@@ -121,7 +121,7 @@ namespace Rasternauts.Engine
             // for Shard and Ricochet.
             this.SetupGeometry( geomType );
             this.UpdateGraphics();
-            this.SetAction((int)Action.Idle, 0, false);
+            this.SetAction((int)ActionType.Hover, 0, false);
         }
 
         internal void SetupGeometry(GeometryType geomType)
@@ -314,7 +314,7 @@ namespace Rasternauts.Engine
                     angle = this._Orientation;
                     break;
                 }
-                this.SetAction((int)Action.Move, angle, false);
+                this.SetAction((int)ActionType.Fly, angle, false);
             }
         }
 

@@ -73,7 +73,8 @@ namespace Rasternauts.Engine
         {
             Stand = 0, 
             Crouch, 
-            Dead
+            Dead,
+            Bubble
         }
 
         internal enum JumpMode

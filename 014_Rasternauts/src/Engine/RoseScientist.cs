@@ -463,11 +463,11 @@ namespace Rasternauts.Engine {
                 {
                     var platform = this.Physical as AdvancedPlatformObject;
                     if (platform.PlatformMode == PlatformMode.Free) {
-                        SetAnimation((int)RoseLand.AnimationType.Idle, BodyPart.Legs, false, 0);
+                        SetAnimation((int)RoseLand.AnimType.Stand, BodyPart.Legs, false, 0);
                     } else if (platform.Velocity.Y < 0.5f) {
-                        SetAnimation((int)RoseLand.AnimationType.Jump, BodyPart.Legs, false, 0);
+                        SetAnimation((int)RoseLand.AnimType.Jump, BodyPart.Legs, false, 0);
                     } else {
-                        SetAnimation((int)RoseLand.AnimationType.Fall, BodyPart.Legs, false, 0);
+                        SetAnimation((int)RoseLand.AnimType.Fall, BodyPart.Legs, false, 0);
                     }
                 }
                 break;
@@ -484,7 +484,7 @@ namespace Rasternauts.Engine {
                 var platform = this.Physical as AdvancedPlatformObject;
                 if (platform.Velocity.Y < 0.5f) {
                     // Arms in the air waver
-                    SetAnimation((int)RoseLand.AnimationType.TwoHandedJump, BodyPart.Torso, false, 0);
+                    SetAnimation((int)TorsoAnim.JumpWave, BodyPart.Torso, false, 0);
                 }
             }
         }

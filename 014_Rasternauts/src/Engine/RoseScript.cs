@@ -83,9 +83,9 @@ namespace Rasternauts.Engine
                 }
             }
 
-            // Both Complete and Failed end the script. Only Incomplete leaves it running to resume
+            // Both Complete and Failed end the script. Only Blocking leaves it running to resume
             // at the same instruction next frame.
-            if (operationResponse != InstructionResponse.Incomplete)
+            if (operationResponse != InstructionResponse.Blocking)
             {
                 this.Finished = true;
             }

@@ -251,7 +251,7 @@ internal class RoseTank : RoseLand
 		Physical = advPhys;
 
 		Visual.Color = new Color(0,120,255);
-		Visual.Mode = RenderMode.Blend;
+		Visual.Mode = LanviVioObject.RenderMode.Blend;
 
 		_Weapon = new RoseWeapon(WeaponGroup.Vector, 0, 0);
 		SetZ(Z_Tank);
@@ -290,7 +290,7 @@ internal class RoseTank : RoseLand
 		}
 		Light = RoseLight.CreateLight(
 			RoseLight.LightGraphics.Vector, RoseLight.LightType.Spotlight, RoseLight.LightSize.Medium);
-		Light.Mode = RenderMode.Blend;
+		Light.Mode = LanviVioObject.RenderMode.Blend;
 
 		SetupTank();
 	}

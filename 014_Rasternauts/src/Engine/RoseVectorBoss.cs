@@ -1659,7 +1659,7 @@ namespace Rasternauts.Engine
             switch (spawnType)
             {
                 case SpawnType.Asteroid:
-                    RoseCharacter asteroid = RoseCharacter.Create(RoseCharacterType.Asteroid, (int)RoseAsteroid.AsteroidType.MEDIUM);
+                    RoseCharacter asteroid = RoseCharacter.Create(RoseCharacterType.Asteroid, (int)RoseAsteroid.AsteroidType.Medium);
                     asteroid.SetPosition(position);
 
                     // Physical members (uninitialised)
