@@ -51,7 +51,11 @@ public sealed class GraphicsDeviceFixture : IDisposable
 	}
 }
 
-public class GraphicsTests : IClassFixture<GraphicsDeviceFixture>
+[CollectionDefinition("GraphicsDevice")]
+public class GraphicsDeviceCollection : ICollectionFixture<GraphicsDeviceFixture> { }
+
+[Collection("GraphicsDevice")]
+public class GraphicsTests
 {
 	const int W = GraphicsDeviceFixture.Width, H = GraphicsDeviceFixture.Height;
 	readonly GraphicsDeviceFixture _Fixture;

@@ -4,31 +4,17 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
+[Collection("GraphicsDevice")]
 public class GuiTests
 {
-	class DeviceGame : Game
-	{
-		public DeviceGame()
-		{
-			new GraphicsDeviceManager(this);
-		}
-	}
+	static GraphicsDevice Device;
+	readonly GraphicsDeviceFixture _Fixture;
 
-	static GraphicsDevice _Device;
-
-	// One real GraphicsDevice (under Xvfb) for the GUI's SpriteBatch, textures and font.
-	static GraphicsDevice Device
+	// The GUI's SpriteBatch, textures and font use the one real GraphicsDevice (under Xvfb), on its thread.
+	public GuiTests(GraphicsDeviceFixture fixture)
 	{
-		get
-		{
-			if (_Device == null)
-			{
-				var game = new DeviceGame();
-				((IGraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
-				_Device = game.GraphicsDevice;
-			}
-			return _Device;
-		}
+		_Fixture = fixture;
+		Device = fixture.Device;
 	}
 
 	// A 1280x720 GUI showing one screen whose panel at (100, 50) holds a menu at (20, 10)
@@ -85,113 +71,125 @@ public class GuiTests
 	[Fact]
 	public void MenuCursorSkipsHiddenItemsAndSelectPostsTheItemId()
 	{
-		var gui = MakeMenuScreen(out Menu menu, out Panel panel);
-		GuiCursor cursor = gui.GetCursor(0);
-		Assert.Same(menu, cursor.Gadget);
-		Assert.Equal(0, cursor.Index);
-		Drain(gui);
+		_Fixture.Run(() =>
+		{
+			var gui = MakeMenuScreen(out Menu menu, out Panel panel);
+			GuiCursor cursor = gui.GetCursor(0);
+			Assert.Same(menu, cursor.Gadget);
+			Assert.Equal(0, cursor.Index);
+			Drain(gui);
 
-		cursor.SetDirection(CursorDirection.Down);
-		gui.Update(16, true);
-		Assert.Equal(2, cursor.Index);
-		Assert.Contains((EventType.CursorOver, (Gadget)menu, 30), Drain(gui));
+			cursor.SetDirection(CursorDirection.Down);
+			gui.Update(16, true);
+			Assert.Equal(2, cursor.Index);
+			Assert.Contains((EventType.CursorOver, (Gadget)menu, 30), Drain(gui));
 
-		// At the last visible item the cursor stays put.
-		cursor.SetDirection(CursorDirection.Down);
-		gui.Update(16, true);
-		Assert.Equal(2, cursor.Index);
-		Assert.DoesNotContain(Drain(gui), e => e.Item1 == EventType.CursorOver);
+			// At the last visible item the cursor stays put.
+			cursor.SetDirection(CursorDirection.Down);
+			gui.Update(16, true);
+			Assert.Equal(2, cursor.Index);
+			Assert.DoesNotContain(Drain(gui), e => e.Item1 == EventType.CursorOver);
 
-		cursor.SetSelect();
-		gui.Update(16, true);
-		Assert.Contains((EventType.Select, (Gadget)menu, 30), Drain(gui));
+			cursor.SetSelect();
+			gui.Update(16, true);
+			Assert.Contains((EventType.Select, (Gadget)menu, 30), Drain(gui));
 
-		cursor.SetDirection(CursorDirection.Up);
-		gui.Update(16, true);
-		Assert.Equal(0, cursor.Index);
-		cursor.SetSelect();
-		gui.Update(16, true);
-		Assert.Contains((EventType.Select, (Gadget)menu, 10), Drain(gui));
+			cursor.SetDirection(CursorDirection.Up);
+			gui.Update(16, true);
+			Assert.Equal(0, cursor.Index);
+			cursor.SetSelect();
+			gui.Update(16, true);
+			Assert.Contains((EventType.Select, (Gadget)menu, 10), Drain(gui));
+		});
 	}
 
 	[Fact]
 	public void MouseHitTestFindsTheMenuItemUnderThePoint()
 	{
-		var gui = MakeMenuScreen(out Menu menu, out Panel panel);
-		// The menu lays its items out when it is first drawn.
-		gui.Render();
+		_Fixture.Run(() =>
+		{
+			var gui = MakeMenuScreen(out Menu menu, out Panel panel);
+			// The menu lays its items out when it is first drawn.
+			gui.Render();
 
-		// The second visible row is "Quit" (index 2), the hidden item leaving no gap.
-		GadgetSelection hit = gui.GetGadgetAtLocation(100 + 20 + 5, 50 + 10 + 35);
-		Assert.Same(menu, hit.Gadget);
-		Assert.Equal(2, hit.Index);
-		Assert.Equal(30, hit.ID);
-		Assert.True(hit == new GadgetSelection(menu, 2, 30, 0));
+			// The second visible row is "Quit" (index 2), the hidden item leaving no gap.
+			GadgetSelection hit = gui.GetGadgetAtLocation(100 + 20 + 5, 50 + 10 + 35);
+			Assert.Same(menu, hit.Gadget);
+			Assert.Equal(2, hit.Index);
+			Assert.Equal(30, hit.ID);
+			Assert.True(hit == new GadgetSelection(menu, 2, 30, 0));
 
-		hit = gui.GetGadgetAtLocation(100 + 20 + 5, 50 + 10 + 5);
-		Assert.Equal(0, hit.Index);
-		Assert.Equal(10, hit.ID);
+			hit = gui.GetGadgetAtLocation(100 + 20 + 5, 50 + 10 + 5);
+			Assert.Equal(0, hit.Index);
+			Assert.Equal(10, hit.ID);
 
-		// Inside the panel but below the items, and inside the panel outside the menu: nothing.
-		Assert.False(gui.GetGadgetAtLocation(100 + 20 + 5, 50 + 10 + 65).IsGadget);
-		Assert.True(gui.GetGadgetAtLocation(100 + 350, 50 + 5) == GadgetSelection.None);
+			// Inside the panel but below the items, and inside the panel outside the menu: nothing.
+			Assert.False(gui.GetGadgetAtLocation(100 + 20 + 5, 50 + 10 + 65).IsGadget);
+			Assert.True(gui.GetGadgetAtLocation(100 + 350, 50 + 5) == GadgetSelection.None);
 
-		// A hidden menu is not hit.
-		menu.Hidden = true;
-		Assert.False(gui.GetGadgetAtLocation(100 + 20 + 5, 50 + 10 + 5).IsGadget);
+			// A hidden menu is not hit.
+			menu.Hidden = true;
+			Assert.False(gui.GetGadgetAtLocation(100 + 20 + 5, 50 + 10 + 5).IsGadget);
+		});
 	}
 
 	[Fact]
 	public void LabelsShowTheValuesTheyAreGiven()
 	{
-		var gui = MakeMenuScreen(out Menu menu, out Panel panel);
-		var score = new Label<int>("Score", 5, "Score {0}", 0, 250, 200, 20, GuiFormat.Standard, panel);
-		var pair = new Label<int, int>("Pair", 1, 2, null, "Default", 200, 250, 100, 20, GuiFormat.Right, panel);
-		Assert.Equal("Score 5", score.Text);
-		Assert.Equal("12", pair.Text);
+		_Fixture.Run(() =>
+		{
+			var gui = MakeMenuScreen(out Menu menu, out Panel panel);
+			var score = new Label<int>("Score", 5, "Score {0}", 0, 250, 200, 20, GuiFormat.Standard, panel);
+			var pair = new Label<int, int>("Pair", 1, 2, null, "Default", 200, 250, 100, 20, GuiFormat.Right, panel);
+			Assert.Equal("Score 5", score.Text);
+			Assert.Equal("12", pair.Text);
 
-		score.SetValue(7);
-		pair.SetValues(3, 4);
-		gui.Render();
-		Assert.Equal("Score 7", score.Text);
-		Assert.Equal(7, score.Value);
-		Assert.Equal("34", pair.Text);
+			score.SetValue(7);
+			pair.SetValues(3, 4);
+			gui.Render();
+			Assert.Equal("Score 7", score.Text);
+			Assert.Equal(7, score.Value);
+			Assert.Equal("34", pair.Text);
+		});
 	}
 
 	[Fact]
 	public void FadeRunsToItsEnd()
 	{
-		var gui = MakeMenuScreen(out Menu menu, out Panel panel);
-		panel.Hidden = true;
-
-		// Asked every frame, as the splash sequence does: the fade is not restarted.
-		int frames = 0;
-		do
+		_Fixture.Run(() =>
 		{
-			panel.SetFade(GadgetFadeType.FadeIn, 100);
+			var gui = MakeMenuScreen(out Menu menu, out Panel panel);
+			panel.Hidden = true;
+
+			// Asked every frame, as the splash sequence does: the fade is not restarted.
+			int frames = 0;
+			do
+			{
+				panel.SetFade(GadgetFadeType.FadeIn, 100);
+				Assert.False(panel.Hidden);
+				gui.Update(25, false);
+				frames++;
+			}
+			while (panel.IsFading() && frames < 10);
+			Assert.Equal(4, frames);
 			Assert.False(panel.Hidden);
+
+			// A child fades with the panel's updates and is hidden at the end of a fade out.
+			menu.SetFade(GadgetFadeType.FadeOut, 50);
 			gui.Update(25, false);
-			frames++;
-		}
-		while (panel.IsFading() && frames < 10);
-		Assert.Equal(4, frames);
-		Assert.False(panel.Hidden);
+			Assert.True(menu.IsFading());
+			Assert.False(menu.Hidden);
+			gui.Update(25, false);
+			Assert.False(menu.IsFading());
+			Assert.True(menu.Hidden);
 
-		// A child fades with the panel's updates and is hidden at the end of a fade out.
-		menu.SetFade(GadgetFadeType.FadeOut, 50);
-		gui.Update(25, false);
-		Assert.True(menu.IsFading());
-		Assert.False(menu.Hidden);
-		gui.Update(25, false);
-		Assert.False(menu.IsFading());
-		Assert.True(menu.Hidden);
-
-		// Cancelling stops a fade where it is.
-		panel.SetFade(GadgetFadeType.FadeOut, 100);
-		gui.Update(25, false);
-		panel.CancelFade();
-		gui.Update(200, false);
-		Assert.False(panel.IsFading());
-		Assert.False(panel.Hidden);
+			// Cancelling stops a fade where it is.
+			panel.SetFade(GadgetFadeType.FadeOut, 100);
+			gui.Update(25, false);
+			panel.CancelFade();
+			gui.Update(200, false);
+			Assert.False(panel.IsFading());
+			Assert.False(panel.Hidden);
+		});
 	}
 }
