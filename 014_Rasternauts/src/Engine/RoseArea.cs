@@ -259,14 +259,14 @@ internal class RoseArea
         {
             var posX = stream.ReadFloat();
             var posY = stream.ReadFloat();
-            var width = stream.ReadFloat();
-            var height = stream.ReadFloat();
+            var focusWidth = stream.ReadFloat();
+            var focusHeight = stream.ReadFloat();
             var activeLeft = stream.ReadFloat();
             var activeUp = stream.ReadFloat();
             var activeRight = stream.ReadFloat();
             var activeDown = stream.ReadFloat();
             // ActiveDistances packs left, up, right and down into X, Y, Z and W, in that order.
-            var focusArea = new FocusArea(new Bound(posX, posY, width, height))
+            var focusArea = new FocusArea(new Bound(posX, posY, focusWidth, focusHeight))
             {
                 ActiveDistances = new Vector4(activeLeft, activeUp, activeRight, activeDown)
             };

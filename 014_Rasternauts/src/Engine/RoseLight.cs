@@ -144,7 +144,7 @@ namespace Rasternauts.Engine
                 }
                 Visual.Mode = LanviVioObject.RenderMode.Render | LanviVioObject.RenderMode.Update;
                 // The fixture is drawn fully opaque even when the light colour carries alpha.
-                Visual.Color = new Color(color.R, color.G, color.B, 255);
+                Visual.Color = new Color(color.R, color.G, color.B, (byte)255);
                 ((Sprite)Visual).Rotation = angle;
             }
 
