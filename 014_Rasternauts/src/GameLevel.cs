@@ -83,7 +83,7 @@ namespace Rasternauts
             string folderPath = string.Format("{0}{1}", DialoguePath, path);
             // Existence is checked on disk under Content, because a missing dialogue is optional.
             // Script then stays null.
-            string filename = string.Format("{0}{1}{2}", "Content\\", folderPath, ".xnb");
+            string filename = Path.Combine(System.AppContext.BaseDirectory, content.RootDirectory, folderPath + ".xnb");
             if (File.Exists(filename))
             {
                 ScriptSpeechData[] speechData = content.Load<ScriptSpeechData[]>(folderPath);
