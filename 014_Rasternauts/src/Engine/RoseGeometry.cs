@@ -65,7 +65,7 @@ namespace Rasternauts.Engine
         /// </summary>
         private const float CharRange2 = CharRange * CharRange;
 
-        private const double RandomAngleModifier = 20.0 * Maths.DegreesToRadians;
+        private const double RandomAngleModifier = 20.0 * (Math.PI / 180.0);  // 20 degrees in radians
 
         /// <summary>
         /// One token drop every eight token-eligible kills; the counter is shared by all geometry
@@ -107,7 +107,7 @@ namespace Rasternauts.Engine
             // as soon as it is created.
             Visual = new Sprite(_Texture, 0);
             Visual.BlendState = BlendState.Additive;
-            Visual.Z = RenderDepth.GeometryGraphics;
+            Visual.Z = Z_Geometry;
             Visual.Mode = LanviVioObject.RenderMode.Add;
             _CollisionDamage = new HitPoints(1.0f);
             this._Drowns = false;
@@ -121,7 +121,7 @@ namespace Rasternauts.Engine
             // for Shard and Ricochet.
             this.SetupGeometry( geomType );
             this.UpdateGraphics();
-            this.SetAction((int)Action.Idle, 0, false);
+            this.SetAction((int)ActionType.Hover, 0, false);
         }
 
         internal void SetupGeometry(GeometryType geomType)
@@ -314,7 +314,7 @@ namespace Rasternauts.Engine
                     angle = this._Orientation;
                     break;
                 }
-                this.SetAction((int)Action.Move, angle, false);
+                this.SetAction((int)ActionType.Fly, angle, false);
             }
         }
 

@@ -6,21 +6,15 @@ using System.Collections.Generic;
 using Calranix;
 using Calranix.Audio;
 using Calranix.BMaxStream;
-using Calranix.Console;
 using Calranix.LanviVio;
 using AllaLin;
-using Calranix.PAD;
 using RenraLor;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Rasternauts.Engine.Map;
 
 using Calranix.Action;
-using AllaLin.Functions;
-using Calranix.PAD.Animation;
 using Calranix.Pool;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 #endregion
 
@@ -32,6 +26,8 @@ internal class RoseTank : RoseLand
 		CharFastSpeed = 8,
 		CharAcceleration = 20;
 	private const int CharFireRate = 2000;
+	// Sprite pixels per world unit.
+	private const float Unit_SizeTimes = 48f;
 	/// <summary>
 	/// Aiming attacks fire only when the player's direction is within about 0.262 of the current
 	/// aim.
@@ -255,10 +251,10 @@ internal class RoseTank : RoseLand
 		Physical = advPhys;
 
 		Visual.Color = new Color(0,120,255);
-		Visual.Mode = RenderMode.Blend;
+		Visual.Mode = LanviVioObject.RenderMode.Blend;
 
 		_Weapon = new RoseWeapon(WeaponGroup.Vector, 0, 0);
-		SetZ(Z_Characters);
+		SetZ(Z_Tank);
 	}
 	private void Setup(
 		TankType subType, SpeedSetting speed = SpeedSetting.Normal, 
@@ -294,7 +290,7 @@ internal class RoseTank : RoseLand
 		}
 		Light = RoseLight.CreateLight(
 			RoseLight.LightGraphics.Vector, RoseLight.LightType.Spotlight, RoseLight.LightSize.Medium);
-		Light.Mode = RenderMode.Blend;
+		Light.Mode = LanviVioObject.RenderMode.Blend;
 
 		SetupTank();
 	}
@@ -405,7 +401,7 @@ internal class RoseTank : RoseLand
 
 		LightOffset = Barrel.Position / Unit_SizeTimes;
 		UpdateColor();
-		Visual.Z = Z_Characters;
+		Visual.Z = Z_Tank;
 	}
 
 	internal void SetBehaviour(
