@@ -28,6 +28,7 @@ namespace DataWriter
 
             string levels = Path.Combine(data, "Levels");
             Menu().Save(Path.Combine(levels, "Menu/Menu.lvl"));
+            Trial1().Save(Path.Combine(levels, "Trial/Trial 1.lvl"));
         }
 
         /// <summary>
@@ -39,6 +40,24 @@ namespace DataWriter
             Area area = level.AddArea(new Area("Menu", 0, 0, 40, 20, 17, "Raster Rain"));
             int spawn = area.SpawnPoint(20, 17);
             level.Checkpoint(0, spawn, hidePlayer: true);
+            return level;
+        }
+
+        /// <summary>
+        /// A floor, a spawn point, tokens, a power-up, one Homer and the exit door.
+        /// </summary>
+        private static LevelFile Trial1()
+        {
+            LevelFile level = new LevelFile("Trial 1");
+            Area area = level.AddArea(new Area("Start", 0, 0, 40, 20, 17, "Forest"));
+            int spawn = area.SpawnPoint(4, 17);
+            for (int i = 0; i < 3; i++)
+                area.Token(10 + i, 16, i);
+            area.Item(26, 16, 1);
+            area.Door(36, 17, true, 0);
+            area.AreaToken(14, 16, 3);
+            area.Geometry(20, 14, 0);
+            level.Checkpoint(0, spawn);
             return level;
         }
     }

@@ -27,6 +27,8 @@ namespace DataWriter
                 End(stream, name + ".bkg");
             }
             Level(Path.Combine(data, "Levels", "Menu/Menu.lvl"));
+            foreach (string file in PathLevels(Path.Combine(root, "Content", "Data", "Levels")))
+                Level(Path.Combine(data, "Levels", file + ".lvl"));
         }
 
         /// <summary>
