@@ -81,9 +81,9 @@ namespace Rasternauts
         private void LoadDialogue(string path, ContentManager content)
         {
             string folderPath = string.Format("{0}{1}", DialoguePath, path);
-            // Existence is checked on disk under Content, because a missing dialogue is optional.
-            // Script then stays null.
-            string filename = string.Format("{0}{1}{2}", "Content\\", folderPath, ".xnb");
+            // Existence is checked on disk in the content folder beside the program, because a
+            // missing dialogue is optional. Script then stays null.
+            string filename = Path.Combine(System.AppContext.BaseDirectory, content.RootDirectory, folderPath + ".xnb");
             if (File.Exists(filename))
             {
                 ScriptSpeechData[] speechData = content.Load<ScriptSpeechData[]>(folderPath);

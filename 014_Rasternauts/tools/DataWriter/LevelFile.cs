@@ -334,12 +334,12 @@ namespace DataWriter
 
         #region Characters (header: int type, byte subtype, float x, y, orientation, bool face player, bool active, int defeated script)
 
-        private int NPC(int type, int subType, float x, float y, float orientation, int defeatedScript, Record fields)
+        private int NPC(int type, int subType, float x, float y, float orientation, int defeatedScript, Record fields, bool active = true)
         {
             NPCs.Add(w =>
             {
                 w.Int(type); w.Byte(subType); w.Float(x); w.Float(y); w.Float(orientation);
-                w.Bool(false); w.Bool(true); w.Int(defeatedScript);
+                w.Bool(false); w.Bool(active); w.Int(defeatedScript);
                 fields?.Invoke(w);
             });
             return NPCs.Count - 1;
@@ -348,7 +348,7 @@ namespace DataWriter
         /// <summary>A player character standing as an inactive NPC; subType = character index.</summary>
         internal int Player(float x, float y, int character)
         {
-            return NPC(9000, character, x, y, 180, -1, null);
+            return NPC(9000, character, x, y, 180, -1, null, false);
         }
 
         /// <summary>Behaviour Stand, alertness Alert, reaction Stand, attack Fireball.</summary>
