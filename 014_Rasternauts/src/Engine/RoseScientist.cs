@@ -150,7 +150,7 @@ namespace Rasternauts.Engine {
             //
             // Start the character with some idle action
             base.Initialise();
-            SetAction((int)RoseLand.ActionType.Idle, 0.0, false);
+            SetAction((int)RoseLand.ActionType.Stand, 0.0, false);
         }
 
         // Loading Function
@@ -232,7 +232,7 @@ namespace Rasternauts.Engine {
                     Orientation = reverse;
 
                     // Idle
-                    SetAction((int)RoseLand.ActionType.Idle, angle, true);
+                    SetAction((int)RoseLand.ActionType.Stand, angle, true);
                 }
                 break;
             default:
@@ -327,7 +327,7 @@ namespace Rasternauts.Engine {
                                 //
                                 // Look around
                                 if (searching && _TeleportTimer <= 0) {
-                                    SetAction((int)RoseLand.ActionType.Teleport, 0.0, false);
+                                    SetAction((int)ScientistAction.Teleport, 0.0, false);
                                     teleport = true;
                                 }
                                 //
@@ -339,9 +339,9 @@ namespace Rasternauts.Engine {
                         // Does the player seem close enough to turn around
                         if (searching && !teleport && playerDist >= PlayerMinRange) {
                             if (_Orientation.FacesLeft() && playerX > this.Position.X) {
-                                SetAction((int)RoseLand.ActionType.Idle, Angle.Right, false);
+                                SetAction((int)RoseLand.ActionType.Stand, Angle.Right, false);
                             } else if (_Orientation.FacesRight() && playerX < this.Position.X) {
-                                SetAction((int)RoseLand.ActionType.Idle, Angle.Left, false);
+                                SetAction((int)RoseLand.ActionType.Stand, Angle.Left, false);
                             }
                         }
                     }
@@ -463,11 +463,11 @@ namespace Rasternauts.Engine {
                 {
                     var platform = this.Physical as AdvancedPlatformObject;
                     if (platform.PlatformMode == PlatformMode.Free) {
-                        SetAnimation((int)RoseLand.AnimationType.Idle, BodyPart.Legs, false, 0);
+                        SetAnimation((int)RoseLand.AnimType.Stand, BodyPart.Legs, false, 0);
                     } else if (platform.Velocity.Y < 0.5f) {
-                        SetAnimation((int)RoseLand.AnimationType.Jump, BodyPart.Legs, false, 0);
+                        SetAnimation((int)RoseLand.AnimType.Jump, BodyPart.Legs, false, 0);
                     } else {
-                        SetAnimation((int)RoseLand.AnimationType.Fall, BodyPart.Legs, false, 0);
+                        SetAnimation((int)RoseLand.AnimType.Fall, BodyPart.Legs, false, 0);
                     }
                 }
                 break;
@@ -484,7 +484,7 @@ namespace Rasternauts.Engine {
                 var platform = this.Physical as AdvancedPlatformObject;
                 if (platform.Velocity.Y < 0.5f) {
                     // Arms in the air waver
-                    SetAnimation((int)RoseLand.AnimationType.TwoHandedJump, BodyPart.Torso, false, 0);
+                    SetAnimation((int)TorsoAnim.JumpWave, BodyPart.Torso, false, 0);
                 }
             }
         }

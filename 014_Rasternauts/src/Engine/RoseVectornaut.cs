@@ -1726,7 +1726,7 @@ namespace Rasternauts.Engine
 
             SetAction((int)ActionType.Fall);
 
-            engine.World.Audio.PlaySound(RoseSoundCategory.Impact, (int)RoseSounds.ImpactS, Position);
+            engine.World.Audio.PlaySound(RoseSoundCategory.Impact, 6, Position); // Bubble Pop
         }
 
         private void ActionReact(Angle angle, bool start)
@@ -1805,7 +1805,7 @@ namespace Rasternauts.Engine
             base.Kill(engine, VectornautDeathTimer, angle, defeatFlags);
 
             // Enforce death action
-            SetAction((int)ActionType.Death, angle);
+            SetAction((int)ActionType.Dead, angle);
             _Idle = false;
 
             // Count down tokens
