@@ -10,20 +10,18 @@ namespace DataWriter
     /// The 14 animation files, saved with AnimTexture.Save. Sprites and sequence ids are the ones
     /// the characters look up (RoseBiped/RosePlayer/RoseScientist, RoseVectornaut, RoseVectorBoss,
     /// RoseTank, RoseStandardTurret, RoseBossEye). Frame rectangles are in texture pixels; the sheet
-    /// sizes they assume are listed in SheetSizes.
+    /// sizes they assume are listed in SheetSizes (each fits in 256x256).
     /// </summary>
     internal static class Animations
     {
-        internal const int BipedSheetW = 128, BipedSheetH = 48;
-
         internal static readonly string[] SheetSizes =
         {
             "Characters/Rasternauts/{Rose,Joe,Clyde,Erica,Frank,Arnor,Miko,Scientist}: 128x48",
             "Characters/Vectors/Vectornaut: 144x168",
             "Characters/Vectors/Vector Boss: 192x144",
-            "Characters/Vectors/Small RoboTank: 64x52, RoboTank: 64x116, Tank: 300x240, Big Tank: 234x142, Tank Platform: 92x52",
+            "Characters/Vectors/Small RoboTank: 64x52, RoboTank: 64x116, Tank: 240x200, Big Tank: 234x142, Tank Platform: 92x52",
             "Characters/Vectors/Turret and Fireball Turret: 72x84",
-            "Characters/Vectors/Boss Eye: 640x128",
+            "Characters/Vectors/Boss Eye: 252x168",
         };
 
         // How a key's two orientation sectors (0 facing right, 1 facing left) are drawn.
@@ -86,7 +84,7 @@ namespace DataWriter
             VectorBoss().Save(Path.Combine(folder, "vector boss.anim"));
             Tank(64, 36, 48, 8, 8).Save(Path.Combine(folder, "small robot.anim"));
             Tank(64, 100, 48, 8, 8).Save(Path.Combine(folder, "robot.anim"));
-            Tank(300, 200, 160, 16, 24).Save(Path.Combine(folder, "tank.anim"));
+            Tank(240, 160, 160, 16, 24).Save(Path.Combine(folder, "tank.anim"));
             Tank(234, 114, 60, 12, 16).Save(Path.Combine(folder, "bigtank.anim"));
             Tank(92, 36, 48, 8, 8).Save(Path.Combine(folder, "tank platform.anim"));
             Turret().Save(Path.Combine(folder, "turret.anim"));
@@ -219,7 +217,8 @@ namespace DataWriter
         }
 
         /// <summary>
-        /// Sprites 0 body (handle at the bottom centre), 1 barrel (pivot at its left end, placed at
+        /// Sprites 0 body (handle at the bottom centre; the large tank's is a little smaller than its
+        /// 300x200 px bounding box, to fit a 256 px sheet), 1 barrel (pivot at its left end, placed at
         /// the body's centre, pointing right), 2 treads. Tanks request no sequences.
         /// </summary>
         private static AnimTexture Tank(int w, int h, int barrelW, int barrelH, int treadsH)
@@ -254,11 +253,11 @@ namespace DataWriter
         private static AnimTexture BossEye()
         {
             Builder b = new Builder();
-            int open = b.Frame(0, 0, 128, 128, 64, 64);
-            int angry = b.Frame(128, 0, 128, 128, 64, 64);
-            int bruised = b.Frame(256, 0, 128, 128, 64, 64);
-            int closed = b.Frame(384, 0, 128, 128, 64, 64);
-            int hurt = b.Frame(512, 0, 128, 128, 64, 64);
+            int open = b.Frame(0, 0, 84, 84, 42, 42);
+            int angry = b.Frame(84, 0, 84, 84, 42, 42);
+            int bruised = b.Frame(168, 0, 84, 84, 42, 42);
+            int closed = b.Frame(0, 84, 84, 84, 42, 42);
+            int hurt = b.Frame(84, 84, 84, 84, 42, 42);
             AnimTextureSprite sprite = b.Sprite(open);
             Builder.Hold(sprite, 1, open);
             Builder.Hold(sprite, 2, angry);
