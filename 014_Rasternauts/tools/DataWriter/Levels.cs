@@ -86,7 +86,7 @@ namespace DataWriter
             int greeting = level.Script("Greeting",
                 LevelFile.Op(Instr.NPC, 13, 0),                 // GetPlayer into slot 0
                 LevelFile.Op(Instr.NPC, 80, 0, 0, 0, 0, 0));    // Talk: slot 0, speech 0
-            outside.Trigger(15, 9, 2, 6, greeting);
+            outside.Trigger(15, 14, 2, 6, greeting);                 // centred: 14..16 x 11..17
             int openDoor = level.Script("Open door",
                 LevelFile.Op(Instr.Object, 12, 0, 0, labDoor),  // Get area 0's door into slot 0
                 LevelFile.Op(Instr.Object, 40, 0, 0));          // State: unlocked
@@ -160,7 +160,7 @@ namespace DataWriter
             Area area = level.AddArea(new Area("Range", 0, 0, 40, 20, 17, "Caves"));
             int spawn = area.SpawnPoint(4, 17);
             area.Door(36, 17, true, 0);
-            area.Target(20, 15, -1, 0, 0);
+            area.Target(24, 14.5f, -1, 0, 0);                       // above head height
             int light = area.Light(20, 3, 0, 2, false, Color.Yellow);
             int lightsOn = level.Script("Lights on",
                 LevelFile.Op(Instr.Object, 12, 0, 0, light),
@@ -206,7 +206,7 @@ namespace DataWriter
             Area fire = level.AddArea(new Area("Fire", 0, 0, 40, 20, 17, "Base"));
             int fireStart = fire.SpawnPoint(4, 17);
             fire.Door(36, 17, true, 0);
-            fire.Spitter(20, 17, -90, 1500);
+            fire.Spitter(20, 16.5f, -90, 1500);
 
             level.Checkpoint(0, bossStart, reloadScript: rise);
             level.Checkpoint(1, fireStart);
