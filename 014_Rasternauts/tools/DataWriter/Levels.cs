@@ -50,20 +50,29 @@ namespace DataWriter
         }
 
         /// <summary>
+        /// A level of one 40 x 20 area with its floor at 17: a spawn point (object 0, checkpoint 0)
+        /// at the left and an exit (object 1) at the right.
+        /// </summary>
+        private static LevelFile OneRoom(string name, string areaName, string background, out Area area, bool exitLocked = false)
+        {
+            LevelFile level = new LevelFile(name);
+            area = level.AddArea(new Area(areaName, 0, 0, 40, 20, 17, background));
+            level.Checkpoint(0, area.SpawnPoint(4, 17));
+            area.Door(36, 17, true, 0, locked: exitLocked);
+            return level;
+        }
+
+        /// <summary>
         /// A floor, a spawn point, tokens, a power-up, one Homer and the exit door.
         /// </summary>
         private static LevelFile Trial1()
         {
-            LevelFile level = new LevelFile("Trial 1");
-            Area area = level.AddArea(new Area("Start", 0, 0, 40, 20, 17, "Forest"));
-            int spawn = area.SpawnPoint(4, 17);
+            LevelFile level = OneRoom("Trial 1", "Start", "Forest", out Area area);
             for (int i = 0; i < 3; i++)
                 area.Token(10 + i, 16, i);
             area.Item(26, 16, 1);
-            area.Door(36, 17, true, 0);
             area.AreaToken(14, 16, 3);
             area.Geometry(20, 14, 0);
-            level.Checkpoint(0, spawn);
             return level;
         }
 
@@ -118,15 +127,11 @@ namespace DataWriter
         /// </summary>
         private static LevelFile Hub()
         {
-            LevelFile level = new LevelFile("Hub");
-            Area area = level.AddArea(new Area("Hub", 0, 0, 40, 20, 17, "Base Cloud"));
-            int spawn = area.SpawnPoint(4, 17);
-            area.Door(36, 17, true, 0, locked: true);
+            LevelFile level = OneRoom("Hub", "Hub", "Base Cloud", out Area area, true);
             area.Door(14, 17, true, 1);
             area.Door(24, 17, true, 2);
             level.Flag(0);
             level.Flag(0);
-            level.Checkpoint(0, spawn);
             return level;
         }
 
@@ -156,10 +161,7 @@ namespace DataWriter
         /// </summary>
         private static LevelFile RoomB()
         {
-            LevelFile level = new LevelFile("Room B");
-            Area area = level.AddArea(new Area("Range", 0, 0, 40, 20, 17, "Caves"));
-            int spawn = area.SpawnPoint(4, 17);
-            area.Door(36, 17, true, 0);
+            LevelFile level = OneRoom("Room B", "Range", "Caves", out Area area);
             area.Target(24, 14.5f, -1, 0, 0);                       // above head height
             int light = area.Light(20, 3, 0, 2, false, Color.Yellow);
             int lightsOn = level.Script("Lights on",
@@ -169,7 +171,6 @@ namespace DataWriter
             level.Flag(0, 1, lightsOn);
             area.Player(10, 17, 1);
             area.Turret(30, 4, 90);
-            level.Checkpoint(0, spawn);
             return level;
         }
 
@@ -178,13 +179,9 @@ namespace DataWriter
         /// </summary>
         private static LevelFile Boss()
         {
-            LevelFile level = new LevelFile("Boss");
-            Area area = level.AddArea(new Area("Arena", 0, 0, 40, 20, 17, "Caves"));
-            int spawn = area.SpawnPoint(4, 17);
-            area.Door(36, 17, true, 0);
+            LevelFile level = OneRoom("Boss", "Arena", "Caves", out Area area);
             int beaten = level.Script("Boss beaten", LevelFile.Op(Instr.Level, 60, 2 | 8, 0, -1)); // End: stop player, destroy enemies
             area.VectorBoss(26, 17, 0, beaten);
-            level.Checkpoint(0, spawn);
             return level;
         }
 
