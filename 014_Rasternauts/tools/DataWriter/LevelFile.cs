@@ -10,7 +10,7 @@ namespace DataWriter
     internal delegate void Record(BMaxWriter w);
 
     /// <summary>
-    /// A level as RoseLevel.Load reads it: name, target flag, areas, checkpoints, flags, scripts.
+    /// A level as RoseLevel.Load reads it: name, use-targets flag, areas, checkpoints, flags, scripts.
     /// Positions are world units (48 px), y downwards; doors, characters and spawn points stand on
     /// their bottom centre.
     /// </summary>
@@ -21,12 +21,10 @@ namespace DataWriter
         internal readonly List<Record> Flags = new List<Record>();
         internal readonly List<Record> Scripts = new List<Record>();
         private readonly string _Name;
-        private readonly bool _UseTargets;
 
-        internal LevelFile(string name, bool useTargets = false)
+        internal LevelFile(string name)
         {
             _Name = name;
-            _UseTargets = useTargets;
         }
 
         internal Area AddArea(Area area)
@@ -87,7 +85,7 @@ namespace DataWriter
             {
                 BMaxWriter w = new BMaxWriter(stream);
                 w.String(_Name);
-                w.Bool(_UseTargets);
+                w.Bool(false);          // levels end by their doors or scripts, not by freeing every scientist
                 w.Int(Areas.Count);
                 foreach (Area area in Areas) area.Write(w);
                 Write(w, Checkpoints);
