@@ -82,7 +82,7 @@ namespace Rasternauts.Engine
             // The physical object must be moving so velocity can be set by Move and Stop.
             MovingPlatformObject physical = new MovingPlatformObject(this);
             Physical = physical;
-            physical.CollisionSupport = CollisionSupport.Objects | CollisionSupport.Terrain;
+            physical.CollisionSupport = CollisionSupport.Object | CollisionSupport.Terrain;
             // Air characters do not use gravity, so velocity alone drives them.
             physical.UseGravity = false; //Fall time etc does not apply for types this class covers
             _Drowns = true;
@@ -640,8 +640,8 @@ namespace Rasternauts.Engine
             physical.UseGravity = false; //Fall time etc does not apply for types this class covers
             // Terrain is deliberately left out of collision support; Update adds it once the
             // asteroid has cleared overlapping objects.
-            physical.CollisionSupport = CollisionSupport.Projectiles | CollisionSupport.Objects |
-                                        CollisionSupport.MarineLife;
+            physical.CollisionSupport = CollisionSupport.Report |
+                                        CollisionSupport.Object;
             // With reduction off, an asteroid keeps the extra velocity inherited on a split
             // instead of braking down to the top speed.
             _ReduceFromTopSpeed = false; //Travel independantly of velocity
@@ -736,7 +736,7 @@ namespace Rasternauts.Engine
             base.Initialise();
             _CriticalTimer = CharCriticalTimer;
             // Terrain collision is stripped again so that a reused asteroid starts without it.
-            Physical.CollisionSupport = CollisionSupport.Projectiles | CollisionSupport.Objects | CollisionSupport.MarineLife;
+            Physical.CollisionSupport = CollisionSupport.Report | CollisionSupport.Object;
             _NoObjectCollisions = true;
             // Starting true means at least one full update must pass before terrain collision can
             // turn on.
@@ -1082,7 +1082,7 @@ namespace Rasternauts.Engine
             // Loaded asteroids stay in focus after a reset, matching how Load sets them.
             if (Loaded)
             {
-                Physical.FocusRules = FocusRules.Always;
+                Physical.FocusRules = FocusRules.AlwaysInFocus;
             }
         }
 
@@ -1108,7 +1108,7 @@ namespace Rasternauts.Engine
             // The result is assumed non-null here; an exhausted pool would make the next line
             // throw.
             RoseAsteroid newCharacter = RoseAsteroid.Get((AsteroidType)subType, orientation, stability);
-            newCharacter.Physical.FocusRules = FocusRules.Always;
+            newCharacter.Physical.FocusRules = FocusRules.AlwaysInFocus;
             return newCharacter;
         }
         #endregion Serialisation

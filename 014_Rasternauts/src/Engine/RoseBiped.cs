@@ -845,9 +845,9 @@ namespace Rasternauts.Engine
             int armOffset = _HasWeapon || !_HideGunArm ? TorsoAnimOffset : 0;
 
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
-            // In Fly platform mode the Dead torso and head are used; otherwise the ReelFly pair is
+            // On a floor the Dead torso and head are used; otherwise the ReelFly pair is
             // used.
-            if (physical.PlatformMode == PlatformMode.Fly)
+            if (physical.PlatformMode == PlatformMode.Floor)
             {
                 SetAnimation((int)TorsoAnim.Dead + armOffset, BodyPart.Torso);
                 SetAnimation((int)HeadAnim.Dead, BodyPart.Head);

@@ -163,8 +163,8 @@ namespace Rasternauts.Engine
             this.SetState(state);
             this._DefaultState = state;
 
-            this.Physical.CollisionSupport = CollisionSupport.BaseObject | CollisionSupport.ObjectTrigger;
-            this.Physical.FocusRules = FocusRules.AllowObjectTriggers;
+            this.Physical.CollisionSupport = CollisionSupport.Report;
+            this.Physical.FocusRules = FocusRules.NoUpdate;
 
             this.SetPosition(position, 0, 0);
         }
@@ -280,7 +280,7 @@ namespace Rasternauts.Engine
                     MovingPlatformObject mpo = (MovingPlatformObject)element.Physical;
 
                     mpo.Velocity = offsetVelocity;
-                    mpo.GravState = MovingPlatformObject.GravitationState.IgnoreGravity;
+                    mpo.GravState = MovingPlatformObject.GravitationState.Captured;
                     
                     switch (orbitType)
                     {

@@ -334,9 +334,9 @@ namespace Rasternauts.Engine
             }
             else
             {
-                // Leaving focus with ResetVariables removes the character silently via
+                // Leaving focus with Remove set removes the character silently via
                 // SetDefeated, with no effects.
-                if ((Physical.FocusRules & FocusRules.ResetVariables) != 0)
+                if ((Physical.FocusRules & FocusRules.Remove) != 0)
                 {
                     SetDefeated(engine, CharacterDefeated.None);
                 }
@@ -435,12 +435,12 @@ namespace Rasternauts.Engine
 
                 if (angle.FacesLeft())
                 {
-                    checkPop = PopState.PopLeft;
+                    checkPop = PopState.Left;
                     checkSensor = SensorState.LeftFloor;
                 }
                 else
                 {
-                    checkPop = PopState.PopRight;
+                    checkPop = PopState.Right;
                     checkSensor = SensorState.RightFloor;
                 }
 
@@ -481,11 +481,11 @@ namespace Rasternauts.Engine
             {
                 if (angle.FacesLeft())
                 {
-                    checkPop = PopState.PopLeft;
+                    checkPop = PopState.Left;
                 }
                 else
                 {
-                    checkPop = PopState.PopRight;
+                    checkPop = PopState.Right;
                 }
 
                 popped = (physical.PopState & checkPop) != 0;
@@ -573,10 +573,11 @@ namespace Rasternauts.Engine
 
             switch (collision.Submersion)
             {
-                case LiquidSubmersion.Enter:
-                case LiquidSubmersion.Exit:
-                    // Acid deals 1 HP on both entering and leaving.
-                    if (collision.Liquid.Damage == LiquidDamage.Acid && !_Health.IsDead && _Drowns)
+                case LiquidSubmersion.Bottom:
+                case LiquidSubmersion.Partial:
+                    // Acid deals 1 HP on breaking into its shallows. A leaving event carries no
+                    // liquid, so leaving is not told apart.
+                    if (collision.BrokeSurface && collision.Liquid.Damage == LiquidDamage.KillSubmerged && !_Health.IsDead && _Drowns)
                     {
                         Hit(new HitPoints(1), Angle.Up, engine);
                     }
@@ -584,16 +585,16 @@ namespace Rasternauts.Engine
 
                 // Fully submerged drowning characters die only while not rising (Y velocity >= 0),
                 // so an upward swim survives. This assumes Physical is a MovingPlatformObject.
-                case LiquidSubmersion.Under:
+                case LiquidSubmersion.Submerged:
                     if (_Drowns && !_Health.IsDead)
                     {
                         bool destroy = false;
 
                         switch (collision.Liquid.Damage)
                         {
-                            case LiquidDamage.SlowDrown:
-                            case LiquidDamage.MediumDrown:
-                            case LiquidDamage.Acid:
+                            case LiquidDamage.Drown:
+                            case LiquidDamage.Drown:
+                            case LiquidDamage.KillSubmerged:
                                 destroy = ((MovingPlatformObject)Physical).Velocity.Y >= 0;
                                 break;
                         }

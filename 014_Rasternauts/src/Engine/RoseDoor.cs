@@ -110,7 +110,7 @@ namespace Rasternauts.Engine
         {
             // Create a PlatformObject
             Physical = new PlatformObject(this);
-            Physical.CollisionSupport = CollisionSupport.Comp2;
+            Physical.CollisionSupport = CollisionSupport.Report;
 
             // Set the bounding area
             Physical.BoundingArea = _BoundArea;

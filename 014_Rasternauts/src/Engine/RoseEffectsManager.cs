@@ -230,7 +230,7 @@ namespace Rasternauts.Engine
                 {
                     // Spicey liquid has its own impact sound; every other damage type uses the
                     // first water impact.
-                    if (damage == LiquidDamage.Spicey)
+                    if (damage == LiquidDamage.Deadly)
                         _World.Audio.PlaySound(RoseSoundCategory.Impact, (int)RoseSoundId.ImpactSpicey, position);
                     else
                         _World.Audio.PlaySound(RoseSoundCategory.Impact, (int)RoseSoundId.ImpactWater1, position);

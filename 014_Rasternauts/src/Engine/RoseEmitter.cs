@@ -40,7 +40,7 @@ namespace Rasternauts.Engine
 		internal RoseEmitter(Vector2 position,EmitterType type,Color color,float size = 1.0f,double angle = 0.0,float spawnDistance = 0.0f,float travelDistance = 0.0f)
 			{
 			Physical = new PlatformObject(this);
-			Physical.CollisionSupport = CollisionSupport.Physical;
+			Physical.CollisionSupport = CollisionSupport.Report;
 			_EmitterType = type;
 			_Color = color;
 			_Size = size;

@@ -865,8 +865,8 @@ namespace Rasternauts.Engine
                                 colColor = obj.LiquidColour;
                             }
 
-                            // Any submersion other than Below is treated as leaving the liquid.
-                            bool exit = lCol.Submersion != LiquidSubmersion.Below;
+                            // Only a crossing back to no submersion is treated as leaving the liquid.
+                            bool exit = lCol.Submersion == LiquidSubmersion.None;
                             EffectsManager.CreateSplash(lCol.Surface, colColor, true, obj.Physical.Z, exit, damage);
                         }
                     }

@@ -57,7 +57,7 @@ namespace Rasternauts.Engine
             Visual.Z = -20;
 
             // Add the bounding area.
-            Physical.CollisionSupport = CollisionSupport.Detail | CollisionSupport.Single;
+            Physical.CollisionSupport = CollisionSupport.Report;
             Physical.BoundingArea = _BoundArea;
 
             // Add hit points, so we can damage the generator.

@@ -50,8 +50,8 @@ namespace Rasternauts.Engine
         private const float CharBigRadius = Grid.Unit * 0.75f;
         private const float CharSmallRadius = Grid.Unit * 0.25f;
 
-        private const CollisionSupport CharBaseCollision = CollisionSupport.Sensor | CollisionSupport.Static | CollisionSupport.Character;
-        private const CollisionSupport CharCollision = CollisionSupport.Sensor | CollisionSupport.RigidBody | CollisionSupport.Character;
+        private const CollisionSupport CharBaseCollision = CollisionSupport.Report | CollisionSupport.Terrain | CollisionSupport.Object;
+        private const CollisionSupport CharCollision = CollisionSupport.Report | CollisionSupport.Terrain | CollisionSupport.Object;
         /// <summary>
         /// Zero mass is treated as infinite, so collisions with rigid bodies do not push these
         /// enemies.
@@ -111,7 +111,7 @@ namespace Rasternauts.Engine
             Visual.Mode = LanviVioObject.RenderMode.Add;
             _CollisionDamage = new HitPoints(1.0f);
             this._Drowns = false;
-            ((MovingPlatformObject)this.Physical).WorldBoundary = PlatformBoundary.Unlimited;
+            ((MovingPlatformObject)this.Physical).WorldBoundary = PlatformBoundary.None;
         }
 
         private void Setup(GeometryType geomType)
@@ -134,7 +134,7 @@ namespace Rasternauts.Engine
                 this.TopSpeed = CharHomerSpeed;
                 this._Acceleration = CharAcceleration;
                 spt.CollisionSupport = CharCollision;
-                spt.FocusRules = FocusRules.CanBeEnemy;
+                spt.FocusRules = FocusRules.NoUpdate;
                 spt.BoundingArea = _BoundArea[0];
                 spt.Mass = CharMass;
                 break;
@@ -144,30 +144,30 @@ namespace Rasternauts.Engine
                 this.TopSpeed = CharBuzzerSpeed;
                 this._Acceleration = CharAcceleration;
                 spt.CollisionSupport = CharCollision;
-                spt.FocusRules = FocusRules.CanBeEnemy;
+                spt.FocusRules = FocusRules.NoUpdate;
                 spt.BoundingArea = _BoundArea[0];
                 spt.Mass = CharMass;
                 break;
 
-            // Brute keeps base collision with the Static flag and leaves mass as it was, unlike
-            // the other types.
+            // Brute keeps the base collision and leaves mass as it was, unlike the other
+            // types.
             case GeometryType.Brute:
                 this._Health = new HitPoints(CharBruteHealth);
                 this.TopSpeed = CharBruteSpeed;
                 this._Acceleration = CharAcceleration;
                 spt.CollisionSupport = CharBaseCollision;
-                spt.FocusRules = FocusRules.CanBeEnemy;
+                spt.FocusRules = FocusRules.NoUpdate;
                 spt.BoundingArea = _BoundArea[1];
                 break;
 
-            // Zero acceleration sends Move to the base implementation, and FocusRules.None keeps
-            // it from being chosen as an enemy.
+            // Zero acceleration sends Move to the base implementation; the focus rules stay the
+            // normal ones.
             case GeometryType.Invincible:
                 this._Health = HitPoints.Invincible;
                 spt.CollisionSupport = CharCollision;
                 this.TopSpeed = CharHomerSpeed;
                 this._Acceleration = 0;
-                spt.FocusRules = FocusRules.None;
+                spt.FocusRules = FocusRules.NoUpdate;
                 spt.BoundingArea = _BoundArea[1];
                 break;
 

@@ -68,7 +68,7 @@ namespace Rasternauts.Engine
 			Visual.ForcePixelSnap = true;
 
 			SetPosition(Vector2.Zero, (int)Layer.Item);
-			Physical.CollisionSupport = CollisionSupport.Static;
+			Physical.CollisionSupport = CollisionSupport.Report;
 		}
 
 		private void Setup(Vector2 position, int subType)

@@ -178,12 +178,12 @@ namespace Rasternauts.Engine
             AdvancedPlatformObject advancedPlatformObject = new AdvancedPlatformObject(this);
             Physical = advancedPlatformObject;
 
-            advancedPlatformObject.CollisionSupport = CollisionSupport.TileAll |
-                CollisionSupport.TerrainMeshFull;
+            advancedPlatformObject.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Object |
+                CollisionSupport.Report;
 
-            advancedPlatformObject.CarrierSupport = CarrierSupport.Accept;
+            advancedPlatformObject.CarrierSupport = CarrierSupport.Carried;
 
-            advancedPlatformObject.ModeSupport = PlatformMode.Walk | PlatformMode.Climb;
+            advancedPlatformObject.ModeSupport = PlatformMode.Floor | PlatformMode.Climbing;
 
             advancedPlatformObject.MaxWalkAngle = Angle.FromDegrees(CharMaxFloorAngle);
 
@@ -332,7 +332,7 @@ namespace Rasternauts.Engine
             {
                 switch (physical.PlatformMode)
                 {
-                    case PlatformMode.Walk:
+                    case PlatformMode.Floor:
                         {
                             Angle goForwards = _Orientation;
 
@@ -376,7 +376,7 @@ namespace Rasternauts.Engine
 
                         break;
 
-                    case PlatformMode.Climb:
+                    case PlatformMode.Climbing:
                         SetAction((int)ActionType.ClimbStop);
                         break;
 
@@ -388,10 +388,10 @@ namespace Rasternauts.Engine
 
             // Leaving the climbable mesh while climbing drops the character into a fall, even when
             // an action was already set.
-            if (physical.NearbyMesh == NearbyMesh.Nothing &&
-                physical.PlatformMode == PlatformMode.Climb)
+            if (physical.NearbyMesh == NearbyMesh.None &&
+                physical.PlatformMode == PlatformMode.Climbing)
             {
-                physical.PlatformMode = PlatformMode.Fall;
+                physical.PlatformMode = PlatformMode.None;
                 SetAction((int)ActionType.Fall);
             }
         }
@@ -448,7 +448,7 @@ namespace Rasternauts.Engine
 
                 case ActionType.Stand:
                     {
-                        if (advancedPlatformObject.PlatformMode == PlatformMode.Walk)
+                        if (advancedPlatformObject.PlatformMode == PlatformMode.Floor)
                         {
                             SetAction((int)ActionType.Stand,
                                 Angle.FromDegrees(vars[0]), true);
@@ -484,7 +484,7 @@ namespace Rasternauts.Engine
                             // Blocking stays on while rising or not walking; landing clears
                             // _Jumped so the next jump instruction can fire.
                             if (advancedPlatformObject.Velocity.Y < 0f ||
-                                advancedPlatformObject.PlatformMode != PlatformMode.Walk)
+                                advancedPlatformObject.PlatformMode != PlatformMode.Floor)
                                 blocking = true;
                             else
                                 _Jumped = false;
@@ -499,7 +499,7 @@ namespace Rasternauts.Engine
 
                 case ActionType.Fall:
                     {
-                        if (advancedPlatformObject.PlatformMode != PlatformMode.Walk)
+                        if (advancedPlatformObject.PlatformMode != PlatformMode.Floor)
                         {
                             SetAction((int)ActionType.Fall);
                             blocking = true;
@@ -535,7 +535,7 @@ namespace Rasternauts.Engine
                         // airborne, or must stop and is still moving with positive floor velocity.
                         if (Math.Abs(xDist) < 0.25f)
                         {
-                            if (physical.PlatformMode != PlatformMode.Walk ||
+                            if (physical.PlatformMode != PlatformMode.Floor ||
                                 (stop && physical.FloorVelocity > 0f))
                             {
                                 blocking = true;
@@ -550,7 +550,7 @@ namespace Rasternauts.Engine
                             else
                                 angle = Angle.Right;
 
-                            if (physical.PlatformMode == PlatformMode.Walk)
+                            if (physical.PlatformMode == PlatformMode.Floor)
                             {
                                 if (stop && Math.Sign(xDist) ==
                                     Math.Sign(physical.Velocity.X))
@@ -595,8 +595,8 @@ namespace Rasternauts.Engine
 
                 case ActionType.Climb:
                     {
-                        if ((physical.ModeSupport & PlatformMode.Climb) ==
-                            PlatformMode.Climb && physical.NearbyMesh != NearbyMesh.Nothing)
+                        if ((physical.ModeSupport & PlatformMode.Climbing) ==
+                            PlatformMode.Climbing && physical.NearbyMesh != NearbyMesh.None)
                         {
                             float distToDest = Vector2.DistanceSquared(Position, destination);
 
@@ -785,15 +785,15 @@ namespace Rasternauts.Engine
 
             switch (physical.PlatformMode)
             {
-                case PlatformMode.Fall:
+                case PlatformMode.None:
                     xVelocity = physical.Velocity.X;
                     break;
 
-                case PlatformMode.Walk:
+                case PlatformMode.Floor:
                     xVelocity = physical.FloorVelocity;
                     break;
 
-                case PlatformMode.Climb:
+                case PlatformMode.Climbing:
                     xVelocity = physical.Velocity.Length();
                     break;
             }
@@ -801,7 +801,7 @@ namespace Rasternauts.Engine
             float step = acceleration * ((float)time / 1000f);
 
             // At half submersion or more, both acceleration and top speed are halved.
-            if (physical.LiquidSubmersion >= LiquidSubmersion.HalfSubmerged)
+            if (physical.LiquidSubmersion >= LiquidSubmersion.Partial)
             {
                 step *= 0.5f;
                 topSpeed *= 0.5f;
@@ -815,7 +815,7 @@ namespace Rasternauts.Engine
             {
                 if (xVelocity > 0f && angle == Angle.Right || xVelocity < 0f && angle == Angle.Left)
                 {
-                    if (physical.PlatformMode == PlatformMode.Fall)
+                    if (physical.PlatformMode == PlatformMode.None)
                     {
                         Stop(time, CharDeceleration);
                         return;
@@ -859,7 +859,7 @@ namespace Rasternauts.Engine
             }
             else
             {
-                if (physical.PlatformMode == PlatformMode.Climb)
+                if (physical.PlatformMode == PlatformMode.Climbing)
                     xVelocity = topSpeed;
                 else if (angle == Angle.Left)
                     xVelocity = topSpeed * -1;
@@ -869,15 +869,15 @@ namespace Rasternauts.Engine
 
             switch (physical.PlatformMode)
             {
-                case PlatformMode.Fall:
+                case PlatformMode.None:
                     physical.Velocity.X = xVelocity;
                     break;
 
-                case PlatformMode.Walk:
+                case PlatformMode.Floor:
                     physical.FloorVelocity = xVelocity;
                     break;
 
-                case PlatformMode.Climb:
+                case PlatformMode.Climbing:
                     Vector2 newVelocity = xVelocity.CreateMagnitude(angle);
 
                     // Near a climbable mesh edge, the movement component that would leave the mesh
@@ -956,16 +956,16 @@ namespace Rasternauts.Engine
 
             switch (physical.PlatformMode)
             {
-                case PlatformMode.Walk: xVelocity = physical.FloorVelocity; break;
-                case PlatformMode.Climb: xVelocity = physical.Velocity.Length(); break;
-                case PlatformMode.Fall: xVelocity = physical.Velocity.X; break;
+                case PlatformMode.Floor: xVelocity = physical.FloorVelocity; break;
+                case PlatformMode.Climbing: xVelocity = physical.Velocity.Length(); break;
+                case PlatformMode.None: xVelocity = physical.Velocity.X; break;
             }
 
             // NaN or zero velocity is left as zero and written back, so Stop always resets a NaN
             // velocity.
             if (!float.IsNaN(xVelocity) && xVelocity != 0f)
             {
-                if (physical.LiquidSubmersion >= LiquidSubmersion.HalfSubmerged)
+                if (physical.LiquidSubmersion >= LiquidSubmersion.Partial)
                     deceleration *= 0.5f;
 
                 // A deceleration of zero, which is the default, stops the character instantly.
@@ -989,15 +989,15 @@ namespace Rasternauts.Engine
 
             switch (physical.PlatformMode)
             {
-                case PlatformMode.Walk:
+                case PlatformMode.Floor:
                     physical.FloorVelocity = xVelocity;
                     break;
 
-                case PlatformMode.Climb:
+                case PlatformMode.Climbing:
                     physical.Velocity = xVelocity.CreateMagnitude(physical.Velocity.Angle());
                     break;
 
-                case PlatformMode.Fall:
+                case PlatformMode.None:
                     physical.Velocity.X = xVelocity;
                     break;
             }
@@ -1159,7 +1159,7 @@ namespace Rasternauts.Engine
 
             float velocity = jumpSpeed;
 
-            if (physical.LiquidSubmersion >= LiquidSubmersion.HalfSubmerged)
+            if (physical.LiquidSubmersion >= LiquidSubmersion.Partial)
                 velocity *= 0.5f;
 
             // JumpStop keeps the current vertical velocity but caps upward speed at half the
@@ -1175,7 +1175,7 @@ namespace Rasternauts.Engine
             }
 
             physical.Velocity.Y = velocity;
-            physical.PlatformMode = PlatformMode.Fall;
+            physical.PlatformMode = PlatformMode.None;
             physical.FloorGrip = false;
         }
 
@@ -1190,7 +1190,7 @@ namespace Rasternauts.Engine
 
             // Air resistance applies only with gravity on. Low-momentum characters brake harder
             // once they are above CharLMMinAirSpeed.
-            if (physical.GravState == AdvancedPlatformObject.GravitationState.On)
+            if (physical.GravState == AdvancedPlatformObject.GravitationState.Unaffected)
             {
                 if (_UseHighMomentum || Math.Abs(physical.Velocity.X) < CharLMMinAirSpeed)
                     Stop(time, CharAirResistance);
@@ -1211,13 +1211,13 @@ namespace Rasternauts.Engine
             else
                 SetAnimation((int)AnimType.Fall);
 
-            physical.PlatformMode = PlatformMode.Fall;
+            physical.PlatformMode = PlatformMode.None;
         }
 
         protected virtual void ActionClimb(int time, Angle angle, bool movement)
         {
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
-            physical.PlatformMode = PlatformMode.Climb;
+            physical.PlatformMode = PlatformMode.Climbing;
             physical.FloorGrip = false;
 
             if (movement)
@@ -1253,7 +1253,7 @@ namespace Rasternauts.Engine
         {
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
 
-            if (physical.PlatformMode == PlatformMode.Walk)
+            if (physical.PlatformMode == PlatformMode.Floor)
             {
                 Stop(time, CharSkid);
                 physical.FloorGrip = false;
@@ -1261,7 +1261,7 @@ namespace Rasternauts.Engine
             else
             {
                 Stop(time, CharAirResistance);
-                physical.PlatformMode = PlatformMode.Fall;
+                physical.PlatformMode = PlatformMode.None;
             }
 
             SetAnimation((int)AnimType.Reel);
@@ -1271,7 +1271,7 @@ namespace Rasternauts.Engine
         {
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
 
-            if (physical.PlatformMode == PlatformMode.Walk)
+            if (physical.PlatformMode == PlatformMode.Floor)
             {
                 Stop(time, CharDeceleration);
                 physical.FloorGrip = false;
@@ -1280,7 +1280,7 @@ namespace Rasternauts.Engine
             else
             {
                 Stop(time, CharAirResistance);
-                physical.PlatformMode = PlatformMode.Fall;
+                physical.PlatformMode = PlatformMode.None;
                 SetAnimation((int)AnimType.ReelFly);
             }
 
@@ -1402,7 +1402,7 @@ namespace Rasternauts.Engine
 
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
             // After reset the character starts falling with no floor speed or grip until it lands.
-            physical.PlatformMode = PlatformMode.Fall;
+            physical.PlatformMode = PlatformMode.None;
             physical.FloorVelocity = 0f;
             physical.FloorGrip = false;
 

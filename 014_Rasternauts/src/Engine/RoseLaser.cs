@@ -15,7 +15,7 @@ namespace Rasternauts.Engine
 	{
 		private const float LaserDamage = 1;
 		private const float LaserWidth = 0.2f;
-		private const CollisionSupport LaserCollision = CollisionSupport.CorrectToStatic | CollisionSupport.CollidableToAnyone;
+		private const CollisionSupport LaserCollision = CollisionSupport.Report;
 
 		private bool _State;
 		private int _OnTime, _OffTime, _Timer;

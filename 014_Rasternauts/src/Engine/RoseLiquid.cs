@@ -60,7 +60,7 @@ internal class RoseLiquid : TerrainLiquid
 
         // Only liquids that kill the player and friends produce big splashes, and those splash
         // regardless of background.
-        _BigSplash = damage == LiquidDamage.KillPlayerAndFriends;
+        _BigSplash = damage == LiquidDamage.Deadly;
     }
 
     /// <summary>
@@ -192,7 +192,7 @@ internal class RoseLiquid : TerrainLiquid
                     var splashXOffset = Bound.Left + (_SplashSegmentLength * i);
                     var splashPosition = terrainPosition + new Vector2(splashXOffset + RandomNumber.Float(0, _SplashSegmentLength), top);
                     if (engine.World.Camera.IsPositionOnScreen(splashPosition, true))
-                        engine.EffectsManager.CreateSplash(splashPosition, color, _BigSplash, SplashZ, false, LiquidDamage.KillPlayer);
+                        engine.EffectsManager.CreateSplash(splashPosition, color, _BigSplash, SplashZ, false, LiquidDamage.Deadly);
 
                     // Subtracting rather than zeroing keeps the overshoot. The next splash comes
                     // after 500 ms, give or take up to 100 ms, so segments drift out of step.

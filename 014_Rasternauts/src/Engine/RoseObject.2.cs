@@ -166,7 +166,7 @@ namespace Rasternauts.Engine
             // The physical object must exist before the shared bounding area and position are
             // applied to it.
             Physical = new PlatformObject(this);
-            Physical.CollisionSupport = CollisionSupport.Objects; //Only collidable with players for activation
+            Physical.CollisionSupport = CollisionSupport.Report; //Only collidable with players for activation
 
             // Every switch shares the one static bounding area, so LoadContent must run before any
             // switch is constructed or this stays null.
@@ -254,7 +254,7 @@ namespace Rasternauts.Engine
         {
             // Bottom-centre handle makes the switch position its base, matching the texture handle
             // set below.
-            _BoundArea = new BoundingRect(SwitchWidth, SwitchHeight, BoundingAutoHandle.BottomCentre);
+            _BoundArea = new BoundingRect(SwitchWidth, SwitchHeight, BoundingAutoHandle.Bottom);
 
             _Texture = new AnimTexture(content.Load<Texture2D>("Graphics/Objects/Switch"), 64, 128, false);
             // The handle at 32,110 in a 64 by 128 frame puts the origin near the bottom middle of

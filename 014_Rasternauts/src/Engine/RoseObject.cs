@@ -321,13 +321,13 @@ namespace Rasternauts.Engine
                         platform.Velocity.X *= LiquidMovementModifier;
                         platform.Velocity.Y *= LiquidMovementModifier * 0.5f;
                     }
-                    else if (collision.InitialSubmersion >= LiquidSubmersion.Exit)
+                    else if (collision.InitialSubmersion >= LiquidSubmersion.Bottom)
                     {
-                        // Leaving liquid restores vertical speed only for gravity-mode bodies;
-                        // other bodies keep the damped value.
+                        // Leaving liquid restores vertical speed only for airborne bodies (no
+                        // platform mode); other bodies keep the damped value.
                         AdvancedPlatformObject advanced = Physical as AdvancedPlatformObject;
 
-                        if (advanced != null && advanced.PlatformMode == PlatformMode.Gravity)
+                        if (advanced != null && advanced.PlatformMode == PlatformMode.None)
                         {
                             platform.Velocity.Y /= LiquidMovementModifier;
                         }
@@ -345,21 +345,21 @@ namespace Rasternauts.Engine
             MovingPlatformObject movingPlat = (MovingPlatformObject)Physical;
 
             // A body under gravity is not destroyed at the top, so it can fall back in.
-            if ((boundaryEvent.Boundary & Boundary.Top) != 0)
+            if ((boundaryEvent.Boundary & PlatformBoundary.Top) != 0)
             {
                 destroy = movingPlat.Velocity.Y <= 0 && !movingPlat.UseGravity;
             }
             // With combined flags, later checks overwrite earlier ones: a Bottom+Right hit is
             // decided only by the X velocity.
-            if ((boundaryEvent.Boundary & Boundary.Bottom) != 0)
+            if ((boundaryEvent.Boundary & PlatformBoundary.Bottom) != 0)
             {
                 destroy = movingPlat.Velocity.Y >= 0;
             }
-            if ((boundaryEvent.Boundary & Boundary.Left) != 0)
+            if ((boundaryEvent.Boundary & PlatformBoundary.Left) != 0)
             {
                 destroy = movingPlat.Velocity.X <= 0;
             }
-            if ((boundaryEvent.Boundary & Boundary.Right) != 0)
+            if ((boundaryEvent.Boundary & PlatformBoundary.Right) != 0)
             {
                 destroy = movingPlat.Velocity.X >= 0;
             }

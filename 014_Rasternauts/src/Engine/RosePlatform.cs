@@ -60,9 +60,10 @@ namespace Rasternauts.Engine
                 _CollapseTime = collapseTime;
                 _ResetTime = resetTime;
                 _Timer = -1;
-                // Boundary is always added to the collapsed collision flags so the falling
-                // platform still raises boundary events, which UpdateBoundary needs to respawn it.
-                this.CollisionSupport = collisionSupport | CollisionSupport.Boundary;
+                // Report is always added to the collapsed collision flags. The falling platform
+                // raises boundary events, which UpdateBoundary needs to respawn it, as every
+                // moving object does.
+                this.CollisionSupport = collisionSupport | CollisionSupport.Report;
             }
 
             /// <summary>
@@ -244,21 +245,21 @@ namespace Rasternauts.Engine
         internal RosePlatform(Vector2 position, float width, float height, bool terrain, bool floorOnly)
         {
             this.Physical = new MovingPlatformObject(this);
-            this.Physical.UseGravity = false;
-            this.Physical.PopLock = true;
-            this.Physical.CarrierSupport = CarrierSupport.Master;
+            ((MovingPlatformObject)this.Physical).UseGravity = false;
+            ((MovingPlatformObject)this.Physical).PopLock = true;
+            ((MovingPlatformObject)this.Physical).CarrierSupport = CarrierSupport.Carrier;
             this._Width = width;
             this._Height = height;
             this.SetVectorMap();
 
-            this.Physical.FocusRules = FocusRules.Global;
-            this.Physical.CollisionSupport = CollisionSupport.AxisX | CollisionSupport.AxisY | CollisionSupport.Boundary;
+            this.Physical.FocusRules = FocusRules.AlwaysInFocus;
+            this.Physical.CollisionSupport = CollisionSupport.Report;
             if (terrain) { this.Physical.CollisionSupport |= CollisionSupport.Object; }
-            if (floorOnly) { this.Physical.CollisionSupport |= CollisionSupport.Floor; }
+            if (floorOnly) { this.Physical.CollisionSupport |= CollisionSupport.TopOnly; }
             // Kept so Reset can undo the collision change that CollapsePlatform makes.
             this._DefaultCollisionSupport = this.Physical.CollisionSupport;
 
-            this.Physical.BoundingArea = new BoundingRect(_Width, _Height, BoundingAutoHandle.Xy);
+            this.Physical.BoundingArea = new BoundingRect(_Width, _Height, BoundingAutoHandle.Top);
             this._DefaultPosition = position;
             this.SetPosition(position, -4, 0);
         }

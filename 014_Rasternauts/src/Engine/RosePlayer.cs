@@ -156,18 +156,16 @@ namespace Rasternauts.Engine
             SetAction((int)RoseLand.ActionType.Stand, (double)Angle.Right, false);
 
             physical.WorldBoundary = PlatformBoundary.Vertical;
-            physical.CollisionSupport |= CollisionSupport.RevealsAreaMesh | CollisionSupport.RevealsDarkness;
-            // Captured after the reveal flags are added, so Reset restores a collision support
-            // that still includes them.
+            // Captured here, so Reset restores the collision support the player starts with.
             _DefaultCollisionSupport = physical.CollisionSupport;
-            physical.FocusRules = FocusRules.FollowX;
+            physical.FocusRules = FocusRules.AlwaysInFocus;
 
-            // Only a player driven by a pad is drawn in front, raises boundary events and carries
-            // its own light. Players built without a pad skip all of this.
+            // Only a player driven by a pad is drawn in front, is held in a script's temporary lock
+            // area and carries its own light. Players built without a pad skip all of this.
             if (pad != null)
             {
                 Visual.ZIndex = -1;
-                physical.WorldBoundary |= PlatformBoundary.Event;
+                physical.WorldBoundary |= PlatformBoundary.UseTempLockArea;
 
                 Light = RoseLight.CreateLight(RoseLight.LightGraphics.Raster, RoseLight.LightType.Point, RoseLight.LightSize.Small);
                 ((Sprite)Light).Scale = new Vector2(12);
@@ -310,7 +308,7 @@ namespace Rasternauts.Engine
                 // The interact and aim checks below still run.
                 if (_Action.CanInterrupt)
                 {
-                    if (physical.PlatformMode == PlatformMode.Movement)
+                    if (physical.PlatformMode == PlatformMode.Floor)
                     {
                         moveType = RoseLand.ActionType.Move;
                         if (Pad.Run())
@@ -318,14 +316,14 @@ namespace Rasternauts.Engine
 
                         if (!physical.FloorSliding)
                         {
-                            // Crouching over a hole or drop-through floor starts a drop. Crouching
-                            // on a gate, or pressing up beside a left ladder, starts a climb
+                            // Crouching on a normal or spiked floor crouches. Crouching on top of
+                            // a climbing mesh, or pressing up with a mesh around, starts a climb
                             // instead.
-                            if (Pad.Crouch() && (physical.FloorType == FloorType.Hole ||
-                                                physical.FloorType == FloorType.Drop))
+                            if (Pad.Crouch() && (physical.FloorType == FloorType.Normal ||
+                                                physical.FloorType == FloorType.Spikes))
                                 SetAction((int)RoseLand.ActionType.Crouch, 0, false);
-                            else if (Pad.Crouch() && physical.FloorType == FloorType.Gate ||
-                                    physical.NearbyMesh == NearbyMesh.LeftLaddder && Pad.Move(StickDirection.Up))
+                            else if (Pad.Crouch() && physical.FloorType == FloorType.Mesh ||
+                                    physical.NearbyMesh == NearbyMesh.Around && Pad.Move(StickDirection.Up))
                                 SetAction((int)RoseLand.ActionType.Climb, (double)Pad.MoveAngle(false), false);
                             else if (Pad.Move(StickDirection.Left))
                             {
@@ -365,7 +363,7 @@ namespace Rasternauts.Engine
                         else
                             _Jumped = false;
                     }
-                    else if (physical.PlatformMode == PlatformMode.Climb &&
+                    else if (physical.PlatformMode == PlatformMode.Climbing &&
                         physical.NearbyMesh != NearbyMesh.None)
                     {
                         Angle moveAngle;

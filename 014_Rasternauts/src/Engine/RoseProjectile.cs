@@ -161,7 +161,7 @@ namespace Rasternauts.Engine
 			physical.Mass = 0f; // no friction
 			physical.QuickTerrainTest = true;
 			physical.CarrierSupport = CarrierSupport.None;
-			physical.CollisionSupport = CollisionSupport.Static | CollisionSupport.Dynamic | CollisionSupport.Responsive | CollisionSupport.Boundary;
+			physical.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Report;
 
 			// graphics
 			this.Visual = new Composite<LanviVioObject>(2);
@@ -293,7 +293,7 @@ namespace Rasternauts.Engine
 			_CollidedThisUpdate = false;
 			_CollisionObject = null;
 			Physical.InFocus = true;
-			Physical.FocusRules = FocusRules.None;
+			Physical.FocusRules = FocusRules.NoUpdate;
 			_FlameSpark = false;
 			((MovingPlatformObject)Physical).UseGravity = false;
 		}
@@ -645,7 +645,7 @@ namespace Rasternauts.Engine
 					else if (obj is RosePlatform)
 					{
 						// steam powers continue to hit steam bubbles rather than being absorbed
-						if ((((RosePlatform)obj).Physical.CollisionSupport & CollisionSupport.Absorb) == 0)
+						if ((((RosePlatform)obj).Physical.CollisionSupport & CollisionSupport.Object) == 0)
 						{
 							_CollidedThisUpdate = true;
 							if (obj != _CollisionObject)
@@ -698,7 +698,7 @@ namespace Rasternauts.Engine
 			base.UpdateLiquidCollision(collision, engine);
 			// The bullet is lost only when it is going down or level into acid, not when it is
 			// rising out of it.
-			if ((collision.Liquid != null) && (collision.Liquid.Damage == LiquidDamage.Acid) && (((MovingPlatformObject)Physical).Velocity.Y >= 0f))
+			if ((collision.Liquid != null) && (collision.Liquid.Damage == LiquidDamage.KillSubmerged) && (((MovingPlatformObject)Physical).Velocity.Y >= 0f))
 			{
 				Active = false;
 			}

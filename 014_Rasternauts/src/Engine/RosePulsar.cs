@@ -71,7 +71,7 @@ namespace Rasternauts.Engine
                     break;
             }
 
-            Physical.CollisionSupport = (CollisionSupport.Objects | CollisionSupport.Projectiles);
+            Physical.CollisionSupport = CollisionSupport.Report;
             SetPosition(position);
         }
 

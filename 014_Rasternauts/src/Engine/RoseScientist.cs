@@ -90,9 +90,9 @@ namespace Rasternauts.Engine {
             this.LightOffset = new Vector2(0.0f, VisibilityOffset);
             //
             // Boundary
-            platform.WorldBoundary = PlatformBoundary.X;
-            platform.CarrierSupport = CarrierSupport.All;
-            platform.CollisionSupport = CollisionSupport.Surface | CollisionSupport.Tile | CollisionSupport.Dynamic;
+            platform.WorldBoundary = PlatformBoundary.Horizontal;
+            platform.CarrierSupport = CarrierSupport.Carrier | CarrierSupport.Carried;
+            platform.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Report;
 
             // Variables Required For Script Functions
             Freed = _DefaultFreed = freed;
@@ -317,7 +317,7 @@ namespace Rasternauts.Engine {
                         }
                     } else if (Visual.Visible) {
                         bool teleport = false;
-                        bool searching = (this.Physical as AdvancedPlatformObject).PlatformMode == PlatformMode.Free;
+                        bool searching = (this.Physical as AdvancedPlatformObject).PlatformMode == PlatformMode.Floor;
                         // Periodically look for the player
                         if (playerDist >= PlayerAttentionRange) {
                             // The attention timer only runs down while the player is at least 5
@@ -462,7 +462,7 @@ namespace Rasternauts.Engine {
             case ActionState.Action2:
                 {
                     var platform = this.Physical as AdvancedPlatformObject;
-                    if (platform.PlatformMode == PlatformMode.Free) {
+                    if (platform.PlatformMode == PlatformMode.Floor) {
                         SetAnimation((int)RoseLand.AnimationType.Idle, BodyPart.Legs, false, 0);
                     } else if (platform.Velocity.Y < 0.5f) {
                         SetAnimation((int)RoseLand.AnimationType.Jump, BodyPart.Legs, false, 0);

@@ -120,7 +120,7 @@ namespace Rasternauts.Engine
 
 			SetAction((int)ActionType.Wait, 0, false);
 
-			Physical.FocusRules = FocusRules.Update | FocusRules.ToggleState;
+			Physical.FocusRules = FocusRules.AlwaysInFocus;
 		}
 
 		#endregion

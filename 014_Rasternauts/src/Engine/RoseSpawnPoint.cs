@@ -39,7 +39,7 @@ namespace Rasternauts.Engine
 
         internal static void LoadContent(ContentManager content)
         {
-            _BoundArea = new BoundingCircle(SpawnRadius, BoundingAutoHandle.CenterOnAverage);
+            _BoundArea = new BoundingCircle(SpawnRadius, BoundingAutoHandle.Centre);
         }
 
         /// <summary>

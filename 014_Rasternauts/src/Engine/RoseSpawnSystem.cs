@@ -57,7 +57,7 @@ namespace Rasternauts.Engine
                 if (character != null)
                 {
                     character.SetPosition(position);
-                    character.Physical.FocusRules |= (RenraLor.FocusRules.CanFocusOut);
+                    character.Physical.FocusRules |= (RenraLor.FocusRules.Remove);
                     character.Physical.InFocus = true;
 
                     // With rolling spawns the character keeps a link to this spawner, which is

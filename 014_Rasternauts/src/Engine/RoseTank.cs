@@ -247,10 +247,10 @@ internal class RoseTank : RoseLand
 
 		AdvancedPlatformObject advPhys = (AdvancedPlatformObject)Physical;
 		_CollisionDamage = new HitPoints(1);
-		advPhys.CarrierSupport |= CarrierSupport.PopIn;
+		advPhys.CarrierSupport |= CarrierSupport.Carrier;
 
-		advPhys.WorldBoundary = PlatformBoundary.Left | PlatformBoundary.Right | PlatformBoundary.Lower;
-		advPhys.CollisionSupport = CollisionSupport.Properties | CollisionSupport.WithPlayer | CollisionSupport.WithEnemy;
+		advPhys.WorldBoundary = PlatformBoundary.Left | PlatformBoundary.Right | PlatformBoundary.Bottom;
+		advPhys.CollisionSupport = CollisionSupport.All;
 
 		Physical = advPhys;
 
@@ -346,7 +346,7 @@ internal class RoseTank : RoseLand
 		_AttackReaction = AttackReaction.None;
 		_CollisionDamage = new HitPoints(1);
 		
-		Physical.CollisionSupport = CollisionSupport.Properties | CollisionSupport.WithPlayer | CollisionSupport.WithEnemy;
+		Physical.CollisionSupport = CollisionSupport.All;
 		((MovingPlatformObject)Physical).PopLock = false;
 	}
 
@@ -388,12 +388,12 @@ internal class RoseTank : RoseLand
 				break;
 			case TankType.Platform:
 				// A platform cannot be destroyed, does no contact damage and is unarmed; PopLock
-				// and the Catchable and Bouncable flags make it rideable.
+				// and the one-way (TopOnly) flag make it rideable.
 				_Health = _MaxHealth = HitPoints.Invincible;
 				_CollisionDamage = HitPoints.None;
 				_HasWeapon = false;
 				((MovingPlatformObject)Physical).PopLock = true;
-				Physical.CollisionSupport |= CollisionSupport.Catchable | CollisionSupport.Bouncable;
+				Physical.CollisionSupport |= CollisionSupport.TopOnly;
 				ExplosionSize = RoseEffectsManager.EffectSize.Small;
 				break;
 		}
@@ -507,16 +507,16 @@ internal class RoseTank : RoseLand
 		// SpriteCount + 1 gives five slots, one per TankType, not one per sprite layer.
 		_BoundArea = new BoundingArea[SpriteCount + 1];
 		_BoundArea[0] = new BoundingRect(
-			CharRobotWidth, CharSmallRobotHeight, BoundingAutoHandle.Lower);
+			CharRobotWidth, CharSmallRobotHeight, BoundingAutoHandle.Bottom);
 		_BoundArea[1] = new BoundingRect(
-			CharRobotWidth, CharRobotHeight, BoundingAutoHandle.Lower);
+			CharRobotWidth, CharRobotHeight, BoundingAutoHandle.Bottom);
 		_BoundArea[2] = new BoundingRect(
-			CharSmallWidth, CharSmallHeight, BoundingAutoHandle.Lower);
+			CharSmallWidth, CharSmallHeight, BoundingAutoHandle.Bottom);
 		_BoundArea[3] = new BoundingRect(
-			CharLargeWidth, CharLargeHeight, BoundingAutoHandle.Lower);
+			CharLargeWidth, CharLargeHeight, BoundingAutoHandle.Bottom);
 		// The platform reuses the small robot height for its box.
 		_BoundArea[4] = new BoundingRect(
-			CharPlatformWidth, CharSmallRobotHeight, BoundingAutoHandle.Lower);
+			CharPlatformWidth, CharSmallRobotHeight, BoundingAutoHandle.Bottom);
 
 		_Texture = new AnimTexture[SpriteCount + 1];
 		_Texture[0] = AnimTexture.Load(
@@ -656,7 +656,7 @@ internal class RoseTank : RoseLand
 		// Movement
 		if(_Action.CanInterrupt)
 		{
-			if(physics.PlatformMode == PlatformMode.Grounded)
+			if(physics.PlatformMode == PlatformMode.Floor)
 			{
 				bool move;
 				ActionType action = ActionType.Stand;
@@ -724,7 +724,7 @@ internal class RoseTank : RoseLand
 						// the tank. A chaser stands still, and a patroller turns back the other
 						// way.
 						if(((physics.PopState & PopState.Left) != PopState.None)
-							|| !_IgnoreEdges && (physics.SensorState & SensorState.GrabLeft) == SensorState.None)
+							|| !_IgnoreEdges && (physics.SensorState & SensorState.LeftFloor) == SensorState.None)
 						{
 							physics.FloorVelocity = 0;
 							if(move)
@@ -740,7 +740,7 @@ internal class RoseTank : RoseLand
 					else if(direction == Angle.Right)
 					{
 						if(((physics.PopState & PopState.Right) != PopState.None)
-							|| !_IgnoreEdges && (physics.SensorState & SensorState.GrabRight) == SensorState.None)
+							|| !_IgnoreEdges && (physics.SensorState & SensorState.RightFloor) == SensorState.None)
 						{
 							physics.FloorVelocity = 0;
 							if(move)

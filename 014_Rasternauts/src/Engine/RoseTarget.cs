@@ -74,7 +74,7 @@ namespace Rasternauts.Engine
 			Visual.SamplerState = SamplerState.PointClamp;
 			Visual.ForcePixelSnap = true;
 			Setup(Vector2.Zero);
-			Physical.CollisionSupport = CollisionSupport.Physical;
+			Physical.CollisionSupport = CollisionSupport.Report;
 			}
 
 		private void Setup(Vector2 position)

@@ -69,7 +69,7 @@ namespace Rasternauts.Engine
       // Each map is sized in pixels at 48 per bound unit; for example, a bound 20 wide gives a map
       // 960 wide.
       _VectorMap[GEOMETRY_LAYER_INDEX].Z = ForegroundZ;
-      _VectorMap[GEOMETRY_LAYER_INDEX].Position = Position;
+      _VectorMap[GEOMETRY_LAYER_INDEX].Position = Bound.Location;
       // Both layers ignore foreground ambience, so they are not tinted by the foreground ambient
       // light.
       _VectorMap[GEOMETRY_LAYER_INDEX].IgnoreForegroundAmbience = true;
@@ -78,7 +78,7 @@ namespace Rasternauts.Engine
         Bound.Width * 48,
         Bound.Height * 48);
       _VectorMap[BACKGROUND_LAYER_INDEX].Z = BackgroundZ;
-      _VectorMap[BACKGROUND_LAYER_INDEX].Position = Position;
+      _VectorMap[BACKGROUND_LAYER_INDEX].Position = Bound.Location;
       _VectorMap[BACKGROUND_LAYER_INDEX].IgnoreForegroundAmbience = true;
     }
 

@@ -171,11 +171,11 @@ namespace Rasternauts.Engine
                 new VectorMap(Bound.Width * 48, Bound.Height * 48) };
 
             _VectorMap[0].Z = ForegroundZ;
-            _VectorMap[0].Position = Position;
+            _VectorMap[0].Position = Bound.Location;
             _VectorMap[0].IgnoreForegroundAmbience = true;
 
             _VectorMap[1].Z = BackgroundZ;
-            _VectorMap[1].Position = Position;
+            _VectorMap[1].Position = Bound.Location;
             _VectorMap[1].IgnoreForegroundAmbience = true;
         }
 
@@ -537,7 +537,7 @@ namespace Rasternauts.Engine
         {
             foreach (RoseLiquid liquid in _Liquids)
             {
-                liquid.Update(time, Position, engine);
+                liquid.Update(time, Bound.Location, engine);
             }
         }
 
@@ -559,10 +559,10 @@ namespace Rasternauts.Engine
             float width = stream.ReadFloat();
             float height = stream.ReadFloat();
             RoseTerrain terrain = new RoseTerrain(width, height);
-            terrain.Position = new Vector2(x, y);
+            terrain.Bound.Location = new Vector2(x, y);
             // area is a copy of a struct, so it is moved into terrain-local coordinates for this
             // load only; the caller's value is unchanged.
-            area.Location -= terrain.Position;
+            area.Location -= terrain.Bound.Location;
 
             // The terrain color goes to both maps. Each object then gets its own color below.
             terrain.Color = stream.ReadColor(); // terrain color
@@ -617,7 +617,7 @@ namespace Rasternauts.Engine
                                 TerrainRect.ShowLines lines = (TerrainRect.ShowLines)stream.ReadByte();
                                 obj = CreateAdjustedTerrainBlock(area, start, end, floorOnly, lines);
                                 break;
-                            case TerrainType.ClimbingMesh:
+                            case TerrainType.Mesh:
                                 obj = new TerrainClimbingMesh(start, end, floorOnly);
                                 break;
                             case TerrainType.Liquid:
@@ -627,7 +627,7 @@ namespace Rasternauts.Engine
                                 obj = RoseLiquid.Load(start, end, liquidType, area.Location.Y, stream);
                                 terrain._Liquids.Add((RoseLiquid)obj);
                                 break;
-                            case TerrainType.Spike:
+                            case TerrainType.Spikes:
                                 Angle angle;
                                 // The spike direction comes from the texture type. Any other
                                 // texture points up.

@@ -27,7 +27,7 @@ namespace Rasternauts.Engine
 		internal RoseTrigger(Vector2 position, bool state, float width, float height, int resetTime)
 		{
 			Physical = new PlatformObject(this);
-			Physical.CollisionSupport = CollisionSupport.Two | CollisionSupport.Five;
+			Physical.CollisionSupport = CollisionSupport.Report;
 			Physical.BoundingArea = new BoundingRect(width, height);
 			SetPosition(position);
 			_ResetTime = resetTime;

@@ -309,9 +309,9 @@ namespace Rasternauts.Engine
             Visual = new CompositeSprite(_Texture, BlendState.Additive, SamplerState.LinearClamp);
             Visual.Mode = LanviVioObject.RenderMode.Trilist;
             _CollisionDamage = new HitPoints(1f);
-            asteroiddphysical.CarrierSupport |= CarrierSupport.JumpOff;
-            asteroiddphysical.WorldBoundary = PlatformBoundary.Side;
-            asteroiddphysical.CollisionSupport = CollisionSupport.Hurt | CollisionSupport.HardPlatform | CollisionSupport.SoftPlatform | CollisionSupport.Stand;
+            asteroiddphysical.CarrierSupport |= CarrierSupport.Carrier;
+            asteroiddphysical.WorldBoundary = PlatformBoundary.Horizontal;
+            asteroiddphysical.CollisionSupport = CollisionSupport.Report | CollisionSupport.Object | CollisionSupport.Terrain | CollisionSupport.TopOnly;
             asteroiddphysical.PopLock = true;
 
             _Weapon = null;
@@ -403,7 +403,7 @@ namespace Rasternauts.Engine
             _Weapon.ForceFlameSpark = true;
 
             // Physical type extras
-            Physical.FocusRules = FocusRules.Absolute;
+            Physical.FocusRules = FocusRules.AlwaysInFocus;
 
             // Each phase covers one third of max health.
             _PhaseThreshold = 1f / ((Single)TotalPhases);
@@ -552,17 +552,17 @@ namespace Rasternauts.Engine
 
             _BoundArea = new BoundingArea[6];
             //normal
-            _BoundArea[0] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[0] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.Bottom);
             //cave
-            _BoundArea[1] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[1] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.Bottom);
             //base
-            _BoundArea[2] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[2] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.Bottom);
             //dead (intial)
-            _BoundArea[3] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[3] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.Bottom);
             //end
-            _BoundArea[4] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[4] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.Bottom);
             //base
-            _BoundArea[5] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[5] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.Bottom);
 
             // Create the action set
             CreateActions();
@@ -1087,7 +1087,7 @@ namespace Rasternauts.Engine
                     Reposition(0, true);
 
                     // Cancel climbing
-                    ((AdvancedPlatformObject)Physical).PlatformMode = PlatformMode.Jumping;
+                    ((AdvancedPlatformObject)Physical).PlatformMode = PlatformMode.None;
 
                 }
                 #endregion
@@ -1126,7 +1126,7 @@ namespace Rasternauts.Engine
                         if (!blocking)
                         {
                             // If the distance is too much or the boss is walking, reposition
-                            if ((Math.Abs(playerX - Position.X) > 18) || asPhysical.PlatformMode == PlatformMode.Walking)
+                            if ((Math.Abs(playerX - Position.X) > 18) || asPhysical.PlatformMode == PlatformMode.Floor)
                             {
                                 Reposition(0, false);
                             }
@@ -1268,7 +1268,7 @@ namespace Rasternauts.Engine
         {
             Boolean attacked = false;
             AdvancedPlatformObject asPhysical = (AdvancedPlatformObject)Physical;
-            Boolean noPlatformMode = (asPhysical.PlatformMode == PlatformMode.Walking);
+            Boolean noPlatformMode = (asPhysical.PlatformMode == PlatformMode.Floor);
 
             // Once charged, the boss only jumps when it is walking. In the air it keeps blocking
             // until it lands, so the jump and the timer reset wait for the ground.
@@ -1452,10 +1452,10 @@ namespace Rasternauts.Engine
             AdvancedPlatformObject asPhysical = (AdvancedPlatformObject)Physical;
 
             // Suspend collision
-            asPhysical.CollisionSupport &= ~CollisionSupport.SoftPlatform;
+            asPhysical.CollisionSupport &= ~CollisionSupport.Terrain;
 
             // Check that the boss is standing on a level
-            Boolean stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Walking);
+            Boolean stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Floor);
 
             if (catchMesh)
             {
@@ -1474,7 +1474,7 @@ namespace Rasternauts.Engine
             }
             else
             {
-                stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Walking);
+                stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Floor);
             }
 
             switch (_InstructionActionIndex)
@@ -1552,7 +1552,7 @@ namespace Rasternauts.Engine
                         // A completed reposition returns true. Callers store its negation in
                         // _Repositioning, so repositioning stops here.
                         attacked = true;
-                        asPhysical.CollisionSupport |= CollisionSupport.SoftPlatform;
+                        asPhysical.CollisionSupport |= CollisionSupport.Terrain;
 
                         // Reset attack pattern
                         ResetAttackPattern();
@@ -1570,7 +1570,7 @@ namespace Rasternauts.Engine
                     // Reset collision
                     asPhysical.PlatformMode = PlatformMode.Climbing;
                     attacked = true;
-                    asPhysical.CollisionSupport |= CollisionSupport.SoftPlatform;
+                    asPhysical.CollisionSupport |= CollisionSupport.Terrain;
 
                     // Reset attack pattern
                     ResetAttackPattern();
@@ -1663,7 +1663,7 @@ namespace Rasternauts.Engine
                     // Physical members (uninitialised)
                     MovingPlatformObject asPhysical = (MovingPlatformObject)(asteroid.Physical);
                     asPhysical.Velocity = velocity;
-                    asPhysical.FocusRules = FocusRules.Absolute;
+                    asPhysical.FocusRules = FocusRules.AlwaysInFocus;
                     asPhysical.InFocus = true;
 
                     engine.ObjectManager.AddNPC(asteroid);
@@ -1701,7 +1701,7 @@ namespace Rasternauts.Engine
             AdvancedPlatformObject asPhysical = (Physical as AdvancedPlatformObject);
 
             // Update reposition wait timer
-            if (_RepositionWaitTimer > 0 && asPhysical.PlatformMode != PlatformMode.Jumping)
+            if (_RepositionWaitTimer > 0 && asPhysical.PlatformMode != PlatformMode.None)
             {
                 _RepositionWaitTimer -= time;
             }
@@ -1792,13 +1792,13 @@ namespace Rasternauts.Engine
             // Set animation
             switch (asPhysical.PlatformMode)
             {
-                case PlatformMode.Walking:
+                case PlatformMode.Floor:
                     SetAnimation((Int32)VectorAnim.Fireball);
                     break;
                 case PlatformMode.Climbing:
                     SetAnimation((Int32)VectorAnim.ClimbFireball);
                     break;
-                case PlatformMode.Jumping:
+                case PlatformMode.None:
                     SetAnimation((Int32)VectorAnim.JumpFireball);
                     break;
             }
@@ -1975,7 +1975,7 @@ namespace Rasternauts.Engine
             // Set physical stuff
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
             physical.UseGravity = true;
-            physical.CollisionSupport = CollisionSupport.Hurt | CollisionSupport.HardPlatform | CollisionSupport.SoftPlatform | CollisionSupport.Stand;
+            physical.CollisionSupport = CollisionSupport.Report | CollisionSupport.Object | CollisionSupport.Terrain | CollisionSupport.TopOnly;
             SetHidden(false);
 
             // Resume starting position for base boss

@@ -296,9 +296,9 @@ namespace Rasternauts.Engine
 
             _CollisionDamage = new HitPoints(1.0f);
 
-            ap.WorldBoundary = PlatformBoundary.Carry;
-            ap.CarrierSupport = CarrierSupport.Carry;
-            ap.CollisionSupport = CollisionSupport.BothCarrierTilesOnly;
+            ap.WorldBoundary = PlatformBoundary.Horizontal;
+            ap.CarrierSupport = CarrierSupport.Carried;
+            ap.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Report;
 
             ap.BoundingArea = _BoundArea[0];
 
@@ -416,7 +416,7 @@ namespace Rasternauts.Engine
             // current value. Setup may then override the alertness and reaction for some types.
             Setup((VectornautType)_SubType, IdleBehaviour.Patrolling, Alertness.Alert, _Reaction, fireball);
 
-            Physical.FocusRules = FocusRules.WorldOnly;
+            Physical.FocusRules = FocusRules.Remove;
         }
 
         internal override void UpdateColor()
@@ -517,10 +517,10 @@ namespace Rasternauts.Engine
             // The order of these entries must match the indexes used in SetBounding.
             _BoundArea = new BoundingArea[5];
 
-            _BoundArea[0] = new BoundingRect(CharWidth, CharHeight, BoundingAutoHandle.Center);
-            _BoundArea[1] = new BoundingRect(CharDeadWidth, CharDeadHeight, BoundingAutoHandle.Center);
-            _BoundArea[2] = new BoundingRect(CharWidth*1.5f, CharHeight*1.5f, BoundingAutoHandle.Center); // Heavy
-            _BoundArea[3] = new BoundingRect(CharDeadWidth*1.5f, CharDeadHeight*1.5f, BoundingAutoHandle.Center); // Heavy
+            _BoundArea[0] = new BoundingRect(CharWidth, CharHeight, BoundingAutoHandle.Centre);
+            _BoundArea[1] = new BoundingRect(CharDeadWidth, CharDeadHeight, BoundingAutoHandle.Centre);
+            _BoundArea[2] = new BoundingRect(CharWidth*1.5f, CharHeight*1.5f, BoundingAutoHandle.Centre); // Heavy
+            _BoundArea[3] = new BoundingRect(CharDeadWidth*1.5f, CharDeadHeight*1.5f, BoundingAutoHandle.Centre); // Heavy
             _BoundArea[4] = new BoundingCircle(CharBubbleRadius, new Vector2(0, MeleeDistY)); // Bubble
 
             CreateActions();
@@ -669,15 +669,15 @@ namespace Rasternauts.Engine
 
                     switch (ap.PlatformMode)
                     {
-                        case PlatformMode.Surface:
+                        case PlatformMode.Floor:
                             action = (int)ActionType.Stand;
                             break;
-                        case PlatformMode.Wall:
+                        case PlatformMode.Climbing:
                             action = (int)ActionType.Land;
                             break;
-                        case PlatformMode.Float:
+                        case PlatformMode.None:
                         default:
-                            if (ap.NearbyMesh == NearbyMesh.Ground)
+                            if (ap.NearbyMesh == NearbyMesh.Below)
                             {
                                 action = (int)ActionType.Land;
                             }
@@ -709,7 +709,7 @@ namespace Rasternauts.Engine
                     if (_InBubble)
                     {
                         AdvancedPlatformObject ap = Physical as AdvancedPlatformObject;
-                        ap.PlatformMode = PlatformMode.Float;
+                        ap.PlatformMode = PlatformMode.None;
                     }
 
                     AdvancedPlatformObject playerAdvancedPhysical = engine.Player.Physical as AdvancedPlatformObject;
@@ -781,7 +781,7 @@ namespace Rasternauts.Engine
             }
             else
             {
-                if (ap.PlatformMode == PlatformMode.Surface)
+                if (ap.PlatformMode == PlatformMode.Floor)
                 {
                     switch (_IdleBehaviour)
                     {
@@ -858,7 +858,7 @@ namespace Rasternauts.Engine
             {
                 case AttackState.Kicking:
                     // A kick needs the enemy in the air. When it lands, the kick state ends.
-                    if (ap.PlatformMode != PlatformMode.Float)
+                    if (ap.PlatformMode != PlatformMode.None)
                     {
                         _KickTimer = 0;
                         _AttackState = AttackState.None;
@@ -889,7 +889,7 @@ namespace Rasternauts.Engine
                         _AttackState = AttackState.Kicking;
                         _KickTimer = 0;
 
-                        if (ap.PlatformMode == PlatformMode.Wall)
+                        if (ap.PlatformMode == PlatformMode.Climbing)
                         {
                             // Jump off wall
                             action = (int)ActionType.WallJump;
@@ -918,7 +918,7 @@ namespace Rasternauts.Engine
                             _AttackState = AttackState.Kicking;
                             _KickTimer = 0;
 
-                            if (ap.PlatformMode == PlatformMode.Wall)
+                            if (ap.PlatformMode == PlatformMode.Climbing)
                             {
                                 action = (int)ActionType.WallJump;
                                 facing = playerAngle;
@@ -933,7 +933,7 @@ namespace Rasternauts.Engine
                                                 (!_OffScreenAttack || RoseDifficulty.Difficulty < DifficultyLevel.Hard);
 
                             // Don't attack an airborne player while off screen
-                            bool playerAirborne = (playerMode == PlatformMode.Float) && !Visual.TitleSafeVisible;
+                            bool playerAirborne = (playerMode == PlatformMode.None) && !Visual.TitleSafeVisible;
 
                             // Keep firing while a volley is under way
                             bool haveAmmo = _FireballsRemaining < _MaxFireballs;
@@ -948,7 +948,7 @@ namespace Rasternauts.Engine
                             }
                             else
                             {
-                                if (ap.PlatformMode == PlatformMode.Surface && ap.FloorVelocity != 0)
+                                if (ap.PlatformMode == PlatformMode.Floor && ap.FloorVelocity != 0)
                                 {
                                     // Stop and Fire
                                     if (_FireballsRemaining <= 1)
@@ -1019,7 +1019,7 @@ namespace Rasternauts.Engine
             
             switch (ap.PlatformMode)
             {
-                case PlatformMode.Surface: // -- Floor Movement
+                case PlatformMode.Floor: // -- Floor Movement
 
                     _Jumped = false;
 
@@ -1123,7 +1123,7 @@ namespace Rasternauts.Engine
                     }
 
                     break;
-                case PlatformMode.Wall: // -- Wall Movement
+                case PlatformMode.Climbing: // -- Wall Movement
 
                     action = (int)ActionType.Land;
                     facing = playerDirection;
@@ -1235,7 +1235,7 @@ namespace Rasternauts.Engine
                             break;
                     }
                     break;
-                case PlatformMode.Float: // -- Air Movement
+                case PlatformMode.None: // -- Air Movement
 
                     if (_InBubble)
                     {
@@ -1297,7 +1297,7 @@ namespace Rasternauts.Engine
 
             // Never kicks from a wall. The Charging and normal paths jump off the wall only once
             // CanUseKickAttack agrees.
-            bool onWall = ap.PlatformMode == PlatformMode.Wall;
+            bool onWall = ap.PlatformMode == PlatformMode.Climbing;
             bool xDistanceKick = Math.Abs(playerDist.X) <= MeleeDistX;
             bool yDistanceKick = Math.Abs(playerDist.Y) <= MeleeDistY;
 
@@ -1556,15 +1556,15 @@ namespace Rasternauts.Engine
             {
                 switch (ap.PlatformMode)
                 {
-                    case PlatformMode.Surface:
+                    case PlatformMode.Floor:
                         SetAnimation((int)VectorAnim.Fireball, false, _Action.TimeElapsed);
                         break;
-                    case PlatformMode.Wall:
+                    case PlatformMode.Climbing:
                         SetAnimation((int)VectorAnim.ClimbFireball, false, _Action.TimeElapsed);
                         // A wall shot freezes the climb while it fires.
                         ap.Velocity = Vector2.Zero;
                         break;
-                    case PlatformMode.Float:
+                    case PlatformMode.None:
                         SetAnimation((int)VectorAnim.JumpFireball, false, _Action.TimeElapsed);
                         break;
                 }
@@ -1742,7 +1742,7 @@ namespace Rasternauts.Engine
 
             AdvancedPlatformObject ap = Physical as AdvancedPlatformObject;
 
-            if (ap.PlatformMode == PlatformMode.Surface)
+            if (ap.PlatformMode == PlatformMode.Floor)
             {
                 SetAction((int)ActionType.Stand);
             }
@@ -1783,7 +1783,7 @@ namespace Rasternauts.Engine
 
             if (Loaded)
             {
-                Physical.FocusRules = FocusRules.Off;
+                Physical.FocusRules = FocusRules.NoUpdate;
             }
         }
 
@@ -1873,7 +1873,7 @@ namespace Rasternauts.Engine
             FireballType attack = (FireballType)stream.ReadByte();
 
             vector.Setup((VectornautType)subType, behaviour, alertness, reaction, attack);
-            vector.Physical.FocusRules = FocusRules.Off;
+            vector.Physical.FocusRules = FocusRules.NoUpdate;
 
             return vector;
         }

@@ -287,7 +287,7 @@ namespace Rasternauts.Engine
                     // still counts.
                     if (bullet != null)
                     {
-                        bullet.Physical.UseGravity = gravity;
+                        ((MovingPlatformObject)bullet.Physical).UseGravity = gravity;
 
                         switch (impact)
                         {
@@ -308,7 +308,7 @@ namespace Rasternauts.Engine
 
                         if (this.AlwaysFocusBullets)
                         {
-                            bullet.Physical.FocusRules = RenraLor.FocusRules.Objects;
+                            bullet.Physical.FocusRules = RenraLor.FocusRules.AlwaysInFocus;
                         }
 
                         if (this.ForceFlameSpark)
