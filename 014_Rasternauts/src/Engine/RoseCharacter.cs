@@ -593,7 +593,6 @@ namespace Rasternauts.Engine
                         switch (collision.Liquid.Damage)
                         {
                             case LiquidDamage.Drown:
-                            case LiquidDamage.Drown:
                             case LiquidDamage.KillSubmerged:
                                 destroy = ((MovingPlatformObject)Physical).Velocity.Y >= 0;
                                 break;

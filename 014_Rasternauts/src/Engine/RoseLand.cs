@@ -161,7 +161,7 @@ namespace Rasternauts.Engine
                 // Visual may not exist yet, for example during construction, so it is only updated
                 // when present.
                 if (Visual != null)
-                    Visual.Orientation = value;
+                    ((Calranix.LanviVio.CompositeSprite)Visual).Orientation = value;
             }
         }
 
@@ -248,7 +248,7 @@ namespace Rasternauts.Engine
 
         protected virtual void SetAnimation(int animID, bool restart = false, int time = 0)
         {
-            Visual.SetAnimation(animID, restart, time);
+            ((Calranix.LanviVio.CompositeSprite)Visual).SetAnimation(animID, restart, time);
         }
 
         internal override ActionSequence GetAction(int actionID)

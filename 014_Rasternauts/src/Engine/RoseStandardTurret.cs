@@ -45,7 +45,7 @@ namespace Rasternauts.Engine
                     Barrel.Rotation = value;
 
                 if (Light != null)
-                    Light.Rotation = value;
+                    ((Sprite)Light).Rotation = value;
             }
         }
 

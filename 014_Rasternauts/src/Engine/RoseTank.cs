@@ -204,7 +204,7 @@ internal class RoseTank : RoseLand
 		{
 			// The barrel sprite, the light and the stored angle are set together so they never
 			// drift apart.
-			_AimAngle = Barrel.Rotation = Light.Rotation = value;
+			_AimAngle = Barrel.Rotation = ((Sprite)Light).Rotation = value;
 		}
 	}
 	protected Angle _AimAngle;
@@ -885,7 +885,7 @@ internal class RoseTank : RoseLand
 			case RotateMode.Rotate:
 				// Difference is bounded by DownLeft and DownRight, so the turret turns the short
 				// way without sweeping through straight down.
-				Angle diff = angle.Difference(_AimAngle, Angle.DownLeft, Angle.DownRight);
+				Angle diff = angle.Difference(_AimAngle, new Angle[] { Angle.DownLeft, Angle.DownRight });
 				// Turret turn rate is 0.75 per second; for example, a 16 ms frame allows 0.75 *
 				// 0.016 = 0.012 per update.
 				Angle turn = TurretRotateSpeed * (time / 1000.0f);

@@ -287,7 +287,7 @@ namespace Rasternauts.Engine
                     // still counts.
                     if (bullet != null)
                     {
-                        ((MovingPlatformObject)bullet.Physical).UseGravity = gravity;
+                        ((RenraLor.MovingPlatformObject)bullet.Physical).UseGravity = gravity;
 
                         switch (impact)
                         {
