@@ -121,8 +121,8 @@ namespace Rasternauts.Engine
         {
             // Clearing first makes repeated content loads safe from duplicate-key exceptions.
             _Actions.Clear();
-            _Actions.Add((int)ActionType.Hover, new ActionSequence((int)ActionType.Hover, ActionMode.Single));
-            _Actions.Add((int)ActionType.Fly, new ActionSequence((int)ActionType.Fly, ActionMode.Single));
+            _Actions.Add((int)ActionType.Hover, new ActionSequence((int)ActionType.Hover, ActionMode.Continuous));
+            _Actions.Add((int)ActionType.Fly, new ActionSequence((int)ActionType.Fly, ActionMode.Continuous));
 
             _ActionNames = EnumExtension.GetNamesDictionary<RoseAir.ActionType>();
         }
@@ -234,7 +234,7 @@ namespace Rasternauts.Engine
                 _Action.Update(time);
                 switch (_Action.State)
                 {
-                    case ActionState.Active:
+                    case ActionState.Running:
                         {
                             switch ((ActionType)_Action.ID)
                             {

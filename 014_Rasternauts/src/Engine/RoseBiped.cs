@@ -461,13 +461,13 @@ namespace Rasternauts.Engine
         private static void CreateActions()
         {
             _Actions.Clear();
-            _Actions.Add((int)AttackType.None,  new ActionSequence((int)AttackType.None, ActionMode.Stand));
-            _Actions.Add((int)AttackType.Aim,   new ActionSequence((int)AttackType.Aim, ActionMode.Stand));
-            _Actions.Add((int)AttackType.Fire,  new ActionSequence((int)AttackType.Fire, ActionMode.Stand));
-            _Actions.Add((int)BubbleAction.Fly,  new ActionSequence((int)BubbleAction.Fly, ActionMode.Stand));
-            _Actions.Add((int)BubbleAction.Hover, new ActionSequence((int)BubbleAction.Hover, ActionMode.Stand));
+            _Actions.Add((int)AttackType.None,  new ActionSequence((int)AttackType.None, ActionMode.Continuous));
+            _Actions.Add((int)AttackType.Aim,   new ActionSequence((int)AttackType.Aim, ActionMode.Continuous));
+            _Actions.Add((int)AttackType.Fire,  new ActionSequence((int)AttackType.Fire, ActionMode.Continuous));
+            _Actions.Add((int)BubbleAction.Fly,  new ActionSequence((int)BubbleAction.Fly, ActionMode.Continuous));
+            _Actions.Add((int)BubbleAction.Hover, new ActionSequence((int)BubbleAction.Hover, ActionMode.Continuous));
             // Pop is an outro that removes itself after one step.
-            _Actions.Add((int)BubbleAction.Pop, new ActionSequence((int)BubbleAction.Pop, ActionMode.Outro, ActionState.NextOrRemove, 1, 0));
+            _Actions.Add((int)BubbleAction.Pop, new ActionSequence((int)BubbleAction.Pop, ActionMode.Timed, ActionState.BeforeTime, 1, 0));
 
             // Only AttackType names can be parsed here; bubble actions are not in this table.
             _ActionNames = EnumExtension.GetNamesDictionary<AttackType>();
@@ -571,10 +571,9 @@ namespace Rasternauts.Engine
             {
                 switch (_Action.State)
                 {
-                    case ActionState.UntilHalt:
-                    case ActionState.Stay:
-                    case ActionState.MatchLast:
-                    case ActionState.Random:
+                    case ActionState.Ready:
+                    case ActionState.Started:
+                    case ActionState.Running:
                         switch ((BubbleAction)_Action.ID)
                         {
                             case BubbleAction.Fly:
@@ -587,9 +586,9 @@ namespace Rasternauts.Engine
                         }
                         break;
 
-                    case ActionState.OneOff:
-                    case ActionState.NextOrRemove:
-                    case ActionState.Repeat:
+                    case ActionState.Time:
+                    case ActionState.PostTime:
+                    case ActionState.End:
                         switch ((BubbleAction)_Action.ID)
                         {
                             case BubbleAction.Pop:

@@ -266,56 +266,56 @@ namespace Rasternauts.Engine
             // keys.
             _Actions.Clear();
 
-            _Actions.Add((int)ActionType.Stand, new ActionSequence((int)ActionType.Stand, ActionMode.Single));
+            _Actions.Add((int)ActionType.Stand, new ActionSequence((int)ActionType.Stand, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Crouch, new ActionSequence((int)ActionType.Crouch, ActionMode.Single));
+            _Actions.Add((int)ActionType.Crouch, new ActionSequence((int)ActionType.Crouch, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Move, new ActionSequence((int)ActionType.Move, ActionMode.Single));
+            _Actions.Add((int)ActionType.Move, new ActionSequence((int)ActionType.Move, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Sprint, new ActionSequence((int)ActionType.Sprint, ActionMode.Single));
+            _Actions.Add((int)ActionType.Sprint, new ActionSequence((int)ActionType.Sprint, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Skid, new ActionSequence((int)ActionType.Skid, ActionMode.Single));
+            _Actions.Add((int)ActionType.Skid, new ActionSequence((int)ActionType.Skid, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Slide, new ActionSequence((int)ActionType.Slide, ActionMode.Single));
+            _Actions.Add((int)ActionType.Slide, new ActionSequence((int)ActionType.Slide, ActionMode.Continuous));
 
             _Actions.Add((int)ActionType.Jump, new ActionSequence((int)ActionType.Jump,
-                    ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                    ActionMode.Timed, ActionState.BeforeTime));
 
             _Actions.Add((int)ActionType.SmallJump, new ActionSequence((int)ActionType.SmallJump,
-                   ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                   ActionMode.Timed, ActionState.BeforeTime));
 
             _Actions.Add((int)ActionType.BigJump, new ActionSequence((int)ActionType.BigJump,
-                ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                ActionMode.Timed, ActionState.BeforeTime));
 
             _Actions.Add((int)ActionType.JumpStop, new ActionSequence((int)ActionType.JumpStop,
-                ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                ActionMode.Timed, ActionState.BeforeTime));
 
             _Actions.Add((int)ActionType.TinyJump, new ActionSequence((int)ActionType.TinyJump,
-                ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                ActionMode.Timed, ActionState.BeforeTime));
 
-            _Actions.Add((int)ActionType.Fall, new ActionSequence((int)ActionType.Fall, ActionMode.Single));
+            _Actions.Add((int)ActionType.Fall, new ActionSequence((int)ActionType.Fall, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.MoveAir, new ActionSequence((int)ActionType.MoveAir, ActionMode.Single));
+            _Actions.Add((int)ActionType.MoveAir, new ActionSequence((int)ActionType.MoveAir, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Climb, new ActionSequence((int)ActionType.Climb, ActionMode.Single));
+            _Actions.Add((int)ActionType.Climb, new ActionSequence((int)ActionType.Climb, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.ClimbStop, new ActionSequence((int)ActionType.ClimbStop, ActionMode.Single));
+            _Actions.Add((int)ActionType.ClimbStop, new ActionSequence((int)ActionType.ClimbStop, ActionMode.Continuous));
 
             _Actions.Add((int)ActionType.Interact, new ActionSequence((int)ActionType.Interact,
-                    ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                    ActionMode.Timed, ActionState.BeforeTime));
 
             // Reel is locked and abortable. The two trailing values are passed to the sequence
             // unexplained; 400 is likely a duration in ms.
             _Actions.Add((int)ActionType.Reel, new ActionSequence((int)ActionType.Reel,
-                    ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered), 400, 0));
+                    ActionMode.Timed, ActionState.BeforeTime, 400, 0));
 
-            _Actions.Add((int)ActionType.Walk, new ActionSequence((int)ActionType.Walk, ActionMode.Single));
+            _Actions.Add((int)ActionType.Walk, new ActionSequence((int)ActionType.Walk, ActionMode.Continuous));
 
             // Dead takes every state flag, so it cannot be interrupted by normal actions.
-            _Actions.Add((int)ActionType.Dead, new ActionSequence((int)ActionType.Dead, ActionMode.Single,
-                    ActionState.All));
+            _Actions.Add((int)ActionType.Dead, new ActionSequence((int)ActionType.Dead, ActionMode.Continuous,
+                    ActionState.Ever));
 
-            _Actions.Add((int)ActionType.Work, new ActionSequence((int)ActionType.Work, ActionMode.Single));
+            _Actions.Add((int)ActionType.Work, new ActionSequence((int)ActionType.Work, ActionMode.Continuous));
 
             _ActionNames = EnumExtension.GetNamesDictionary<ActionType>();
         }
@@ -709,7 +709,7 @@ namespace Rasternauts.Engine
                 // exit, so their effect comes after the action's locked phase.
                 switch (_Action.State)
                 {
-                    case ActionState.Enter:
+                    case ActionState.Running:
                         switch ((ActionType)_Action.ID)
                         {
                             case ActionType.Stand: ActionStand(time, _Action.Angle); break;
@@ -734,7 +734,7 @@ namespace Rasternauts.Engine
 
                         break;
 
-                    case ActionState.Exit:
+                    case ActionState.Time:
                         switch ((ActionType)_Action.ID)
                         {
                             case ActionType.Fall:

@@ -201,7 +201,7 @@ namespace Rasternauts.Engine {
             _Actions.Clear();
             //
             // Add character action sequences
-            _Actions.Add((int)ScientistAction.Teleport, new ActionSequence((int)ScientistAction.Teleport, ActionMode.Interrupt, ActionState.Default, CharHitFlashTime, 300));
+            _Actions.Add((int)ScientistAction.Teleport, new ActionSequence((int)ScientistAction.Teleport, ActionMode.Timed, ActionState.BeforeEnd, CharHitFlashTime, 300));
             //
             // Create a character friendly dictionary of action names
             _ActionNames = EnumExtension.GetNamesDictionary<AttackType>();
@@ -448,18 +448,18 @@ namespace Rasternauts.Engine {
         
         #region Actions
         /// <summary>
-        /// The Teleport action runs in stages: Begin marks the captive as saved, Action1 makes a
-        /// small jump, Action2 picks the leg animation, and Action3 starts the teleport itself.
+        /// The Teleport action runs in stages: Started marks the captive as saved, Time makes a
+        /// small jump, PostTime picks the leg animation, and End starts the teleport itself.
         /// </summary>
         protected void ActionTeleport/*Member Function*/(RoseEngine engine, ActionState state) {
             switch (state) {
-            case ActionState.Begin:
+            case ActionState.Started:
                 _Saved = true;
                 break;
-            case ActionState.Action1:
+            case ActionState.Time:
                 ActionJump(RoseLand.JumpMode.Small);
                 break;
-            case ActionState.Action2:
+            case ActionState.PostTime:
                 {
                     var platform = this.Physical as AdvancedPlatformObject;
                     if (platform.PlatformMode == PlatformMode.Floor) {
@@ -471,7 +471,7 @@ namespace Rasternauts.Engine {
                     }
                 }
                 break;
-            case ActionState.Action3:
+            case ActionState.End:
                 Teleport(engine, false, false);
                 break;
             }

@@ -155,8 +155,8 @@ namespace Rasternauts.Engine
 		protected static void CreateActions()
 		{
 			_Actions.Clear();
-			_Actions.Add((int)ActionType.Wait, new ActionSequence((int)ActionType.Wait, ActionMode.Wait));
-			_Actions.Add((int)ActionType.Spawn, new ActionSequence((int)ActionType.Spawn, ActionMode.Wait));
+			_Actions.Add((int)ActionType.Wait, new ActionSequence((int)ActionType.Wait, ActionMode.Timed));
+			_Actions.Add((int)ActionType.Spawn, new ActionSequence((int)ActionType.Spawn, ActionMode.Timed));
 
 			_ActionNames = EnumExtension.GetNamesDictionary<ActionType>();
 		}

@@ -556,8 +556,8 @@ internal class RoseTank : RoseLand
 	{
 		_Actions.Clear();
 
-		_Actions.Add((int)AttackType.Aim, new ActionSequence((int)AttackType.Aim, ActionMode.ResumeFromStart));
-		_Actions.Add((int)AttackType.Fire, new ActionSequence((int)AttackType.Fire, ActionMode.ResumeFromStart));
+		_Actions.Add((int)AttackType.Aim, new ActionSequence((int)AttackType.Aim, ActionMode.Timed));
+		_Actions.Add((int)AttackType.Fire, new ActionSequence((int)AttackType.Fire, ActionMode.Timed));
 
 		_ActionNames = EnumExtension.GetNamesDictionary<AttackType>();
 	}
@@ -624,13 +624,13 @@ internal class RoseTank : RoseLand
 		{
 			_Attack.Update(time);
 
-			// Aim and Fire are applied once the action sequence reaches Complete, Stopped or
-			// NextUpdate, not on every frame while it runs.
+			// Aim and Fire are applied once the action sequence reaches Time, PostTime or End,
+			// not on every frame while it runs.
 			switch(_Attack.State)
 			{
-				case ActionState.Complete:
-				case ActionState.Stopped:
-				case ActionState.NextUpdate:
+				case ActionState.End:
+				case ActionState.Time:
+				case ActionState.PostTime:
 					switch((AttackType)_Attack.ID)
 					{
 						case AttackType.Aim:

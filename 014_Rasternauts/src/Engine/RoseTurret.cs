@@ -287,12 +287,12 @@ namespace Rasternauts.Engine
             //Aim
             _Actions.Add(
                 (int)ActionType.Aim,
-                new Calranix.Action.ActionSequence((int)ActionType.Aim, Calranix.Action.ActionMode.Normal));
+                new Calranix.Action.ActionSequence((int)ActionType.Aim, Calranix.Action.ActionMode.Continuous));
 
             //Fire
             _Actions.Add(
                 (int)ActionType.Fire,
-                new Calranix.Action.ActionSequence((int)ActionType.Fire, Calranix.Action.ActionMode.Normal));
+                new Calranix.Action.ActionSequence((int)ActionType.Fire, Calranix.Action.ActionMode.Continuous));
 
             //Create a dictionary of action names, based on the action types created above.
             _ActionNames = EnumExtension.GetNamesDictionary<ActionType>();
@@ -456,7 +456,7 @@ namespace Rasternauts.Engine
             if (_Action != null)
             {
                 _Action.Update(time);
-                if (_Action.State == ActionState.Active)
+                if (_Action.State == ActionState.Running)
                 {
                     switch ((ActionType)_Action.ID)
                     {

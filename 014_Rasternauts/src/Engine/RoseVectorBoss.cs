@@ -724,7 +724,7 @@ namespace Rasternauts.Engine
             _Actions.Clear();
 
             // Fireball attack
-            ActionSequence action = new ActionSequence((Int32)VectorAttack.Fireball, ActionMode.Stop, ActionState.Started | ActionState.Ending | ActionState.Ended | ActionState.Interrupt | ActionState.Iterate, 175, 175);
+            ActionSequence action = new ActionSequence((Int32)VectorAttack.Fireball, ActionMode.Timed, ActionState.Started | ActionState.Ready | ActionState.Time | ActionState.PostTime, 175, 175);
             _Actions.Add((Int32)VectorAttack.Fireball, action);
 
             _ActionNames = EnumExtension.GetNamesDictionary<VectorAttack>();
@@ -1740,8 +1740,8 @@ namespace Rasternauts.Engine
             {
                 switch (_Action.State)
                 {
-                    case ActionState.Ending:
-                    case ActionState.Ended:
+                    case ActionState.Ready:
+                    case ActionState.Started:
 
                         switch ((VectorAttack)_Action.ID)
                         {
@@ -1752,8 +1752,8 @@ namespace Rasternauts.Engine
                         break;
 
                     // Play attack despite being mid-action
-                    case ActionState.Interrupt:
-                    case ActionState.Iterate:
+                    case ActionState.Time:
+                    case ActionState.PostTime:
                     case ActionState.Running:
 
                         switch ((VectorAttack)_Action.ID)

@@ -592,44 +592,44 @@ namespace Rasternauts.Engine
             // Vectornaut specific
             _Actions.Add((int)RoseVectornaut.VectorAction.Fireball, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.Fireball,
-                ActionMode.Keep,
-                ActionState.Move,
+                ActionMode.Timed,
+                ActionState.BeforeEnd,
                 175,
                 175));
             _Actions.Add((int)RoseVectornaut.VectorAction.ArcFireball, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.ArcFireball,
-                ActionMode.Keep,
-                ActionState.Move,
+                ActionMode.Timed,
+                ActionState.BeforeEnd,
                 175,
                 175));
             _Actions.Add((int)RoseVectornaut.VectorAction.Charge, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.Charge,
-                ActionMode.NonKeepNonRandom));
+                ActionMode.Continuous));
             _Actions.Add((int)RoseVectornaut.VectorAction.FastCharge, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.FastCharge,
-                ActionMode.NonKeepNonRandom));
+                ActionMode.Continuous));
             _Actions.Add((int)RoseVectornaut.VectorAction.BackAway, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.BackAway,
-                ActionMode.NonKeepNonRandom));
+                ActionMode.Continuous));
             _Actions.Add((int)RoseVectornaut.VectorAction.JumpKick, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.JumpKick,
-                ActionMode.NonKeepNonRandom));
+                ActionMode.Continuous));
             _Actions.Add((int)RoseVectornaut.VectorAction.BubbleFly, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.BubbleFly,
-                ActionMode.NonKeepNonRandom));
+                ActionMode.Continuous));
             _Actions.Add((int)RoseVectornaut.VectorAction.BubbleEvade, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.BubbleEvade,
-                ActionMode.NonKeepNonRandom));
+                ActionMode.Continuous));
             _Actions.Add((int)RoseVectornaut.VectorAction.BubblePop, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.BubblePop,
-                ActionMode.Keep,
-                ActionState.Stand,
+                ActionMode.Timed,
+                ActionState.BeforeEnd,
                 1,
                 0));
             _Actions.Add((int)RoseVectornaut.VectorAction.React, new ActionSequence(
                 (int)RoseVectornaut.VectorAction.React,
-                ActionMode.Keep,
-                ActionState.Stand,
+                ActionMode.Timed,
+                ActionState.BeforeEnd,
                 VectornautDeathTimer,
                 0));
 
@@ -1458,8 +1458,8 @@ namespace Rasternauts.Engine
             {
                 switch (_Action.State)
                 {
-                    case ActionState.Start:
-                    case ActionState.Frame:
+                    case ActionState.Started:
+                    case ActionState.Running:
                         switch ((VectorAction) _Action.ID)
                         {
                             case VectorAction.BackAway:
@@ -1487,13 +1487,13 @@ namespace Rasternauts.Engine
                                 ActionBubbleFly(time, _Action.Angle, true);
                                 break;
                             case VectorAction.React:
-                                ActionReact(_Action.Angle, _Action.State == ActionState.Start);
+                                ActionReact(_Action.Angle, _Action.State == ActionState.Started);
                                 break;
                         }
                         break;
-                    case ActionState.PhaseChange:
-                    case ActionState.PhaseFrame:
-                    case ActionState.Complete:
+                    case ActionState.Time:
+                    case ActionState.PostTime:
+                    case ActionState.End:
                         switch ((VectorAction) _Action.ID)
                         {
                             case VectorAction.BubblePop:
