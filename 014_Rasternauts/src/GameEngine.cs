@@ -180,7 +180,7 @@ namespace Rasternauts
 
             _Engine = new RoseEngine(GraphicsDevice, game.VirtualResX,
                 game.VirtualResY, lowQuality,
-				CameraBoundary.South | CameraBoundary.East | CameraBoundary.West);
+				CameraBoundary.Bottom | CameraBoundary.Right | CameraBoundary.Left);
 			SetCameraLighting(GameIni.Settings.ReadBool("display.maxlighting"));
 			
 			// Speech system

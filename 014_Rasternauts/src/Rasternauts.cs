@@ -44,7 +44,7 @@ namespace Rasternauts
         public const int VirtualY = 720;
         public const bool UseVirtual = true;
 
-        public const CameraBoundary CameraBound = CameraBoundary.Full;
+        public const CameraBoundary CameraBound = CameraBoundary.All;
 
         public readonly bool DebugMode;
 

@@ -630,7 +630,7 @@ namespace Rasternauts.Engine
             MovingPlatformObject physical = (MovingPlatformObject)Physical;
             Composite<LanviVioObject> composite = new Composite<LanviVioObject>(2);
             composite.AddObject(new Sprite(_Texture, BlendState.Additive, SamplerState.LinearClamp, 0));
-            composite.Mode = LanviVioObject.RenderMode.Emissive;
+            composite.Mode = LanviVioObject.RenderMode.Both;
             Visual = composite;
             Visual.Color = new Color(255, 130, 0);
             physical.Mass = 1f;

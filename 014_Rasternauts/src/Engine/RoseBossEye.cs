@@ -110,7 +110,7 @@ namespace Rasternauts.Engine
             composite.Z = 120;
             _Visual = composite;
 
-            _Visual.Mode = LanviVioObject.RenderMode.Additive;
+            _Visual.Mode = LanviVioObject.RenderMode.Object;
 
             _Eye = new CompositeSprite(_EyeTexture, Microsoft.Xna.Framework.Graphics.BlendState.Additive, Microsoft.Xna.Framework.Graphics.SamplerState.LinearWrap);
 
@@ -120,7 +120,7 @@ namespace Rasternauts.Engine
                 Eye.Orientation = Angle.FromDegrees(180d);
 
             Eye.SetAnimation((int)EyeAnim.Open, false, 0);
-            _Eye.Mode = LanviVioObject.RenderMode.ForegroundAdditive;
+            _Eye.Mode = LanviVioObject.RenderMode.Object;
 
             _XOffset = xOffset;
 

@@ -109,7 +109,7 @@ namespace  Rasternauts.Engine
             sprite.Color = new Color(0, 180, 255);
             sprite.Z = 100;
             _Visual = sprite;
-            _Visual.Mode = LanviVioObject.RenderMode.Glow;
+            _Visual.Mode = LanviVioObject.RenderMode.Both;
 
             _Physical = new MovingPlatformObject(this);
             // Hand 0 anchors its box at the bottom right and hand 1 at the bottom left, so each

@@ -229,12 +229,12 @@ namespace Rasternauts.Engine
             {
                 case DoorLight.Green:
                     Visual.Color = Color.Green;
-                    Visual.Mode = LanviVioObject.RenderMode.Sprite;
+                    Visual.Mode = LanviVioObject.RenderMode.Object;
                     break;
 
                 case DoorLight.Red:
                     Visual.Color = Color.Red;
-                    Visual.Mode = LanviVioObject.RenderMode.Sprite;
+                    Visual.Mode = LanviVioObject.RenderMode.Object;
                     break;
 
                 case DoorLight.Raster:
@@ -242,7 +242,7 @@ namespace Rasternauts.Engine
                     // draws pixel-snapped.
                     Visual.Color = new Color(196, 75, 0);
                     anim[1].DefaultFrame = 3;
-                    Visual.Mode = LanviVioObject.RenderMode.Pixel;
+                    Visual.Mode = LanviVioObject.RenderMode.Object;
                     Visual.ForcePixelSnap = true;
                     break;
             }

@@ -48,7 +48,7 @@ namespace Rasternauts.Engine
 			_SpawnDistance = spawnDistance;
 			_TravelDistance = travelDistance;
 			
-			SetPosition(position,Layer.ItemEmitters,0);
+			SetPosition(position,Z_Emitter,0);
 			// The radius is set after _Size is assigned, so it always matches the size passed in.
 			Physical.BoundingArea = new BoundingCircle(SizeProjection * _Size);
 			}

@@ -98,7 +98,7 @@ namespace Rasternauts.Engine
 		{
 			this._State = BossState.Dormant;
 			this._Visual = new Sprite(_Texture, BlendState.Additive, SamplerState.LinearWrap, 0);
-			this._Visual.Mode = Sprite.RenderMode.WorldSpace;
+			this._Visual.Mode = Sprite.RenderMode.Object;
 			this._Visual.Position = new Vector2(PositionX, DormantY);
 			this._Visual.Color = new Color(0, 180, 255);
 			this._Visual.Z = 110;

@@ -65,7 +65,7 @@ namespace Rasternauts.Engine
         /// </summary>
         private const float CharRange2 = CharRange * CharRange;
 
-        private const double RandomAngleModifier = 20.0 * Maths.DegreesToRadians;
+        private const double RandomAngleModifier = 20.0 * (Math.PI / 180.0);
 
         /// <summary>
         /// One token drop every eight token-eligible kills; the counter is shared by all geometry
@@ -108,7 +108,7 @@ namespace Rasternauts.Engine
             Visual = new Sprite(_Texture, 0);
             Visual.BlendState = BlendState.Additive;
             Visual.Z = RenderDepth.GeometryGraphics;
-            Visual.Mode = LanviVioObject.RenderMode.Add;
+            Visual.Mode = LanviVioObject.RenderMode.Object;
             _CollisionDamage = new HitPoints(1.0f);
             this._Drowns = false;
             ((MovingPlatformObject)this.Physical).WorldBoundary = PlatformBoundary.None;

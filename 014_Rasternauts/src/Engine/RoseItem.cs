@@ -67,15 +67,15 @@ namespace Rasternauts.Engine
 			Visual.SamplerState = SamplerState.PointClamp;
 			Visual.ForcePixelSnap = true;
 
-			SetPosition(Vector2.Zero, (int)Layer.Item);
+			SetPosition(Vector2.Zero, Z_Item, 0);
 			Physical.CollisionSupport = CollisionSupport.Report;
 		}
 
 		private void Setup(Vector2 position, int subType)
 		{
-			// Items are placed on the ItemLight layer, which replaces the Item layer set in the
-			// constructor. Load can override this afterwards.
-			SetPosition(position, (int)Layer.ItemLight);
+			// Items are placed again at the item depth, on layer 0, with their new position. Load
+			// can override this afterwards.
+			SetPosition(position, Z_Item, 0);
 			SetItemType(subType);
 		}
 		#endregion
@@ -135,7 +135,7 @@ namespace Rasternauts.Engine
 				RoseItem item = _Pool.Get();
 				LanviVioObject light = RoseLight.CreateLight(RoseLight.LightGraphics.Raster, RoseLight.LightType.Point, RoseLight.LightSize.Small);
 				((Sprite)light).Scale = new Vector2(ItemLightRadius);
-				light.Mode = LanviVioObject.RenderMode.Brightable;
+				light.Mode = LanviVioObject.RenderMode.Light;
 				item.Light = light;
 			}
 			_Pool.ReturnAll();

@@ -143,7 +143,7 @@ namespace Rasternauts.Engine
                     Visual = new Sprite(_RasterFixtureTextures[typeIndex], BlendState.AlphaBlend, SamplerState.PointClamp, 0);
                     Visual.ForcePixelSnap = true;
                 }
-                Visual.Mode = LanviVioObject.RenderMode.Render | LanviVioObject.RenderMode.Update;
+                Visual.Mode = LanviVioObject.RenderMode.Object | LanviVioObject.RenderMode.Light;
                 // The fixture is drawn fully opaque even when the light colour carries alpha.
                 Visual.Color = new Color(color.R, color.G, color.B, 255);
                 ((Sprite)Visual).Rotation = angle;
@@ -278,9 +278,9 @@ namespace Rasternauts.Engine
                 Light.Hidden = false;
                 if (Visual != null)
                 {
-                    // While off, the fixture stops updating and shows frame 0; when on it shows
-                    // frame 1.
-                    Visual.Mode |= LanviVioObject.RenderMode.Update;
+                    // While off, the fixture leaves the light pass and shows frame 0; when on it
+                    // also draws as a light and shows frame 1.
+                    Visual.Mode |= LanviVioObject.RenderMode.Light;
                     ((Sprite)Visual).DefaultFrame = 1;
                 }
             }
@@ -289,7 +289,7 @@ namespace Rasternauts.Engine
                 Light.Hidden = true;
                 if (Visual != null)
                 {
-                    Visual.Mode &= ~LanviVioObject.RenderMode.Update;
+                    Visual.Mode &= ~LanviVioObject.RenderMode.Light;
                     ((Sprite)Visual).DefaultFrame = 0;
                 }
             }
@@ -391,7 +391,7 @@ namespace Rasternauts.Engine
                 light = new ScaledLight(_Textures[(int)type], scale, BlendState.Additive, SamplerState.LinearClamp);
             }
 
-            light.Mode = LanviVioObject.RenderMode.Render | LanviVioObject.RenderMode.Update;
+            light.Mode = LanviVioObject.RenderMode.Object | LanviVioObject.RenderMode.Light;
 
             return light;
         }

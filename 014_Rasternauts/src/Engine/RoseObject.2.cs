@@ -215,7 +215,7 @@ namespace Rasternauts.Engine
 
             //Set colour of switch based on type
             Visual.BlendState = BlendState.Additive;
-            Visual.Mode = LanviVioObject.RenderMode.Emissive;
+            Visual.Mode = LanviVioObject.RenderMode.Both;
             switch (_Type)
             {
                 //Setup colour for the switch
@@ -238,7 +238,7 @@ namespace Rasternauts.Engine
             // The light sits at the top of the switch, since the bounding rectangle is handled at
             // its bottom centre.
             LightOffset = new Vector2(0, -SwitchHeight);
-            Light.Mode = LanviVioObject.RenderMode.EmissiveOnly;
+            Light.Mode = LanviVioObject.RenderMode.Light;
 
             Light.Hidden = !_State;
         }

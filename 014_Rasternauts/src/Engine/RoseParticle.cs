@@ -64,41 +64,41 @@ namespace Rasternauts.Engine
         internal static void SetupParticles( LanviVioWorld visual )
         {
             // Each effect gets its own ParticleSettings built from the shared data entry.
-            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Dust] ) ) );
-            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Confetti] ) ) );
             visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Explosion] ) ) );
-            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Burst] ) ) );
+            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Trail] ) ) );
+            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Spark] ) ) );
+            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Fire] ) ) );
             visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Splash] ) ) );
-            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Sparkle] ) ) );
-            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Flame] ) ) );
-            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Entry] ) ) );
-            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Exit] ) ) );
-            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Pickup] ) ) );
+            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Teleport] ) ) );
+            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Token] ) ) );
+            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Dust] ) ) );
+            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.MinorSplash] ) ) );
+            visual.AddParticleEffect( true, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.FlameWarning] ) ) );
 
-            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Dust] ) ) );
-            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Confetti] ) ) );
             visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Explosion] ) ) );
-            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Burst] ) ) );
+            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Trail] ) ) );
+            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Spark] ) ) );
+            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Fire] ) ) );
             visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Splash] ) ) );
-            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Sparkle] ) ) );
-            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Flame] ) ) );
-            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Entry] ) ) );
-            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Exit] ) ) );
-            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Pickup] ) ) );
+            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Teleport] ) ) );
+            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Token] ) ) );
+            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.Dust] ) ) );
+            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.MinorSplash] ) ) );
+            visual.AddParticleEffect( false, new ParticleEffect( _Effects[(int)RoseConst.EffectType.Vector], _Texture, new ParticleSettings( _ParticleData[(int)ParticleType.FlameWarning] ) ) );
 
             // List position becomes the lookup index, so this must follow EmitterType order.
             // Calling this twice appends duplicates and shifts nothing.
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Dust] ) );
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Confetti] ) );
             _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Explosion] ) );
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Burst] ) );
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Fountain] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Trail] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Spark] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Fire] ) );
             _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Splash] ) );
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Sparkle] ) );
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Flame] ) );
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Entry] ) );
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Exit] ) );
-            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Pickup] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Sun] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Teleport] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Token] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.Dust] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.MinorSplash] ) );
+            _EmitterSettings.Add( new EmitterSettings( _EmitterData[(int) EmitterType.FlameWarning] ) );
         }
     }
 }

@@ -178,7 +178,7 @@ namespace Rasternauts.Engine
 			// setup visual composite
 			Composite.AddObject(new Sprite(_Texture, 0));
 
-			SetPosition(Vector2.Zero, (int)Layer.Bullet);
+			SetPosition(Vector2.Zero, Z_Projectile, 0);
 		}
 		#endregion
 

@@ -85,7 +85,7 @@ namespace Rasternauts.Engine {
             // Light
             this.Light = RoseLight.CreateLight(RoseLight.LightGraphics.Raster, RoseLight.LightType.Point, RoseLight.LightSize.Small);
             ((Sprite)this.Light).Scale = new Vector2(2.0f);
-            this.Light.Mode = LanviVioObject.RenderMode.Mask;
+            this.Light.Mode = LanviVioObject.RenderMode.Light;
             this.Light.Color = new Color(128, 128, 128, 128);
             this.LightOffset = new Vector2(0.0f, VisibilityOffset);
             //

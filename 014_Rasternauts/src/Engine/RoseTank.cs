@@ -255,7 +255,7 @@ internal class RoseTank : RoseLand
 		Physical = advPhys;
 
 		Visual.Color = new Color(0,120,255);
-		Visual.Mode = RenderMode.Blend;
+		Visual.Mode = LanviVioObject.RenderMode.Object;
 
 		_Weapon = new RoseWeapon(WeaponGroup.Vector, 0, 0);
 		SetZ(Z_Characters);
@@ -294,7 +294,7 @@ internal class RoseTank : RoseLand
 		}
 		Light = RoseLight.CreateLight(
 			RoseLight.LightGraphics.Vector, RoseLight.LightType.Spotlight, RoseLight.LightSize.Medium);
-		Light.Mode = RenderMode.Blend;
+		Light.Mode = LanviVioObject.RenderMode.Light;
 
 		SetupTank();
 	}

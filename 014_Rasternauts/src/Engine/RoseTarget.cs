@@ -79,7 +79,7 @@ namespace Rasternauts.Engine
 
 		private void Setup(Vector2 position)
 			{
-			SetPosition(position,Layer.Items,0);
+			SetPosition(position,Z_Target,0);
 			}
 		#endregion
 

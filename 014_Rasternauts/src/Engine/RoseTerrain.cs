@@ -493,8 +493,8 @@ namespace Rasternauts.Engine
 
                 if (!area.ContainsExclusive(verts[first]) && !area.ContainsExclusive(verts[last]))
                 {
-                    verts[first].Line |= PolyHideLine.Right;
-                    verts[last].Line |= PolyHideLine.Left;
+                    verts[first].Line |= PolyHideLine.Start;
+                    verts[last].Line |= PolyHideLine.End;
                 }
             }
 

@@ -173,7 +173,7 @@ namespace Rasternauts.Engine
                 RoseToken token = _Pool.Get();
                 LanviVioObject tokenLight = RoseLight.CreateLight(RoseLight.LightGraphics.Raster, RoseLight.LightType.Point, RoseLight.LightSize.Small);
                 ((Sprite)tokenLight).Scale = new Vector2(TokenLightRadius);
-                tokenLight.Mode = LanviVioObject.RenderMode.Additive;
+                tokenLight.Mode = LanviVioObject.RenderMode.Both;
                 token.Light = tokenLight;
             }
             _Pool.ReturnAll();

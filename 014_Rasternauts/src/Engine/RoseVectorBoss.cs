@@ -307,7 +307,7 @@ namespace Rasternauts.Engine
             // Physical member
             AdvancedPlatformObject asteroiddphysical = (AdvancedPlatformObject)Physical;
             Visual = new CompositeSprite(_Texture, BlendState.Additive, SamplerState.LinearClamp);
-            Visual.Mode = LanviVioObject.RenderMode.Trilist;
+            Visual.Mode = LanviVioObject.RenderMode.Object;
             _CollisionDamage = new HitPoints(1f);
             asteroiddphysical.CarrierSupport |= CarrierSupport.Carrier;
             asteroiddphysical.WorldBoundary = PlatformBoundary.Horizontal;

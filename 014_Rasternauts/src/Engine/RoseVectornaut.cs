@@ -292,7 +292,7 @@ namespace Rasternauts.Engine
 
             Visual = new CompositeSprite(_Texture, BlendState.Additive, SamplerState.LinearClamp);
             Visual.Color = new Color(0, 255, 255);
-            Visual.Mode = LanviVioObject.RenderMode.Sizzle;
+            Visual.Mode = LanviVioObject.RenderMode.Object;
 
             _CollisionDamage = new HitPoints(1.0f);
 

@@ -90,9 +90,9 @@ namespace Rasternauts.Engine
 		internal RoseWorld(GraphicsDevice graphicsDevice)
 		{
 			_Visual = new LanviVioWorld(graphicsDevice, Backgrounds, 0);
-			_Visual.Layer[Layer.Background].Projection = new Vector2(Project);
-			_Visual.Layer[Layer.Middleground].Projection = new Vector2(Project / 2);
-			_Visual.Layer[Layer.Foreground].Projection = new Vector2(Project / 4);
+			_Visual.Layer[0].Projection = new Vector2(Project);
+			_Visual.Layer[1].Projection = new Vector2(Project / 2);
+			_Visual.Layer[2].Projection = new Vector2(Project / 4);
 			_Visual.FocusHeight = FocusH;
 			_Visual.FocusWidth = FocusW;		
 			_Visual.ParticlesOn = ParticlesOn;
