@@ -297,7 +297,7 @@ namespace Rasternauts
         #region Sound Effects
         public void PlaySoundEffect(MenuEffect effect)
         {
-            _MenuAudio.AddSound(_MenuSFX[(int)effect]);
+            _MenuAudio.AddSound(_MenuSFX[(int)effect], 0, 1.0f, Vector2.Zero, Calranix.Audio.VolumeType.Loud);
         }
         #endregion
 

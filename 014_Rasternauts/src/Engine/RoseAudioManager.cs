@@ -73,7 +73,7 @@ namespace Rasternauts.Engine
             // IDs, so inserting or reordering lines here shifts every ID after it in the category.
             _SoundEffects[0].Add(AudioEffect.Load(content, AudioPath + "Explosions/Medium Explosion", 2));
             _SoundEffects[0].Add(AudioEffect.Load(content, AudioPath + "Explosions/Boom", 5));
-            _SoundEffects[0].Add(AudioEffect.Load(content, AudioPath + "Explosions/Massive Explosion"));
+            _SoundEffects[0].Add(AudioEffect.Load(content, AudioPath + "Explosions/Massive Explosion", 1));
 
             // Impacts.
             _SoundEffects[1].Add(AudioEffect.Load(content, AudioPath + "Impacts/Landing", 1, 0.0f, 100));
@@ -83,7 +83,7 @@ namespace Rasternauts.Engine
             _SoundEffects[1].Add(AudioEffect.Load(content, AudioPath + "Impacts/Projectile Hit", 16, 1.0f, 0));
             _SoundEffects[1].Add(AudioEffect.Load(content, AudioPath + "Impacts/Big Splash", 3, 0.0f, 100));
             _SoundEffects[1].Add(AudioEffect.Load(content, AudioPath + "Impacts/Lava Hiss", 4, 0.0f, 100));
-            _SoundEffects[1].Add(AudioEffect.Load(content, AudioPath + "Impacts/Punch Whoosh"));
+            _SoundEffects[1].Add(AudioEffect.Load(content, AudioPath + "Impacts/Punch Whoosh", 1));
             _SoundEffects[1].Add(AudioEffect.Load(content, AudioPath + "Impacts/Bubble Pop", 3, 0.3f));
 
             // Interactions.
@@ -93,7 +93,7 @@ namespace Rasternauts.Engine
             // Pain (Player hurt sounds).
             _SoundEffects[3].Add(AudioEffect.Load(content, AudioPath + "Pain/Man", 2));
             _SoundEffects[3].Add(AudioEffect.Load(content, AudioPath + "Pain/Woman", 2));
-            _SoundEffects[3].Add(AudioEffect.Load(content, AudioPath + "Pain/Boss"));
+            _SoundEffects[3].Add(AudioEffect.Load(content, AudioPath + "Pain/Boss", 1));
             _SoundEffects[3].Add(AudioEffect.Load(content, AudioPath + "Pain/Final Boss", 1, 0.1f));
 
             // Tokens (Token collected sounds).
@@ -107,7 +107,7 @@ namespace Rasternauts.Engine
             _SoundEffects[5].Add(AudioEffect.Load(content, AudioPath + "Weapons/Spread", 8));
             // Flame is the only effect with an explicit cut-off type and value, passed in the
             // order the loader list above describes.
-            _SoundEffects[5].Add(AudioEffect.Load(content, AudioPath + "Weapons/Flame", 2, 0.0f, 110, AudioCutOffType.Individual, 232));
+            _SoundEffects[5].Add(AudioEffect.Load(content, AudioPath + "Weapons/Flame", 2, 0.0f, 110, AudioCutOffType.Late, 232));
             _SoundEffects[5].Add(AudioEffect.Load(content, AudioPath + "Weapons/Fireball", 8));
         }
 
@@ -149,7 +149,7 @@ namespace Rasternauts.Engine
                 AudioEffect effect = GetSoundEffect(category, id);
                 // Check it's valid.
                 if (effect != null)
-                    _AudioWorld.AddSound(effect, 0, 1.0f, position);
+                    _AudioWorld.AddSound(effect, 0, 1.0f, position, VolumeType.Standard);
             }
         }
         // Plays a sound effect for the engine.
@@ -163,7 +163,7 @@ namespace Rasternauts.Engine
             // This overload ignores Mute, so sounds played through it are still heard when the
             // manager is muted.
             if (effect != null)
-                _AudioWorld.AddSound(effect, 0, 1.0f, Vector2.Zero, VolumeType.Constant);
+                _AudioWorld.AddSound(effect, 0, 1.0f, Vector2.Zero, VolumeType.Loud);
         }
 
         // Gets a safe sound effect, given a category and ID.
