@@ -65,7 +65,7 @@ namespace Rasternauts.Engine
         /// </summary>
         private const float CharRange2 = CharRange * CharRange;
 
-        private const double RandomAngleModifier = 20.0 * (Math.PI / 180.0);
+        private const double RandomAngleModifier = 20.0 * (Math.PI / 180.0);  // 20 degrees in radians
 
         /// <summary>
         /// One token drop every eight token-eligible kills; the counter is shared by all geometry
