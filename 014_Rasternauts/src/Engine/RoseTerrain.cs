@@ -559,7 +559,7 @@ namespace Rasternauts.Engine
             float width = stream.ReadFloat();
             float height = stream.ReadFloat();
             RoseTerrain terrain = new RoseTerrain(width, height);
-            terrain.Bound.Location = new Vector2(x, y);
+            terrain.Bound = new Bound(x, y, width, height);
             // area is a copy of a struct, so it is moved into terrain-local coordinates for this
             // load only; the caller's value is unchanged.
             area.Location -= terrain.Bound.Location;
