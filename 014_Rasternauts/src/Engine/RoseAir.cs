@@ -82,7 +82,7 @@ namespace Rasternauts.Engine
             // The physical object must be moving so velocity can be set by Move and Stop.
             MovingPlatformObject physical = new MovingPlatformObject(this);
             Physical = physical;
-            physical.CollisionSupport = CollisionSupport.Object | CollisionSupport.Terrain;
+            physical.CollisionSupport = CollisionSupport.Object | CollisionSupport.Report | CollisionSupport.Terrain;
             // Air characters do not use gravity, so velocity alone drives them.
             physical.UseGravity = false; //Fall time etc does not apply for types this class covers
             _Drowns = true;

@@ -116,7 +116,7 @@ namespace  Rasternauts.Engine
             // box is anchored on its own side.
             _Physical.BoundingArea = _BoundArea[handNumber];
             _Physical.UseGravity = false;
-            _Physical.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Object;
+            _Physical.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Object | CollisionSupport.Report;
             _Physical.PopLock = true;
             _Physical.AlwaysTest = true;
 
