@@ -228,12 +228,12 @@ namespace Rasternauts.Engine
 
                 if (sound) 
                 {
-                    // Spicey liquid has its own impact sound; every other damage type uses the
+                    // Deadly liquid has its own impact sound; every other damage type uses the
                     // first water impact.
                     if (damage == LiquidDamage.Deadly)
-                        _World.Audio.PlaySound(RoseSoundCategory.Impact, (int)RoseSoundId.ImpactSpicey, position);
+                        _World.Audio.PlaySound(RoseSoundCategory.Impact, 4, position); // Lava Hiss
                     else
-                        _World.Audio.PlaySound(RoseSoundCategory.Impact, (int)RoseSoundId.ImpactWater1, position);
+                        _World.Audio.PlaySound(RoseSoundCategory.Impact, 3, position); // Big Splash
                 }
             }
         }

@@ -37,7 +37,18 @@ namespace Rasternauts.Engine
             Walk,
             TinyJump,
             Dead,
-            Work
+            Work,
+            Trip,
+            Turn,
+            BubbleTurn,
+            SpawnWork,
+            PlatformPopInLeft,
+            PlatformPopLeave,
+            Land,
+            Leap,
+            WallJump,
+            ClimbAttack,
+            ClimbUp
         }
 
         internal enum AnimType
@@ -62,7 +73,8 @@ namespace Rasternauts.Engine
         {
             Stand = 0, 
             Crouch, 
-            Dead
+            Dead,
+            Bubble
         }
 
         internal enum JumpMode
@@ -85,6 +97,8 @@ namespace Rasternauts.Engine
         protected const float CharMaxSlideAngle = 60f;
 
         protected const float CharBigJumpSpeed = -35f;
+        // The gravity the world applies to characters, which the jump speeds are worked out from.
+        protected const float CharGravity = RoseWorld.Gravity;
         protected const float CharWalkSpeed = 0.5f;
 
         protected const float CharFallVelocityThreshold = 0.5f;

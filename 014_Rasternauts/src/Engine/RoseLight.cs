@@ -6,7 +6,6 @@ using AllaLin;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Rasternauts.View;
 using Rasternauts.Engine;
 using Calranix.LanviVio;
 
@@ -145,7 +144,7 @@ namespace Rasternauts.Engine
                 }
                 Visual.Mode = LanviVioObject.RenderMode.Object | LanviVioObject.RenderMode.Light;
                 // The fixture is drawn fully opaque even when the light colour carries alpha.
-                Visual.Color = new Color(color.R, color.G, color.B, 255);
+                Visual.Color = new Color(color.R, color.G, color.B, (byte)255);
                 ((Sprite)Visual).Rotation = angle;
             }
 
@@ -154,7 +153,7 @@ namespace Rasternauts.Engine
             SetState(state);
             _LightType = type;
 
-            SetZ(WorldZOrder.Lights);
+            SetZ(Z_Light);
         }
 
         #endregion

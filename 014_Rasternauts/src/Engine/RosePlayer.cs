@@ -6,7 +6,6 @@ namespace Rasternauts.Engine
     using AllaLin;
     using Calranix.Pad;
     using RenraLor;
-    using Calranix.String;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;
@@ -77,6 +76,16 @@ namespace Rasternauts.Engine
             Retracted = 501,
             Firing,
             Extended
+        }
+
+        /// <summary>
+        /// The weapon state a script's Weapon instruction passes to SetWeapon.
+        /// </summary>
+        private enum HideWeapon
+        {
+            AlwaysHare = 0,
+            NeverHare,
+            AlwaysPare
         }
 
         protected Sprite GunArm
@@ -151,8 +160,8 @@ namespace Rasternauts.Engine
             // and bubble calls below, which work on those objects.
             SetCharacter(character);
             UpdateMomentum();
-            SetAnimation((int)BipedAnimation.StandTorch, BodyPart.Legs, false, 0);
-            SetAnimation((int)TorsoAnim.TorchStand, BodyPart.Torso, false, 0);
+            SetAnimation((int)AnimType.Stand, BodyPart.Legs, false, 0);
+            SetAnimation((int)TorsoAnim.Stand, BodyPart.Torso, false, 0);
             SetAction((int)RoseLand.ActionType.Stand, (double)Angle.Right, false);
 
             physical.WorldBoundary = PlatformBoundary.Vertical;
@@ -215,9 +224,9 @@ namespace Rasternauts.Engine
             _Health = HitPoints.Invincible;
 
             if (_SubType == 0 || _SubType == 3)
-                _PainSfx = (int)RoseAudio.PainSfx.Female;
+                _PainSfx = 1; // Pain/Woman
             else
-                _PainSfx = (int)RoseAudio.PainSfx.Male;
+                _PainSfx = 0; // Pain/Man
         }
 
         internal static void LoadContent(ContentManager content)
@@ -370,7 +379,7 @@ namespace Rasternauts.Engine
                         if (Pad.Move(out moveAngle, _InBubble))
                             SetAction((int)RoseLand.ActionType.Climb, (double)moveAngle, false);
                         else
-                            SetAction((int)RoseLand.ActionType.Cling, (double)_Orientation, false);
+                            SetAction((int)RoseLand.ActionType.ClimbStop, (double)_Orientation, false);
 
                         if (Pad.Jump())
                         {
@@ -385,21 +394,21 @@ namespace Rasternauts.Engine
                     {
                         Angle moveAngle;
                         if (Pad.Move(out moveAngle, true))
-                            SetAction((int)RoseLand.ActionType.BubbleDriftMove, (double)moveAngle, false);
+                            SetAction((int)BubbleAction.Fly, (double)moveAngle, false);
                         else
-                            SetAction((int)RoseLand.ActionType.BubbleDriftStand, (double)_Orientation, false);
+                            SetAction((int)BubbleAction.Hover, (double)_Orientation, false);
                         _Jumped = false;
                     }
                     else
                     {
                         if (Pad.Move(StickDirection.Left))
-                            SetAction((int)RoseLand.ActionType.InAir, (double)Angle.Left, false);
+                            SetAction((int)RoseLand.ActionType.MoveAir, (double)Angle.Left, false);
                         else if (Pad.Move(StickDirection.Right))
-                            SetAction((int)RoseLand.ActionType.InAir, (double)Angle.Right, false);
+                            SetAction((int)RoseLand.ActionType.MoveAir, (double)Angle.Right, false);
                         else if (physical.NearbyMesh != NearbyMesh.None && Pad.Move(StickDirection.Up))
                             SetAction((int)RoseLand.ActionType.Climb, (double)Pad.MoveAngle(false), false);
                         else
-                            SetAction((int)RoseLand.ActionType.ZeroG, 0, false);
+                            SetAction((int)RoseLand.ActionType.Fall, 0, false);
 
                         // Floor leeway allows a late jump just after leaving the ground. Removing
                         // it afterwards stops the same leeway from giving a second jump.
@@ -413,7 +422,7 @@ namespace Rasternauts.Engine
                         // Releasing jump early cuts the ascent short, but only for a jump that
                         // this player started.
                         if (_Jumped && Pad.JumpCancelled())
-                            SetAction((int)RoseLand.ActionType.JumpCancel, 0, false);
+                            SetAction((int)RoseLand.ActionType.JumpStop, 0, false);
                     }
                 }
 
@@ -431,7 +440,7 @@ namespace Rasternauts.Engine
                         Angle aimAngle;
                         bool aiming;
 
-                        if (Pad.Controls == Controls.MouseTouch)
+                        if (Pad.Controls == RosePad.ControlMethod.Mouse)
                         {
                             Vector2 shoulderPosition;
                             if (_AnalogueAiming)
@@ -439,7 +448,7 @@ namespace Rasternauts.Engine
                                 // Alt handle 1 marks the shoulder on the torso frame. It is
                                 // converted to world units through layer 0, then offset from the
                                 // player's position.
-                                Vector2 shoulderHandle = ((CompositeSprite)Visual).GetAltHandle((int)Anims.StateTorch, 1);
+                                Vector2 shoulderHandle = ((CompositeSprite)Visual).GetAltHandle((int)BodyPart.Torso, 1);
                                 Vector2 shoulderOffset = engine.World.Visual.GetLayer(0).GetWorldCoordinates(shoulderHandle);
                                 shoulderPosition = Position + shoulderOffset;
                             }
@@ -689,21 +698,21 @@ namespace Rasternauts.Engine
                         Visual.StopFlash();
                         _Shielded = false;
                         SetInvulnerable(false);
-                        SetAction((int)RoseLand.ActionType.Hurt, (double)character180, false);
+                        SetAction((int)RoseLand.ActionType.Reel, (double)character180, false);
 
                         engine.World.Audio.PlaySound(RoseSoundCategory.Pain, _PainSfx, Position);
                     }
                     else if (_Tokens > 0)
                     {
                         LoseTokens(engine);
-                        SetAction((int)RoseLand.ActionType.Hurt, (double)character180, false);
+                        SetAction((int)RoseLand.ActionType.Reel, (double)character180, false);
 
                         engine.World.Audio.PlaySound(RoseSoundCategory.Pain, _PainSfx, Position);
 
                         SetInvulnerable(false);
                     }
                     else if (_InBubble)
-                        SetAction((int)RoseLand.ActionType.Pop, 0, false);
+                        SetAction((int)BubbleAction.Pop, 0, false);
                     else
                     {
                         // A fatal hit applies a second knockback with its final flag set before
@@ -772,7 +781,7 @@ namespace Rasternauts.Engine
                     // current frame's placement.
                     engine.World.Camera.UpdateObjectRenderArea(Visual);
 
-                    Vector2 shoulderHandle = ((CompositeSprite)Visual).GetAltHandle((int)Anims.StateTorch, 1);
+                    Vector2 shoulderHandle = ((CompositeSprite)Visual).GetAltHandle((int)BodyPart.Torso, 1);
                     Vector2 shoulderOffset = engine.World.Visual.GetLayer(0).GetWorldCoordinates(shoulderHandle);
                     Vector2 shoulderPosition = Position + shoulderOffset;
 
@@ -818,7 +827,7 @@ namespace Rasternauts.Engine
                 case RoseItem.PowerUp.Pop:
                     if (_InBubble)
                     {
-                        SetAction((int)RoseLand.ActionType.Pop, 0, false);
+                        SetAction((int)BubbleAction.Pop, 0, false);
                     }
                     break;
                 // Any other power-up is treated as a weapon modifier index, so its value must be a
@@ -829,14 +838,14 @@ namespace Rasternauts.Engine
                     break;
             }
 
-            engine.World.Audio.PlaySound(RoseSoundCategory.Token, (int)RoseAudio.TokenPickup.Weapon, Position);
+            engine.World.Audio.PlaySound(RoseSoundCategory.Token, 2, Position); // power up
         }
 
         internal void CollectToken(RoseEngine engine, RoseToken token)
         {
             Tokens += 1;
 
-            engine.World.Audio.PlaySound(RoseSoundCategory.Token, (int)RoseAudio.TokenPickup.Normal, Position);
+            engine.World.Audio.PlaySound(RoseSoundCategory.Token, 0, Position); // Token 1
         }
 
         internal void LoseTokens(RoseEngine engine)
