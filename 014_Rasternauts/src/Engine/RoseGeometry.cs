@@ -46,9 +46,9 @@ namespace Rasternauts.Engine
         private const float CharHealth = HPWeakest;
         private const float CharBruteHealth = 30;
 
-        private const float CharRadius = Grid.Unit / 3f;
-        private const float CharBigRadius = Grid.Unit * 0.75f;
-        private const float CharSmallRadius = Grid.Unit * 0.25f;
+        private const float CharRadius = 1f / 3f;
+        private const float CharBigRadius = 1f * 0.75f;
+        private const float CharSmallRadius = 1f * 0.25f;
 
         private const CollisionSupport CharBaseCollision = CollisionSupport.Report | CollisionSupport.Terrain | CollisionSupport.Object;
         private const CollisionSupport CharCollision = CollisionSupport.Report | CollisionSupport.Terrain | CollisionSupport.Object;
@@ -58,7 +58,7 @@ namespace Rasternauts.Engine
         /// </summary>
         private const float CharMass = 0; // Infinite
 
-        private const float CharRange = 4 * Grid.Unit;
+        private const float CharRange = 4 * 1f;
         /// <summary>
         /// Squared so the flee test compares against LengthSquared without a square root; with a
         /// range of 4 units this is 16 units squared.
