@@ -75,7 +75,7 @@ namespace Rasternauts.Engine
         /// <param name="position">Where the explosion should occur</param>
         /// <param name="color">Color of the explosion</param>
         /// <param name="sound">True if it should play a noise, False otherwise</param>
-        internal void CreateExplosion(EffectSize size, Vector2 position, Color color, bool sound)
+        internal void CreateExplosion(EffectSize size, Vector2 position, Color color, bool sound = false)
         {
             float radius = 0.0f;
 
@@ -139,7 +139,7 @@ namespace Rasternauts.Engine
         /// <param name="position">Where the effect should occur</param>
         /// <param name="color">Color of the effect</param>
         /// <param name="sound">True if it should play a noise, False otherwise</param>
-        internal void CreateTeleport(EffectSize size, Vector2 position, Color color, bool sound)
+        internal void CreateTeleport(EffectSize size, Vector2 position, Color color, bool sound = false)
         {
             float radius = 0.0f;
 

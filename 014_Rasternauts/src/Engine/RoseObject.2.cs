@@ -379,7 +379,7 @@ namespace Rasternauts.Engine
                     if (_Type == SwitchType.Level)
                     {
                         engine.CompleteLevel(LevelEndMethod.Switch, LevelEndAction.PlayerStop | LevelEndAction.PlayerTeleport |
-                                                                    LevelEndAction.DestroyEnemies, switchID: -1);
+                                                                    LevelEndAction.DestroyEnemies, 0);
                     }
                 }
 

@@ -59,7 +59,7 @@ namespace Rasternauts.Engine
 		{
 			Physical = new PlatformObject(this);
 			_SubType = (byte)spawnType;
-			_SpawnSystem = new RoseSpawnSystem(spawnProfile, spawns, rolling, difficultyAdjust ? RoseSpawnSystem.DifficultyFlag.ChangeMaxSpawns | RoseSpawnSystem.DifficultyFlag.NoExtremeAdjustment : RoseSpawnSystem.DifficultyFlag.NoExtremeAdjustment);
+			_SpawnSystem = new RoseSpawnSystem(spawnProfile, spawns, rolling, difficultyAdjust ? RoseSpawnSystem.DifficultyFlag.ChangeMaxSpawns | RoseSpawnSystem.DifficultyFlag.NoExtremeAdjustment : RoseSpawnSystem.DifficultyFlag.NoExtremeAdjustment, false);
 
 			// A rate of zero means take the profile's default rate.
 			if (spawnRate == 0)

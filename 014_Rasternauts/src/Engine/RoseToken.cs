@@ -52,7 +52,7 @@ namespace Rasternauts.Engine
             Physical.BoundingArea = _BoundArea;
             Visual = new Sprite(_Texture, 0);
             Visual.ForcePixelSnap = true;
-            SetPosition(Vector2.Zero, -1);
+            SetPosition(Vector2.Zero, -1, 0);
             Physical.CollisionSupport = CollisionSupport.All;
         }
         private void Setup(bool staticToken, TokenType type, Vector2 position)
@@ -84,7 +84,7 @@ namespace Rasternauts.Engine
                     break;
             }
 
-            SetPosition(position, -40);
+            SetPosition(position, -40, 0);
         }
         private void SetFrame(int frame)
         {

@@ -1671,7 +1671,7 @@ namespace Rasternauts.Engine
                     engine.ObjectManager.AddNPC(asteroid);
                     break;
                 case SpawnType.Fireball:
-                    RoseProjectile fireball = RoseProjectile.Get(WeaponGroup.Vector, position, Angle.Down, velocity.Y, fireballLength, fireballRadius, new HitPoints(1f), RoseProjectile.Behaviour.None);
+                    RoseProjectile fireball = RoseProjectile.Get(WeaponGroup.Vector, position, Angle.Down, velocity.Y, fireballLength, fireballRadius, new HitPoints(1f), RoseProjectile.Behaviour.None, this);
 
                     if (fireball != null)
                     {
