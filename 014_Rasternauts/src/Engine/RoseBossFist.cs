@@ -109,14 +109,14 @@ namespace  Rasternauts.Engine
             sprite.Color = new Color(0, 180, 255);
             sprite.Z = 100;
             _Visual = sprite;
-            _Visual.Mode = LanviVioObject.RenderMode.Glow;
+            _Visual.Mode = LanviVioObject.RenderMode.Both;
 
             _Physical = new MovingPlatformObject(this);
             // Hand 0 anchors its box at the bottom right and hand 1 at the bottom left, so each
             // box is anchored on its own side.
             _Physical.BoundingArea = _BoundArea[handNumber];
             _Physical.UseGravity = false;
-            _Physical.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Objects;
+            _Physical.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Object | CollisionSupport.Report;
             _Physical.PopLock = true;
             _Physical.AlwaysTest = true;
 

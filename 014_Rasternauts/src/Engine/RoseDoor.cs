@@ -119,7 +119,7 @@ namespace Rasternauts.Engine
         {
             // Create a PlatformObject
             Physical = new PlatformObject(this);
-            Physical.CollisionSupport = CollisionSupport.Comp2;
+            Physical.CollisionSupport = CollisionSupport.Report;
 
             // Set the bounding area
             Physical.BoundingArea = _BoundArea;
@@ -238,12 +238,12 @@ namespace Rasternauts.Engine
             {
                 case DoorLight.Green:
                     Visual.Color = Color.Green;
-                    Visual.Mode = LanviVioObject.RenderMode.Sprite;
+                    Visual.Mode = LanviVioObject.RenderMode.Object;
                     break;
 
                 case DoorLight.Red:
                     Visual.Color = Color.Red;
-                    Visual.Mode = LanviVioObject.RenderMode.Sprite;
+                    Visual.Mode = LanviVioObject.RenderMode.Object;
                     break;
 
                 case DoorLight.Raster:
@@ -251,7 +251,7 @@ namespace Rasternauts.Engine
                     // draws pixel-snapped.
                     Visual.Color = new Color(196, 75, 0);
                     anim[1].DefaultFrame = 3;
-                    Visual.Mode = LanviVioObject.RenderMode.Pixel;
+                    Visual.Mode = LanviVioObject.RenderMode.Object;
                     Visual.ForcePixelSnap = true;
                     break;
             }

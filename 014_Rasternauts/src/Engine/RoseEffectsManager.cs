@@ -75,7 +75,7 @@ namespace Rasternauts.Engine
         /// <param name="position">Where the explosion should occur</param>
         /// <param name="color">Color of the explosion</param>
         /// <param name="sound">True if it should play a noise, False otherwise</param>
-        internal void CreateExplosion(EffectSize size, Vector2 position, Color color, bool sound)
+        internal void CreateExplosion(EffectSize size, Vector2 position, Color color, bool sound = false)
         {
             float radius = 0.0f;
 
@@ -139,7 +139,7 @@ namespace Rasternauts.Engine
         /// <param name="position">Where the effect should occur</param>
         /// <param name="color">Color of the effect</param>
         /// <param name="sound">True if it should play a noise, False otherwise</param>
-        internal void CreateTeleport(EffectSize size, Vector2 position, Color color, bool sound)
+        internal void CreateTeleport(EffectSize size, Vector2 position, Color color, bool sound = false)
         {
             float radius = 0.0f;
 
@@ -228,9 +228,9 @@ namespace Rasternauts.Engine
 
                 if (sound) 
                 {
-                    // Spicey liquid has its own impact sound; every other damage type uses the
+                    // Deadly liquid has its own impact sound; every other damage type uses the
                     // first water impact.
-                    if (damage == LiquidDamage.Spicey)
+                    if (damage == LiquidDamage.Deadly)
                         _World.Audio.PlaySound(RoseSoundCategory.Impact, 4, position); // Lava Hiss
                     else
                         _World.Audio.PlaySound(RoseSoundCategory.Impact, 3, position); // Big Splash
