@@ -70,15 +70,7 @@ namespace Rasternauts.Engine
 		Token = 7,
 		Dust = 8,
 		MinorSplash = 9,
-		FlameWarning = 10,
-		Confetti = 11,
-		Burst = 12,
-		Fountain = 13,
-		Sparkle = 14,
-		Flame = 15,
-		Entry = 16,
-		Exit = 17,
-		Pickup = 18
+		FlameWarning = 10
 		}
 	#endregion
 
@@ -145,14 +137,7 @@ namespace Rasternauts.Engine
 		Token = 6,
 		Dust = 7,
 		MinorSplash = 8,
-		FlameWarning = 9,
-		Confetti = 10,
-		Burst = 11,
-		Sparkle = 12,
-		Flame = 13,
-		Entry = 14,
-		Exit = 15,
-		Pickup = 16
+		FlameWarning = 9
 		}
 	#endregion
 
