@@ -40,7 +40,7 @@ namespace Rasternauts.Engine
 		internal RoseEmitter(Vector2 position,EmitterType type,Color color,float size = 1.0f,double angle = 0.0,float spawnDistance = 0.0f,float travelDistance = 0.0f)
 			{
 			Physical = new PlatformObject(this);
-			Physical.CollisionSupport = CollisionSupport.Physical;
+			Physical.CollisionSupport = CollisionSupport.Report;
 			_EmitterType = type;
 			_Color = color;
 			_Size = size;
@@ -48,7 +48,7 @@ namespace Rasternauts.Engine
 			_SpawnDistance = spawnDistance;
 			_TravelDistance = travelDistance;
 			
-			SetPosition(position,Layer.ItemEmitters,0);
+			SetPosition(position,Z_Emitter,0);
 			// The radius is set after _Size is assigned, so it always matches the size passed in.
 			Physical.BoundingArea = new BoundingCircle(SizeProjection * _Size);
 			}

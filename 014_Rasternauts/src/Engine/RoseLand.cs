@@ -175,7 +175,7 @@ namespace Rasternauts.Engine
                 // Visual may not exist yet, for example during construction, so it is only updated
                 // when present.
                 if (Visual != null)
-                    Visual.Orientation = value;
+                    ((Calranix.LanviVio.CompositeSprite)Visual).Orientation = value;
             }
         }
 
@@ -192,12 +192,12 @@ namespace Rasternauts.Engine
             AdvancedPlatformObject advancedPlatformObject = new AdvancedPlatformObject(this);
             Physical = advancedPlatformObject;
 
-            advancedPlatformObject.CollisionSupport = CollisionSupport.TileAll |
-                CollisionSupport.TerrainMeshFull;
+            advancedPlatformObject.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Object |
+                CollisionSupport.Report;
 
-            advancedPlatformObject.CarrierSupport = CarrierSupport.Accept;
+            advancedPlatformObject.CarrierSupport = CarrierSupport.Carried;
 
-            advancedPlatformObject.ModeSupport = PlatformMode.Walk | PlatformMode.Climb;
+            advancedPlatformObject.ModeSupport = PlatformMode.Floor | PlatformMode.Climbing;
 
             advancedPlatformObject.MaxWalkAngle = Angle.FromDegrees(CharMaxFloorAngle);
 
@@ -262,7 +262,7 @@ namespace Rasternauts.Engine
 
         protected virtual void SetAnimation(int animID, bool restart = false, int time = 0)
         {
-            Visual.SetAnimation(animID, restart, time);
+            ((Calranix.LanviVio.CompositeSprite)Visual).SetAnimation(animID, restart, time);
         }
 
         internal override ActionSequence GetAction(int actionID)
@@ -280,56 +280,56 @@ namespace Rasternauts.Engine
             // keys.
             _Actions.Clear();
 
-            _Actions.Add((int)ActionType.Stand, new ActionSequence((int)ActionType.Stand, ActionMode.Single));
+            _Actions.Add((int)ActionType.Stand, new ActionSequence((int)ActionType.Stand, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Crouch, new ActionSequence((int)ActionType.Crouch, ActionMode.Single));
+            _Actions.Add((int)ActionType.Crouch, new ActionSequence((int)ActionType.Crouch, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Move, new ActionSequence((int)ActionType.Move, ActionMode.Single));
+            _Actions.Add((int)ActionType.Move, new ActionSequence((int)ActionType.Move, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Sprint, new ActionSequence((int)ActionType.Sprint, ActionMode.Single));
+            _Actions.Add((int)ActionType.Sprint, new ActionSequence((int)ActionType.Sprint, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Skid, new ActionSequence((int)ActionType.Skid, ActionMode.Single));
+            _Actions.Add((int)ActionType.Skid, new ActionSequence((int)ActionType.Skid, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Slide, new ActionSequence((int)ActionType.Slide, ActionMode.Single));
+            _Actions.Add((int)ActionType.Slide, new ActionSequence((int)ActionType.Slide, ActionMode.Continuous));
 
             _Actions.Add((int)ActionType.Jump, new ActionSequence((int)ActionType.Jump,
-                    ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                    ActionMode.Timed, ActionState.BeforeTime));
 
             _Actions.Add((int)ActionType.SmallJump, new ActionSequence((int)ActionType.SmallJump,
-                   ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                   ActionMode.Timed, ActionState.BeforeTime));
 
             _Actions.Add((int)ActionType.BigJump, new ActionSequence((int)ActionType.BigJump,
-                ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                ActionMode.Timed, ActionState.BeforeTime));
 
             _Actions.Add((int)ActionType.JumpStop, new ActionSequence((int)ActionType.JumpStop,
-                ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                ActionMode.Timed, ActionState.BeforeTime));
 
             _Actions.Add((int)ActionType.TinyJump, new ActionSequence((int)ActionType.TinyJump,
-                ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                ActionMode.Timed, ActionState.BeforeTime));
 
-            _Actions.Add((int)ActionType.Fall, new ActionSequence((int)ActionType.Fall, ActionMode.Single));
+            _Actions.Add((int)ActionType.Fall, new ActionSequence((int)ActionType.Fall, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.MoveAir, new ActionSequence((int)ActionType.MoveAir, ActionMode.Single));
+            _Actions.Add((int)ActionType.MoveAir, new ActionSequence((int)ActionType.MoveAir, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.Climb, new ActionSequence((int)ActionType.Climb, ActionMode.Single));
+            _Actions.Add((int)ActionType.Climb, new ActionSequence((int)ActionType.Climb, ActionMode.Continuous));
 
-            _Actions.Add((int)ActionType.ClimbStop, new ActionSequence((int)ActionType.ClimbStop, ActionMode.Single));
+            _Actions.Add((int)ActionType.ClimbStop, new ActionSequence((int)ActionType.ClimbStop, ActionMode.Continuous));
 
             _Actions.Add((int)ActionType.Interact, new ActionSequence((int)ActionType.Interact,
-                    ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered)));
+                    ActionMode.Timed, ActionState.BeforeTime));
 
             // Reel is locked and abortable. The two trailing values are passed to the sequence
             // unexplained; 400 is likely a duration in ms.
             _Actions.Add((int)ActionType.Reel, new ActionSequence((int)ActionType.Reel,
-                    ActionMode.Abortable, (ActionState.Locked | ActionState.Blocked | ActionState.Ordered), 400, 0));
+                    ActionMode.Timed, ActionState.BeforeTime, 400, 0));
 
-            _Actions.Add((int)ActionType.Walk, new ActionSequence((int)ActionType.Walk, ActionMode.Single));
+            _Actions.Add((int)ActionType.Walk, new ActionSequence((int)ActionType.Walk, ActionMode.Continuous));
 
             // Dead takes every state flag, so it cannot be interrupted by normal actions.
-            _Actions.Add((int)ActionType.Dead, new ActionSequence((int)ActionType.Dead, ActionMode.Single,
-                    ActionState.All));
+            _Actions.Add((int)ActionType.Dead, new ActionSequence((int)ActionType.Dead, ActionMode.Continuous,
+                    ActionState.Ever));
 
-            _Actions.Add((int)ActionType.Work, new ActionSequence((int)ActionType.Work, ActionMode.Single));
+            _Actions.Add((int)ActionType.Work, new ActionSequence((int)ActionType.Work, ActionMode.Continuous));
 
             _ActionNames = EnumExtension.GetNamesDictionary<ActionType>();
         }
@@ -346,7 +346,7 @@ namespace Rasternauts.Engine
             {
                 switch (physical.PlatformMode)
                 {
-                    case PlatformMode.Walk:
+                    case PlatformMode.Floor:
                         {
                             Angle goForwards = _Orientation;
 
@@ -390,7 +390,7 @@ namespace Rasternauts.Engine
 
                         break;
 
-                    case PlatformMode.Climb:
+                    case PlatformMode.Climbing:
                         SetAction((int)ActionType.ClimbStop);
                         break;
 
@@ -402,10 +402,10 @@ namespace Rasternauts.Engine
 
             // Leaving the climbable mesh while climbing drops the character into a fall, even when
             // an action was already set.
-            if (physical.NearbyMesh == NearbyMesh.Nothing &&
-                physical.PlatformMode == PlatformMode.Climb)
+            if (physical.NearbyMesh == NearbyMesh.None &&
+                physical.PlatformMode == PlatformMode.Climbing)
             {
-                physical.PlatformMode = PlatformMode.Fall;
+                physical.PlatformMode = PlatformMode.None;
                 SetAction((int)ActionType.Fall);
             }
         }
@@ -462,7 +462,7 @@ namespace Rasternauts.Engine
 
                 case ActionType.Stand:
                     {
-                        if (advancedPlatformObject.PlatformMode == PlatformMode.Walk)
+                        if (advancedPlatformObject.PlatformMode == PlatformMode.Floor)
                         {
                             SetAction((int)ActionType.Stand,
                                 Angle.FromDegrees(vars[0]), true);
@@ -498,7 +498,7 @@ namespace Rasternauts.Engine
                             // Blocking stays on while rising or not walking; landing clears
                             // _Jumped so the next jump instruction can fire.
                             if (advancedPlatformObject.Velocity.Y < 0f ||
-                                advancedPlatformObject.PlatformMode != PlatformMode.Walk)
+                                advancedPlatformObject.PlatformMode != PlatformMode.Floor)
                                 blocking = true;
                             else
                                 _Jumped = false;
@@ -513,7 +513,7 @@ namespace Rasternauts.Engine
 
                 case ActionType.Fall:
                     {
-                        if (advancedPlatformObject.PlatformMode != PlatformMode.Walk)
+                        if (advancedPlatformObject.PlatformMode != PlatformMode.Floor)
                         {
                             SetAction((int)ActionType.Fall);
                             blocking = true;
@@ -549,7 +549,7 @@ namespace Rasternauts.Engine
                         // airborne, or must stop and is still moving with positive floor velocity.
                         if (Math.Abs(xDist) < 0.25f)
                         {
-                            if (physical.PlatformMode != PlatformMode.Walk ||
+                            if (physical.PlatformMode != PlatformMode.Floor ||
                                 (stop && physical.FloorVelocity > 0f))
                             {
                                 blocking = true;
@@ -564,7 +564,7 @@ namespace Rasternauts.Engine
                             else
                                 angle = Angle.Right;
 
-                            if (physical.PlatformMode == PlatformMode.Walk)
+                            if (physical.PlatformMode == PlatformMode.Floor)
                             {
                                 if (stop && Math.Sign(xDist) ==
                                     Math.Sign(physical.Velocity.X))
@@ -609,8 +609,8 @@ namespace Rasternauts.Engine
 
                 case ActionType.Climb:
                     {
-                        if ((physical.ModeSupport & PlatformMode.Climb) ==
-                            PlatformMode.Climb && physical.NearbyMesh != NearbyMesh.Nothing)
+                        if ((physical.ModeSupport & PlatformMode.Climbing) ==
+                            PlatformMode.Climbing && physical.NearbyMesh != NearbyMesh.None)
                         {
                             float distToDest = Vector2.DistanceSquared(Position, destination);
 
@@ -723,7 +723,7 @@ namespace Rasternauts.Engine
                 // exit, so their effect comes after the action's locked phase.
                 switch (_Action.State)
                 {
-                    case ActionState.Enter:
+                    case ActionState.Running:
                         switch ((ActionType)_Action.ID)
                         {
                             case ActionType.Stand: ActionStand(time, _Action.Angle); break;
@@ -748,7 +748,7 @@ namespace Rasternauts.Engine
 
                         break;
 
-                    case ActionState.Exit:
+                    case ActionState.Time:
                         switch ((ActionType)_Action.ID)
                         {
                             case ActionType.Fall:
@@ -799,15 +799,15 @@ namespace Rasternauts.Engine
 
             switch (physical.PlatformMode)
             {
-                case PlatformMode.Fall:
+                case PlatformMode.None:
                     xVelocity = physical.Velocity.X;
                     break;
 
-                case PlatformMode.Walk:
+                case PlatformMode.Floor:
                     xVelocity = physical.FloorVelocity;
                     break;
 
-                case PlatformMode.Climb:
+                case PlatformMode.Climbing:
                     xVelocity = physical.Velocity.Length();
                     break;
             }
@@ -815,7 +815,7 @@ namespace Rasternauts.Engine
             float step = acceleration * ((float)time / 1000f);
 
             // At half submersion or more, both acceleration and top speed are halved.
-            if (physical.LiquidSubmersion >= LiquidSubmersion.HalfSubmerged)
+            if (physical.LiquidSubmersion >= LiquidSubmersion.Partial)
             {
                 step *= 0.5f;
                 topSpeed *= 0.5f;
@@ -829,7 +829,7 @@ namespace Rasternauts.Engine
             {
                 if (xVelocity > 0f && angle == Angle.Right || xVelocity < 0f && angle == Angle.Left)
                 {
-                    if (physical.PlatformMode == PlatformMode.Fall)
+                    if (physical.PlatformMode == PlatformMode.None)
                     {
                         Stop(time, CharDeceleration);
                         return;
@@ -873,7 +873,7 @@ namespace Rasternauts.Engine
             }
             else
             {
-                if (physical.PlatformMode == PlatformMode.Climb)
+                if (physical.PlatformMode == PlatformMode.Climbing)
                     xVelocity = topSpeed;
                 else if (angle == Angle.Left)
                     xVelocity = topSpeed * -1;
@@ -883,15 +883,15 @@ namespace Rasternauts.Engine
 
             switch (physical.PlatformMode)
             {
-                case PlatformMode.Fall:
+                case PlatformMode.None:
                     physical.Velocity.X = xVelocity;
                     break;
 
-                case PlatformMode.Walk:
+                case PlatformMode.Floor:
                     physical.FloorVelocity = xVelocity;
                     break;
 
-                case PlatformMode.Climb:
+                case PlatformMode.Climbing:
                     Vector2 newVelocity = xVelocity.CreateMagnitude(angle);
 
                     // Near a climbable mesh edge, the movement component that would leave the mesh
@@ -970,16 +970,16 @@ namespace Rasternauts.Engine
 
             switch (physical.PlatformMode)
             {
-                case PlatformMode.Walk: xVelocity = physical.FloorVelocity; break;
-                case PlatformMode.Climb: xVelocity = physical.Velocity.Length(); break;
-                case PlatformMode.Fall: xVelocity = physical.Velocity.X; break;
+                case PlatformMode.Floor: xVelocity = physical.FloorVelocity; break;
+                case PlatformMode.Climbing: xVelocity = physical.Velocity.Length(); break;
+                case PlatformMode.None: xVelocity = physical.Velocity.X; break;
             }
 
             // NaN or zero velocity is left as zero and written back, so Stop always resets a NaN
             // velocity.
             if (!float.IsNaN(xVelocity) && xVelocity != 0f)
             {
-                if (physical.LiquidSubmersion >= LiquidSubmersion.HalfSubmerged)
+                if (physical.LiquidSubmersion >= LiquidSubmersion.Partial)
                     deceleration *= 0.5f;
 
                 // A deceleration of zero, which is the default, stops the character instantly.
@@ -1003,15 +1003,15 @@ namespace Rasternauts.Engine
 
             switch (physical.PlatformMode)
             {
-                case PlatformMode.Walk:
+                case PlatformMode.Floor:
                     physical.FloorVelocity = xVelocity;
                     break;
 
-                case PlatformMode.Climb:
+                case PlatformMode.Climbing:
                     physical.Velocity = xVelocity.CreateMagnitude(physical.Velocity.Angle());
                     break;
 
-                case PlatformMode.Fall:
+                case PlatformMode.None:
                     physical.Velocity.X = xVelocity;
                     break;
             }
@@ -1173,7 +1173,7 @@ namespace Rasternauts.Engine
 
             float velocity = jumpSpeed;
 
-            if (physical.LiquidSubmersion >= LiquidSubmersion.HalfSubmerged)
+            if (physical.LiquidSubmersion >= LiquidSubmersion.Partial)
                 velocity *= 0.5f;
 
             // JumpStop keeps the current vertical velocity but caps upward speed at half the
@@ -1189,7 +1189,7 @@ namespace Rasternauts.Engine
             }
 
             physical.Velocity.Y = velocity;
-            physical.PlatformMode = PlatformMode.Fall;
+            physical.PlatformMode = PlatformMode.None;
             physical.FloorGrip = false;
         }
 
@@ -1204,7 +1204,7 @@ namespace Rasternauts.Engine
 
             // Air resistance applies only with gravity on. Low-momentum characters brake harder
             // once they are above CharLMMinAirSpeed.
-            if (physical.GravState == AdvancedPlatformObject.GravitationState.On)
+            if (physical.GravState == AdvancedPlatformObject.GravitationState.Unaffected)
             {
                 if (_UseHighMomentum || Math.Abs(physical.Velocity.X) < CharLMMinAirSpeed)
                     Stop(time, CharAirResistance);
@@ -1225,13 +1225,13 @@ namespace Rasternauts.Engine
             else
                 SetAnimation((int)AnimType.Fall);
 
-            physical.PlatformMode = PlatformMode.Fall;
+            physical.PlatformMode = PlatformMode.None;
         }
 
         protected virtual void ActionClimb(int time, Angle angle, bool movement)
         {
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
-            physical.PlatformMode = PlatformMode.Climb;
+            physical.PlatformMode = PlatformMode.Climbing;
             physical.FloorGrip = false;
 
             if (movement)
@@ -1267,7 +1267,7 @@ namespace Rasternauts.Engine
         {
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
 
-            if (physical.PlatformMode == PlatformMode.Walk)
+            if (physical.PlatformMode == PlatformMode.Floor)
             {
                 Stop(time, CharSkid);
                 physical.FloorGrip = false;
@@ -1275,7 +1275,7 @@ namespace Rasternauts.Engine
             else
             {
                 Stop(time, CharAirResistance);
-                physical.PlatformMode = PlatformMode.Fall;
+                physical.PlatformMode = PlatformMode.None;
             }
 
             SetAnimation((int)AnimType.Reel);
@@ -1285,7 +1285,7 @@ namespace Rasternauts.Engine
         {
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
 
-            if (physical.PlatformMode == PlatformMode.Walk)
+            if (physical.PlatformMode == PlatformMode.Floor)
             {
                 Stop(time, CharDeceleration);
                 physical.FloorGrip = false;
@@ -1294,7 +1294,7 @@ namespace Rasternauts.Engine
             else
             {
                 Stop(time, CharAirResistance);
-                physical.PlatformMode = PlatformMode.Fall;
+                physical.PlatformMode = PlatformMode.None;
                 SetAnimation((int)AnimType.ReelFly);
             }
 
@@ -1416,7 +1416,7 @@ namespace Rasternauts.Engine
 
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
             // After reset the character starts falling with no floor speed or grip until it lands.
-            physical.PlatformMode = PlatformMode.Fall;
+            physical.PlatformMode = PlatformMode.None;
             physical.FloorVelocity = 0f;
             physical.FloorGrip = false;
 

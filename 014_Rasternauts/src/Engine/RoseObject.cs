@@ -319,13 +319,13 @@ namespace Rasternauts.Engine
                         platform.Velocity.X *= LiquidMovementModifier;
                         platform.Velocity.Y *= LiquidMovementModifier * 0.5f;
                     }
-                    else if (collision.InitialSubmersion >= LiquidSubmersion.Exit)
+                    else if (collision.InitialSubmersion >= LiquidSubmersion.Bottom)
                     {
-                        // Leaving liquid restores vertical speed only for gravity-mode bodies;
-                        // other bodies keep the damped value.
+                        // Leaving liquid restores vertical speed only for airborne bodies (no
+                        // platform mode); other bodies keep the damped value.
                         AdvancedPlatformObject advanced = Physical as AdvancedPlatformObject;
 
-                        if (advanced != null && advanced.PlatformMode == PlatformMode.Gravity)
+                        if (advanced != null && advanced.PlatformMode == PlatformMode.None)
                         {
                             platform.Velocity.Y /= LiquidMovementModifier;
                         }

@@ -84,15 +84,15 @@ namespace Rasternauts.Engine {
             //
             // Light
             this.Light = RoseLight.CreateLight(RoseLight.LightGraphics.Raster, RoseLight.LightType.Point, RoseLight.LightSize.Small);
-            this.Light.Scale = new Vector2(2.0f);
-            this.Light.Mode = LanviVioObject.RenderMode.Mask;
+            ((Sprite)this.Light).Scale = new Vector2(2.0f);
+            this.Light.Mode = LanviVioObject.RenderMode.Light;
             this.Light.Color = new Color(128, 128, 128, 128);
             this.LightOffset = new Vector2(0.0f, VisibilityOffset);
             //
             // Boundary
-            platform.WorldBoundary = PlatformBoundary.X;
-            platform.CarrierSupport = CarrierSupport.All;
-            platform.CollisionSupport = CollisionSupport.Surface | CollisionSupport.Tile | CollisionSupport.Dynamic;
+            platform.WorldBoundary = PlatformBoundary.Horizontal;
+            platform.CarrierSupport = CarrierSupport.Carrier | CarrierSupport.Carried;
+            platform.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Report;
 
             // Variables Required For Script Functions
             Freed = _DefaultFreed = freed;
@@ -201,7 +201,7 @@ namespace Rasternauts.Engine {
             _Actions.Clear();
             //
             // Add character action sequences
-            _Actions.Add((int)ScientistAction.Teleport, new ActionSequence((int)ScientistAction.Teleport, ActionMode.Interrupt, ActionState.Default, CharHitFlashTime, 300));
+            _Actions.Add((int)ScientistAction.Teleport, new ActionSequence((int)ScientistAction.Teleport, ActionMode.Timed, ActionState.BeforeEnd, CharHitFlashTime, 300));
             //
             // Create a character friendly dictionary of action names
             _ActionNames = EnumExtension.GetNamesDictionary<AttackType>();
@@ -317,7 +317,7 @@ namespace Rasternauts.Engine {
                         }
                     } else if (Visual.Visible) {
                         bool teleport = false;
-                        bool searching = (this.Physical as AdvancedPlatformObject).PlatformMode == PlatformMode.Free;
+                        bool searching = (this.Physical as AdvancedPlatformObject).PlatformMode == PlatformMode.Floor;
                         // Periodically look for the player
                         if (playerDist >= PlayerAttentionRange) {
                             // The attention timer only runs down while the player is at least 5
@@ -448,21 +448,21 @@ namespace Rasternauts.Engine {
         
         #region Actions
         /// <summary>
-        /// The Teleport action runs in stages: Begin marks the captive as saved, Action1 makes a
-        /// small jump, Action2 picks the leg animation, and Action3 starts the teleport itself.
+        /// The Teleport action runs in stages: Started marks the captive as saved, Time makes a
+        /// small jump, PostTime picks the leg animation, and End starts the teleport itself.
         /// </summary>
         protected void ActionTeleport/*Member Function*/(RoseEngine engine, ActionState state) {
             switch (state) {
-            case ActionState.Begin:
+            case ActionState.Started:
                 _Saved = true;
                 break;
-            case ActionState.Action1:
+            case ActionState.Time:
                 ActionJump(RoseLand.JumpMode.Small);
                 break;
-            case ActionState.Action2:
+            case ActionState.PostTime:
                 {
                     var platform = this.Physical as AdvancedPlatformObject;
-                    if (platform.PlatformMode == PlatformMode.Free) {
+                    if (platform.PlatformMode == PlatformMode.Floor) {
                         SetAnimation((int)RoseLand.AnimType.Stand, BodyPart.Legs, false, 0);
                     } else if (platform.Velocity.Y < 0.5f) {
                         SetAnimation((int)RoseLand.AnimType.Jump, BodyPart.Legs, false, 0);
@@ -471,7 +471,7 @@ namespace Rasternauts.Engine {
                     }
                 }
                 break;
-            case ActionState.Action3:
+            case ActionState.End:
                 Teleport(engine, false, false);
                 break;
             }

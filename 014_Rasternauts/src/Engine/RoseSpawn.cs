@@ -59,7 +59,7 @@ namespace Rasternauts.Engine
 		{
 			Physical = new PlatformObject(this);
 			_SubType = (byte)spawnType;
-			_SpawnSystem = new RoseSpawnSystem(spawnProfile, spawns, rolling, difficultyAdjust ? RoseSpawnSystem.DifficultyFlag.ChangeMaxSpawns | RoseSpawnSystem.DifficultyFlag.NoExtremeAdjustment : RoseSpawnSystem.DifficultyFlag.NoExtremeAdjustment);
+			_SpawnSystem = new RoseSpawnSystem(spawnProfile, spawns, rolling, difficultyAdjust ? RoseSpawnSystem.DifficultyFlag.ChangeMaxSpawns | RoseSpawnSystem.DifficultyFlag.NoExtremeAdjustment : RoseSpawnSystem.DifficultyFlag.NoExtremeAdjustment, false);
 
 			// A rate of zero means take the profile's default rate.
 			if (spawnRate == 0)
@@ -119,7 +119,7 @@ namespace Rasternauts.Engine
 
 			SetAction((int)ActionType.Wait, 0, false);
 
-			Physical.FocusRules = FocusRules.Update | FocusRules.ToggleState;
+			Physical.FocusRules = FocusRules.AlwaysInFocus;
 		}
 
 		#endregion
@@ -154,8 +154,8 @@ namespace Rasternauts.Engine
 		protected static void CreateActions()
 		{
 			_Actions.Clear();
-			_Actions.Add((int)ActionType.Wait, new ActionSequence((int)ActionType.Wait, ActionMode.Wait));
-			_Actions.Add((int)ActionType.Spawn, new ActionSequence((int)ActionType.Spawn, ActionMode.Wait));
+			_Actions.Add((int)ActionType.Wait, new ActionSequence((int)ActionType.Wait, ActionMode.Timed));
+			_Actions.Add((int)ActionType.Spawn, new ActionSequence((int)ActionType.Spawn, ActionMode.Timed));
 
 			_ActionNames = EnumExtension.GetNamesDictionary<ActionType>();
 		}

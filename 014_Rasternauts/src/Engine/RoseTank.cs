@@ -200,7 +200,7 @@ internal class RoseTank : RoseLand
 		{
 			// The barrel sprite, the light and the stored angle are set together so they never
 			// drift apart.
-			_AimAngle = Barrel.Rotation = Light.Rotation = value;
+			_AimAngle = Barrel.Rotation = ((Sprite)Light).Rotation = value;
 		}
 	}
 	protected Angle _AimAngle;
@@ -243,15 +243,15 @@ internal class RoseTank : RoseLand
 
 		AdvancedPlatformObject advPhys = (AdvancedPlatformObject)Physical;
 		_CollisionDamage = new HitPoints(1);
-		advPhys.CarrierSupport |= CarrierSupport.PopIn;
+		advPhys.CarrierSupport |= CarrierSupport.Carrier;
 
-		advPhys.WorldBoundary = PlatformBoundary.Left | PlatformBoundary.Right | PlatformBoundary.Lower;
-		advPhys.CollisionSupport = CollisionSupport.Properties | CollisionSupport.WithPlayer | CollisionSupport.WithEnemy;
+		advPhys.WorldBoundary = PlatformBoundary.Left | PlatformBoundary.Right | PlatformBoundary.Bottom;
+		advPhys.CollisionSupport = CollisionSupport.All;
 
 		Physical = advPhys;
 
 		Visual.Color = new Color(0,120,255);
-		Visual.Mode = LanviVioObject.RenderMode.Blend;
+		Visual.Mode = LanviVioObject.RenderMode.Object;
 
 		_Weapon = new RoseWeapon(WeaponGroup.Vector, 0, 0);
 		SetZ(Z_Tank);
@@ -290,7 +290,7 @@ internal class RoseTank : RoseLand
 		}
 		Light = RoseLight.CreateLight(
 			RoseLight.LightGraphics.Vector, RoseLight.LightType.Spotlight, RoseLight.LightSize.Medium);
-		Light.Mode = LanviVioObject.RenderMode.Blend;
+		Light.Mode = LanviVioObject.RenderMode.Light;
 
 		SetupTank();
 	}
@@ -342,7 +342,7 @@ internal class RoseTank : RoseLand
 		_AttackReaction = AttackReaction.None;
 		_CollisionDamage = new HitPoints(1);
 		
-		Physical.CollisionSupport = CollisionSupport.Properties | CollisionSupport.WithPlayer | CollisionSupport.WithEnemy;
+		Physical.CollisionSupport = CollisionSupport.All;
 		((MovingPlatformObject)Physical).PopLock = false;
 	}
 
@@ -384,12 +384,12 @@ internal class RoseTank : RoseLand
 				break;
 			case TankType.Platform:
 				// A platform cannot be destroyed, does no contact damage and is unarmed; PopLock
-				// and the Catchable and Bouncable flags make it rideable.
+				// and the one-way (TopOnly) flag make it rideable.
 				_Health = _MaxHealth = HitPoints.Invincible;
 				_CollisionDamage = HitPoints.None;
 				_HasWeapon = false;
 				((MovingPlatformObject)Physical).PopLock = true;
-				Physical.CollisionSupport |= CollisionSupport.Catchable | CollisionSupport.Bouncable;
+				Physical.CollisionSupport |= CollisionSupport.TopOnly;
 				ExplosionSize = RoseEffectsManager.EffectSize.Small;
 				break;
 		}
@@ -503,16 +503,16 @@ internal class RoseTank : RoseLand
 		// SpriteCount + 1 gives five slots, one per TankType, not one per sprite layer.
 		_BoundArea = new BoundingArea[SpriteCount + 1];
 		_BoundArea[0] = new BoundingRect(
-			CharRobotWidth, CharSmallRobotHeight, BoundingAutoHandle.Lower);
+			CharRobotWidth, CharSmallRobotHeight, BoundingAutoHandle.Bottom);
 		_BoundArea[1] = new BoundingRect(
-			CharRobotWidth, CharRobotHeight, BoundingAutoHandle.Lower);
+			CharRobotWidth, CharRobotHeight, BoundingAutoHandle.Bottom);
 		_BoundArea[2] = new BoundingRect(
-			CharSmallWidth, CharSmallHeight, BoundingAutoHandle.Lower);
+			CharSmallWidth, CharSmallHeight, BoundingAutoHandle.Bottom);
 		_BoundArea[3] = new BoundingRect(
-			CharLargeWidth, CharLargeHeight, BoundingAutoHandle.Lower);
+			CharLargeWidth, CharLargeHeight, BoundingAutoHandle.Bottom);
 		// The platform reuses the small robot height for its box.
 		_BoundArea[4] = new BoundingRect(
-			CharPlatformWidth, CharSmallRobotHeight, BoundingAutoHandle.Lower);
+			CharPlatformWidth, CharSmallRobotHeight, BoundingAutoHandle.Bottom);
 
 		_Texture = new AnimTexture[SpriteCount + 1];
 		_Texture[0] = AnimTexture.Load(
@@ -552,8 +552,8 @@ internal class RoseTank : RoseLand
 	{
 		_Actions.Clear();
 
-		_Actions.Add((int)AttackType.Aim, new ActionSequence((int)AttackType.Aim, ActionMode.ResumeFromStart));
-		_Actions.Add((int)AttackType.Fire, new ActionSequence((int)AttackType.Fire, ActionMode.ResumeFromStart));
+		_Actions.Add((int)AttackType.Aim, new ActionSequence((int)AttackType.Aim, ActionMode.Timed));
+		_Actions.Add((int)AttackType.Fire, new ActionSequence((int)AttackType.Fire, ActionMode.Timed));
 
 		_ActionNames = EnumExtension.GetNamesDictionary<AttackType>();
 	}
@@ -620,13 +620,13 @@ internal class RoseTank : RoseLand
 		{
 			_Attack.Update(time);
 
-			// Aim and Fire are applied once the action sequence reaches Complete, Stopped or
-			// NextUpdate, not on every frame while it runs.
+			// Aim and Fire are applied once the action sequence reaches Time, PostTime or End,
+			// not on every frame while it runs.
 			switch(_Attack.State)
 			{
-				case ActionState.Complete:
-				case ActionState.Stopped:
-				case ActionState.NextUpdate:
+				case ActionState.End:
+				case ActionState.Time:
+				case ActionState.PostTime:
 					switch((AttackType)_Attack.ID)
 					{
 						case AttackType.Aim:
@@ -652,7 +652,7 @@ internal class RoseTank : RoseLand
 		// Movement
 		if(_Action.CanInterrupt)
 		{
-			if(physics.PlatformMode == PlatformMode.Grounded)
+			if(physics.PlatformMode == PlatformMode.Floor)
 			{
 				bool move;
 				ActionType action = ActionType.Stand;
@@ -720,7 +720,7 @@ internal class RoseTank : RoseLand
 						// the tank. A chaser stands still, and a patroller turns back the other
 						// way.
 						if(((physics.PopState & PopState.Left) != PopState.None)
-							|| !_IgnoreEdges && (physics.SensorState & SensorState.GrabLeft) == SensorState.None)
+							|| !_IgnoreEdges && (physics.SensorState & SensorState.LeftFloor) == SensorState.None)
 						{
 							physics.FloorVelocity = 0;
 							if(move)
@@ -736,7 +736,7 @@ internal class RoseTank : RoseLand
 					else if(direction == Angle.Right)
 					{
 						if(((physics.PopState & PopState.Right) != PopState.None)
-							|| !_IgnoreEdges && (physics.SensorState & SensorState.GrabRight) == SensorState.None)
+							|| !_IgnoreEdges && (physics.SensorState & SensorState.RightFloor) == SensorState.None)
 						{
 							physics.FloorVelocity = 0;
 							if(move)
@@ -881,7 +881,7 @@ internal class RoseTank : RoseLand
 			case RotateMode.Rotate:
 				// Difference is bounded by DownLeft and DownRight, so the turret turns the short
 				// way without sweeping through straight down.
-				Angle diff = angle.Difference(_AimAngle, Angle.DownLeft, Angle.DownRight);
+				Angle diff = angle.Difference(_AimAngle, new Angle[] { Angle.DownLeft, Angle.DownRight });
 				// Turret turn rate is 0.75 per second; for example, a 16 ms frame allows 0.75 *
 				// 0.016 = 0.012 per update.
 				Angle turn = TurretRotateSpeed * (time / 1000.0f);

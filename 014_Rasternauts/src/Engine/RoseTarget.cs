@@ -73,12 +73,12 @@ namespace Rasternauts.Engine
 			Visual.SamplerState = SamplerState.PointClamp;
 			Visual.ForcePixelSnap = true;
 			Setup(Vector2.Zero);
-			Physical.CollisionSupport = CollisionSupport.Physical;
+			Physical.CollisionSupport = CollisionSupport.Report;
 			}
 
 		private void Setup(Vector2 position)
 			{
-			SetPosition(position,Layer.Items,0);
+			SetPosition(position,Z_Target,0);
 			}
 		#endregion
 

@@ -309,11 +309,11 @@ namespace Rasternauts.Engine
             // Physical member
             AdvancedPlatformObject asteroiddphysical = (AdvancedPlatformObject)Physical;
             Visual = new CompositeSprite(_Texture, BlendState.Additive, SamplerState.LinearClamp);
-            Visual.Mode = LanviVioObject.RenderMode.Trilist;
+            Visual.Mode = LanviVioObject.RenderMode.Object;
             _CollisionDamage = new HitPoints(1f);
-            asteroiddphysical.CarrierSupport |= CarrierSupport.JumpOff;
-            asteroiddphysical.WorldBoundary = PlatformBoundary.Side;
-            asteroiddphysical.CollisionSupport = CollisionSupport.Hurt | CollisionSupport.HardPlatform | CollisionSupport.SoftPlatform | CollisionSupport.Stand;
+            asteroiddphysical.CarrierSupport |= CarrierSupport.Carrier;
+            asteroiddphysical.WorldBoundary = PlatformBoundary.Horizontal;
+            asteroiddphysical.CollisionSupport = CollisionSupport.Report | CollisionSupport.Object | CollisionSupport.Terrain | CollisionSupport.TopOnly;
             asteroiddphysical.PopLock = true;
 
             _Weapon = null;
@@ -405,7 +405,7 @@ namespace Rasternauts.Engine
             _Weapon.ForceFlameSpark = true;
 
             // Physical type extras
-            Physical.FocusRules = FocusRules.Absolute;
+            Physical.FocusRules = FocusRules.AlwaysInFocus;
 
             // Each phase covers one third of max health.
             _PhaseThreshold = 1f / ((Single)TotalPhases);
@@ -554,17 +554,17 @@ namespace Rasternauts.Engine
 
             _BoundArea = new BoundingArea[6];
             //normal
-            _BoundArea[0] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[0] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.Bottom);
             //cave
-            _BoundArea[1] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[1] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.Bottom);
             //base
-            _BoundArea[2] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[2] = new BoundingRect(CharWidth * 1.5f, CharHeight * 1.5f, BoundingAutoHandle.Bottom);
             //dead (intial)
-            _BoundArea[3] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[3] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.Bottom);
             //end
-            _BoundArea[4] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[4] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.Bottom);
             //base
-            _BoundArea[5] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.BottomCentre);
+            _BoundArea[5] = new BoundingRect(CharDeadWidth * 1.5f, CharDeadHeight * 1.5f, BoundingAutoHandle.Bottom);
 
             // Create the action set
             CreateActions();
@@ -726,7 +726,7 @@ namespace Rasternauts.Engine
             _Actions.Clear();
 
             // Fireball attack
-            ActionSequence action = new ActionSequence((Int32)VectorAttack.Fireball, ActionMode.Stop, ActionState.Started | ActionState.Ending | ActionState.Ended | ActionState.Interrupt | ActionState.Iterate, 175, 175);
+            ActionSequence action = new ActionSequence((Int32)VectorAttack.Fireball, ActionMode.Timed, ActionState.Started | ActionState.Ready | ActionState.Time | ActionState.PostTime, 175, 175);
             _Actions.Add((Int32)VectorAttack.Fireball, action);
 
             _ActionNames = EnumExtension.GetNamesDictionary<VectorAttack>();
@@ -1089,7 +1089,7 @@ namespace Rasternauts.Engine
                     Reposition(0, true);
 
                     // Cancel climbing
-                    ((AdvancedPlatformObject)Physical).PlatformMode = PlatformMode.Jumping;
+                    ((AdvancedPlatformObject)Physical).PlatformMode = PlatformMode.None;
 
                 }
                 #endregion
@@ -1128,7 +1128,7 @@ namespace Rasternauts.Engine
                         if (!blocking)
                         {
                             // If the distance is too much or the boss is walking, reposition
-                            if ((Math.Abs(playerX - Position.X) > 18) || asPhysical.PlatformMode == PlatformMode.Walking)
+                            if ((Math.Abs(playerX - Position.X) > 18) || asPhysical.PlatformMode == PlatformMode.Floor)
                             {
                                 Reposition(0, false);
                             }
@@ -1270,7 +1270,7 @@ namespace Rasternauts.Engine
         {
             Boolean attacked = false;
             AdvancedPlatformObject asPhysical = (AdvancedPlatformObject)Physical;
-            Boolean noPlatformMode = (asPhysical.PlatformMode == PlatformMode.Walking);
+            Boolean noPlatformMode = (asPhysical.PlatformMode == PlatformMode.Floor);
 
             // Once charged, the boss only jumps when it is walking. In the air it keeps blocking
             // until it lands, so the jump and the timer reset wait for the ground.
@@ -1454,10 +1454,10 @@ namespace Rasternauts.Engine
             AdvancedPlatformObject asPhysical = (AdvancedPlatformObject)Physical;
 
             // Suspend collision
-            asPhysical.CollisionSupport &= ~CollisionSupport.SoftPlatform;
+            asPhysical.CollisionSupport &= ~CollisionSupport.Terrain;
 
             // Check that the boss is standing on a level
-            Boolean stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Walking);
+            Boolean stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Floor);
 
             if (catchMesh)
             {
@@ -1476,7 +1476,7 @@ namespace Rasternauts.Engine
             }
             else
             {
-                stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Walking);
+                stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Floor);
             }
 
             switch (_InstructionActionIndex)
@@ -1554,7 +1554,7 @@ namespace Rasternauts.Engine
                         // A completed reposition returns true. Callers store its negation in
                         // _Repositioning, so repositioning stops here.
                         attacked = true;
-                        asPhysical.CollisionSupport |= CollisionSupport.SoftPlatform;
+                        asPhysical.CollisionSupport |= CollisionSupport.Terrain;
 
                         // Reset attack pattern
                         ResetAttackPattern();
@@ -1572,7 +1572,7 @@ namespace Rasternauts.Engine
                     // Reset collision
                     asPhysical.PlatformMode = PlatformMode.Climbing;
                     attacked = true;
-                    asPhysical.CollisionSupport |= CollisionSupport.SoftPlatform;
+                    asPhysical.CollisionSupport |= CollisionSupport.Terrain;
 
                     // Reset attack pattern
                     ResetAttackPattern();
@@ -1665,13 +1665,13 @@ namespace Rasternauts.Engine
                     // Physical members (uninitialised)
                     MovingPlatformObject asPhysical = (MovingPlatformObject)(asteroid.Physical);
                     asPhysical.Velocity = velocity;
-                    asPhysical.FocusRules = FocusRules.Absolute;
+                    asPhysical.FocusRules = FocusRules.AlwaysInFocus;
                     asPhysical.InFocus = true;
 
                     engine.ObjectManager.AddNPC(asteroid);
                     break;
                 case SpawnType.Fireball:
-                    RoseProjectile fireball = RoseProjectile.Get(WeaponGroup.Vector, position, Angle.Down, velocity.Y, fireballLength, fireballRadius, new HitPoints(1f), RoseProjectile.Behaviour.None);
+                    RoseProjectile fireball = RoseProjectile.Get(WeaponGroup.Vector, position, Angle.Down, velocity.Y, fireballLength, fireballRadius, new HitPoints(1f), RoseProjectile.Behaviour.None, this);
 
                     if (fireball != null)
                     {
@@ -1703,7 +1703,7 @@ namespace Rasternauts.Engine
             AdvancedPlatformObject asPhysical = (Physical as AdvancedPlatformObject);
 
             // Update reposition wait timer
-            if (_RepositionWaitTimer > 0 && asPhysical.PlatformMode != PlatformMode.Jumping)
+            if (_RepositionWaitTimer > 0 && asPhysical.PlatformMode != PlatformMode.None)
             {
                 _RepositionWaitTimer -= time;
             }
@@ -1742,8 +1742,8 @@ namespace Rasternauts.Engine
             {
                 switch (_Action.State)
                 {
-                    case ActionState.Ending:
-                    case ActionState.Ended:
+                    case ActionState.Ready:
+                    case ActionState.Started:
 
                         switch ((VectorAttack)_Action.ID)
                         {
@@ -1754,8 +1754,8 @@ namespace Rasternauts.Engine
                         break;
 
                     // Play attack despite being mid-action
-                    case ActionState.Interrupt:
-                    case ActionState.Iterate:
+                    case ActionState.Time:
+                    case ActionState.PostTime:
                     case ActionState.Running:
 
                         switch ((VectorAttack)_Action.ID)
@@ -1794,13 +1794,13 @@ namespace Rasternauts.Engine
             // Set animation
             switch (asPhysical.PlatformMode)
             {
-                case PlatformMode.Walking:
+                case PlatformMode.Floor:
                     SetAnimation((Int32)VectorAnim.Fireball);
                     break;
                 case PlatformMode.Climbing:
                     SetAnimation((Int32)VectorAnim.ClimbFireball);
                     break;
-                case PlatformMode.Jumping:
+                case PlatformMode.None:
                     SetAnimation((Int32)VectorAnim.JumpFireball);
                     break;
             }
@@ -1977,7 +1977,7 @@ namespace Rasternauts.Engine
             // Set physical stuff
             AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
             physical.UseGravity = true;
-            physical.CollisionSupport = CollisionSupport.Hurt | CollisionSupport.HardPlatform | CollisionSupport.SoftPlatform | CollisionSupport.Stand;
+            physical.CollisionSupport = CollisionSupport.Report | CollisionSupport.Object | CollisionSupport.Terrain | CollisionSupport.TopOnly;
             SetHidden(false);
 
             // Resume starting position for base boss
