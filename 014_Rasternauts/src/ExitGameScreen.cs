@@ -54,8 +54,8 @@ namespace Rasternauts
     }
 
     /// <summary>
-    /// A menu Select or MouseSelect either returns to the previous screen or quits. A BackScreen event
-    /// from any other source also goes back. Every event is then passed to the base handler.
+    /// A menu Select or MouseSelect either returns to the previous screen or quits. A BackScreen
+    /// event from any other source also goes back. Every event is then passed to the base handler.
     /// </summary>
     public override void EventHandler(GuiEvent guiEvent, object game)
     {
