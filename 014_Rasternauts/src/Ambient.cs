@@ -40,7 +40,7 @@ namespace Rasternauts
 
         private bool _FadeLoop = true;
 
-        public Ambient(GameAudio.AmbientTrack track, SoundEffect effect, int loopTime, int loopVariance, float pitchVariance, bool dualTrack = true, bool fadeLoop = true)
+        public Ambient(GameAudio.AmbientTrack track, SoundEffect effect, int loopTime, int loopVariance = 0, float pitchVariance = 0.0f, bool dualTrack = true, bool fadeLoop = true)
         {
             _Track = track;
             _Instance = effect.CreateInstance();

@@ -82,22 +82,22 @@ namespace Rasternauts
             _AmbientTracks[(int)AmbientTrack.Base-1] = new Ambient(
                 AmbientTrack.Base,
                 _Content.Load<SoundEffect>("Audio/Ambient/Base"),
-                prLength: 14300
+                loopTime: 14300
                 );
             _AmbientTracks[(int)AmbientTrack.Rainfall - 1] = new Ambient(
                 AmbientTrack.Rainfall,
                 _Content.Load<SoundEffect>("Audio/Ambient/Rainfall"),
-                prLength: 14500
+                loopTime: 14500
                 );
             _AmbientTracks[(int)AmbientTrack.Cave - 1] = new Ambient(
                 AmbientTrack.Cave,
                 _Content.Load<SoundEffect>("Audio/Ambient/Cave"),
-                prLength: 8200
+                loopTime: 8200
                 );
             _AmbientTracks[(int)AmbientTrack.StorageCube - 1] = new Ambient(
                 AmbientTrack.StorageCube,
                 _Content.Load<SoundEffect>("Audio/Ambient/Storage Cube"),
-                prLength: 9900
+                loopTime: 9900
                 );
             _AmbientTracks[(int)AmbientTrack.Space - 1] = new Ambient(
                 AmbientTrack.Space,
@@ -108,12 +108,12 @@ namespace Rasternauts
             _AmbientTracks[(int)AmbientTrack.ForestWind - 1] = new Ambient(
                 AmbientTrack.ForestWind,
                 _Content.Load<SoundEffect>("Audio/Ambient/Forest Wind"),
-                prLength: 16900
+                loopTime: 16900
                 );
             _AmbientTracks[(int)AmbientTrack.MountainWind - 1] = new Ambient(
                 AmbientTrack.MountainWind,
                 _Content.Load<SoundEffect>("Audio/Ambient/Mountain Wind"),
-                prLength: 19900
+                loopTime: 19900
                 );
             _AmbientTracks[(int)AmbientTrack.Bombing - 1] = new Ambient(
                 AmbientTrack.Bombing,
