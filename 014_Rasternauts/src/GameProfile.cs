@@ -158,7 +158,7 @@ namespace Rasternauts
 		public static void Initialise()
 		{
 			string savesPath = string.Format("{0}{1}",
-				System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), GameProfile.GamePath);
+				System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create), GameProfile.GamePath);
 
 			// The list is rebuilt from disk on every call, including after a delete.
 			GameProfile._ProfileNames = new List<string>(GameProfile.ProfileLimit);
@@ -390,7 +390,7 @@ namespace Rasternauts
 		{
 			// The result is the Personal folder plus "/Rasternauts/Saves/" plus the name. An empty
 			// name gives the saves folder itself.
-			return string.Format("{0}{1}{2}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), GameProfile.GamePath, name);
+			return string.Format("{0}{1}{2}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create), GameProfile.GamePath, name);
 		}
 
 		/// <summary>

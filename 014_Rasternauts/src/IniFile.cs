@@ -25,7 +25,7 @@ namespace Rasternauts
         {
             // The path is the Personal folder with /Rasternauts/Settings/ appended; the file name
             // is this folder plus filename plus .ini.
-            _Directory = string.Format("{0}{1}", Environment.GetFolderPath(Environment.SpecialFolder.Personal), IniPath);
+            _Directory = string.Format("{0}{1}", Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), IniPath);
             _FullPath = string.Format("{0}{1}{2}", _Directory, filename, IniExtension);
             _Settings = new Dictionary<string, IniSetting>();
         }

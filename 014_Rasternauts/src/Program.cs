@@ -18,7 +18,7 @@ namespace Rasternauts
         {
             // The two strings are joined without a separator, so LogPath needs its leading slash
             // to give a folder under Personal, for example "<Personal>/Rasternauts/Logs/".
-            string fullLogPath = string.Format("{0}{1}", Environment.GetFolderPath(Environment.SpecialFolder.Personal), LogPath);
+            string fullLogPath = string.Format("{0}{1}", Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), LogPath);
             // Logging is set up before the game object exists, so failures during construction or
             // Run can be logged.
             Logger.Initialise(fullLogPath, LogName, AllowDebug, AllowWarn);

@@ -31,7 +31,10 @@ namespace Rasternauts
         private const double FrameRate = 60.0;
         private const bool FullScreen = false;
         private const bool VSync = true;
-        private const bool UseFixedTimeStep = false;
+        // Frames are held to FrameRate by the game loop, not only by VSync: the timers count whole
+        // milliseconds per frame, and a display without vertical sync (such as Xvfb) would run
+        // frames shorter than one millisecond.
+        private const bool UseFixedTimeStep = true;
         private const bool SimulateTrialMode = false;
 
         public const int ComponentOrderBackground = 0;
