@@ -43,9 +43,10 @@ public sealed class GraphicsDeviceFixture : IDisposable
 		if(error != null) throw new Exception(error.Message, error);
 	}
 
+	// The game is left to the end of the process: disposing a Game shuts MonoGame's sound down for
+	// every later test.
 	public void Dispose()
 	{
-		Run(() => _Game.Dispose());
 		_Work.CompleteAdding();
 		_Thread.Join();
 	}
