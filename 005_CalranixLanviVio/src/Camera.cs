@@ -318,7 +318,7 @@ namespace Calranix.LanviVio
 
             _MultiplyBlend = new BlendState();
             _MultiplyBlend.AlphaSourceBlend = Blend.One;
-            _MultiplyBlend.ColorSourceBlend = Blend.One;
+            _MultiplyBlend.ColorSourceBlend = Blend.Zero;
             _MultiplyBlend.AlphaDestinationBlend = Blend.SourceColor;
             _MultiplyBlend.ColorDestinationBlend = Blend.SourceColor;
             _MultiplyBlend.ColorWriteChannels = ColorWriteChannels.Red | ColorWriteChannels.Green | ColorWriteChannels.Blue;
