@@ -47,6 +47,10 @@ namespace Rasternauts.Engine
 			_Angle = (Angle)angle;
 			_SpawnDistance = spawnDistance;
 			_TravelDistance = travelDistance;
+			// The visual is the emitter that Return hands back; a Sun burns fire particles, the
+			// other types the particles of the same name.
+			ParticleType particle = (type == EmitterType.Sun) ? ParticleType.Fire : (ParticleType)System.Enum.Parse(typeof(ParticleType), type.ToString());
+			Visual = RoseParticle.CreateEmitter(position,type,particle,_Size,_Angle,_Color,_SpawnDistance);
 			
 			SetPosition(position,Z_Emitter,0);
 			// The radius is set after _Size is assigned, so it always matches the size passed in.

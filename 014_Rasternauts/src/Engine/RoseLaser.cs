@@ -59,6 +59,7 @@ namespace Rasternauts.Engine
 			_OffTime = offTime;
 			// startTime is the countdown to the first switch, not a phase within the on/off cycle.
 			_Timer = _DefaultTimer = startTime;
+			SetAxis(axis);
 		}
 
 		public override void Return()
@@ -102,6 +103,8 @@ namespace Rasternauts.Engine
 					angle = Angle.Right;
 					break;
 			}
+			// The beam's particles, the visual that Return hands back.
+			Visual = RoseParticle.CreateEmitter(position, EmitterType.Trail, ParticleType.Trail, LaserWidth, angle, _Color);
 		}
 
 
