@@ -269,12 +269,14 @@ namespace Rasternauts
 
         public void QuitGame()
         {
+            // The front end is entered in its exit mode first, so the save's storage state returns
+            // to it and the game closes once the save has run.
+            _FrontEndMode = Mode.Exit;
+            Rasternauts.SetGameState(GameState.FrontEnd, 0, false);
+
             Rasternauts.Save();
 
             GameIni.SaveSettings();
-
-            _FrontEndMode = Mode.Exit;
-            Rasternauts.SetGameState(GameState.FrontEnd, 0, false);
         }
 
         public void GoToPressStart()
