@@ -52,9 +52,10 @@ namespace Rasternauts
             foreach (GamePathItem section in Sections)
                 section.Reset();
 
-            // After a full reset only the first section is playable.
+            // After a full reset only the first section is playable; unlocking a world also
+            // unlocks its first level.
             if (Sections.Count > 0)
-                Sections[0].State = GamePathState.Unlocked;
+                Sections[0].Unlock();
         }
 
         /// <summary>
