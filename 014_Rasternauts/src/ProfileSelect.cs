@@ -86,6 +86,9 @@ namespace Rasternauts
             // -1 marks no profile; ValidateName then checks the name against that id.
             _CurrentProfileId = -1;
             GameProfile.ClearProfile();
+            // Without a profile there is no storage: the choice made for the last profile is
+            // forgotten, so the load starts afresh and saves are skipped.
+            Rasternauts.GameStorageState.Reset();
             Rasternauts.Load(false);
             _TestLoadSuccess = true;
 
@@ -140,6 +143,8 @@ namespace Rasternauts
             Rasternauts.Gui.SetScreen(Rasternauts.Gui.ProfileName);
             if (creation)
             {
+                // A new name is checked against every profile, not the one chosen last.
+                _CurrentProfileId = -1;
                 Rasternauts.Gui.ProfileName.SetName("");
             }
             else
