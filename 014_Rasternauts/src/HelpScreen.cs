@@ -129,7 +129,7 @@ namespace Rasternauts
                 141,
                 maxWidth,
                 60,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
@@ -161,7 +161,7 @@ namespace Rasternauts
                 141,
                 maxWidth,
                 20,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
@@ -175,7 +175,7 @@ namespace Rasternauts
                 255,
                 maxWidth,
                 80,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
@@ -194,7 +194,7 @@ namespace Rasternauts
                 105,
                 maxWidth,
                 80,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
@@ -208,7 +208,7 @@ namespace Rasternauts
                 272,
                 maxWidth,
                 60,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
@@ -226,7 +226,7 @@ namespace Rasternauts
                 151,
                 maxWidth,
                 180,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
@@ -244,7 +244,7 @@ namespace Rasternauts
                 188,
                 maxWidth,
                 140,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
@@ -262,7 +262,7 @@ namespace Rasternauts
                 188,
                 maxWidth,
                 140,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
@@ -280,7 +280,7 @@ namespace Rasternauts
                 230,
                 maxWidth,
                 100,
-                GuiFormat.Centre,
+                GuiFormat.Centre | GuiFormat.Multiline,
                 panel
                 );
             label.ColorElement = ColorElement.Heading;
