@@ -626,7 +626,7 @@ namespace Rasternauts
 
             // Initialise main menu
             Menu = new Menu("Menu", 0, 0, 600, 350, 30, panel);
-            Menu.MenuFormat = GuiFormat.Top;
+            Menu.MenuFormat = GuiFormat.Bottom;
             Menu.ValueWidth = 150;
 
             // Item indices must match the MenuOption values, so the items must be added in enum
@@ -773,7 +773,7 @@ namespace Rasternauts
 
             // Initialise main menu
             Menu = new Menu("Menu", 0, 0, 750, 475, 30, panel);
-            Menu.MenuFormat = GuiFormat.Top;
+            Menu.MenuFormat = GuiFormat.Bottom;
             Menu.ValueWidth = 375;
 
             // As on the HUD screen, items are added in MenuOption order, because the menu is
