@@ -147,11 +147,11 @@ namespace Rasternauts {
             label.ColorElement = ColorElement.Selected;
             // Names that wrap use a 300-wide, 40-high label. The author on the same row gets a
             // 40-high label to match, so the rows below start 40 pixels lower.
-            label = new Label("", "AMBIENT - Rain on Forest Canopy - Light (LOOP).mp3", "SPEECH", 15, 35, 300, 40, GuiFormat.Bottom, page);
-            label = new Label("", "Ambient Wind.wav", "SPEECH", 15, 75, 300, 20, GuiFormat.Bottom, page);
-            label = new Label("", "Ewater_drip-echo.mp3", "SPEECH", 15, 95, 300, 20, GuiFormat.Bottom, page);
-            label = new Label("", "asynth 30 bomb.wav", "SPEECH", 15, 115, 300, 20, GuiFormat.Bottom, page);
-            label = new Label("", "Layers 004 2 Phase Space Explorer", "SPEECH", 15, 135, 300, 40, GuiFormat.Bottom, page);
+            label = new Label("", "AMBIENT - Rain on Forest Canopy - Light (LOOP).mp3", "SPEECH", 15, 35, 300, 40, GuiFormat.Bottom | GuiFormat.Left | GuiFormat.Multiline, page);
+            label = new Label("", "Ambient Wind.wav", "SPEECH", 15, 75, 300, 20, GuiFormat.Bottom | GuiFormat.Left | GuiFormat.Multiline, page);
+            label = new Label("", "Ewater_drip-echo.mp3", "SPEECH", 15, 95, 300, 20, GuiFormat.Bottom | GuiFormat.Left | GuiFormat.Multiline, page);
+            label = new Label("", "asynth 30 bomb.wav", "SPEECH", 15, 115, 300, 20, GuiFormat.Bottom | GuiFormat.Left | GuiFormat.Multiline, page);
+            label = new Label("", "Layers 004 2 Phase Space Explorer", "SPEECH", 15, 135, 300, 40, GuiFormat.Bottom | GuiFormat.Left | GuiFormat.Multiline, page);
             label = new Label("", "Borealix", "SPEECH", 15, 35, width, 40, GuiFormat.Bottom | GuiFormat.Right, page);
             label = new Label("", "DerHase", "SPEECH", 15, 75, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
             label = new Label("", "milotune", "SPEECH", 15, 95, width, 20, GuiFormat.Bottom | GuiFormat.Right, page);
@@ -167,7 +167,7 @@ namespace Rasternauts {
             label = new Label("", "All My Family and Friends", "Badge", 15, 125, width, 30, GuiFormat.Left, page);
             label = new Label("", "Science Team", "SPEECH", 15, 185, width, 20, GuiFormat.Left, page);
             label.ColorElement = ColorElement.Selected;
-            label = new Label("", "Ross, Helen, Peter W, Tom W, Fiona, Bernard, Lisa, Shore, Rachel, Owen, Joe, Simon, Karl, Carver, Niamh, Alan & Ted", "SPEECH", 15, 205, width, 80, GuiFormat.Top, page);
+            label = new Label("", "Ross, Helen, Peter W, Tom W, Fiona, Bernard, Lisa, Shore, Rachel, Owen, Joe, Simon, Karl, Carver, Niamh, Alan & Ted", "SPEECH", 15, 205, width, 80, GuiFormat.Top | GuiFormat.Left | GuiFormat.Multiline, page);
             //
             // Select...
             CursorDefault = Menu;
@@ -194,7 +194,7 @@ namespace Rasternauts {
             case "Credits Menu":
                 switch (guiEvent.EventType) {
                 case EventType.CursorOver:
-                case EventType.Select:
+                case EventType.MouseEnter:
                     SetPage(guiEvent.Data);
                     break;
                 }

@@ -332,9 +332,9 @@ namespace Rasternauts
                 case "Help Menu":
                     switch (guiEvent.EventType)
                     {
-                        case EventType.Select:
-                        // Both selection and highlight changes switch the page, so the page
-                        // follows the cursor even though selection is disabled.
+                        case EventType.MouseEnter:
+                        // Both the mouse and the cursor moving onto an item switch the page, so
+                        // the page follows the highlight even though selection is disabled.
                         case EventType.CursorOver:
                             SetPage(guiEvent.Data);
                             break;
