@@ -1,28 +1,25 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
-using System.Threading;
 using Rasternauts;
 using Xunit;
 
 // Collections run one after another: each holds a MonoGame Game, and SDL/GL want one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The real game, started as Program.Main starts it (text input, then frames of its own loop), on one
-// thread: its GL context is current only there. Settings, profiles and logs go to a new home folder.
+// The real game, started as Program.Main starts it (text input, then frames of its own loop), on the
+// game thread. Settings, profiles and logs go to a new home folder.
 public sealed class GameFixture : IDisposable
 {
-	readonly BlockingCollection<Action> _Work = new BlockingCollection<Action>();
-	readonly Thread _Thread;
 	public readonly string Home = Path.Combine(Path.GetTempPath(), "rasternauts-test-" + Guid.NewGuid().ToString("N"));
 	public global::Rasternauts.Rasternauts Game;
 
 	public GameFixture()
 	{
-		Directory.CreateDirectory(Home);
+		// Windowed, as a user sets it in Visual Settings: Xvfb has no window manager for full screen.
+		string settings = Path.Combine(Home, "Documents", "Rasternauts", "Settings");
+		Directory.CreateDirectory(settings);
+		File.WriteAllText(Path.Combine(settings, "Settings.ini"), "display.width = 1280\ndisplay.height = 720\ndisplay.fullscreen = false\n");
 		Environment.SetEnvironmentVariable("HOME", Home);
-		_Thread = new Thread(() => { foreach(Action a in _Work.GetConsumingEnumerable()) a(); });
-		_Thread.Start();
 		Run(() =>
 		{
 			Game = new global::Rasternauts.Rasternauts();
@@ -34,13 +31,7 @@ public sealed class GameFixture : IDisposable
 
 	public void Run(Action action)
 	{
-		Exception error = null;
-		using(var done = new ManualResetEventSlim())
-		{
-			_Work.Add(() => { try { action(); } catch(Exception e) { error = e; } finally { done.Set(); } });
-			done.Wait();
-		}
-		if(error != null) throw new Exception(error.ToString(), error);
+		GameThread.Run(action);
 	}
 
 	// Runs frames of the game's loop until the condition holds; false if it never does.
@@ -60,12 +51,9 @@ public sealed class GameFixture : IDisposable
 		FramesUntil(() => false, count);
 	}
 
-	// The game is left to the end of the process: disposing a Game shuts MonoGame's sound down for
-	// every later test.
+	// The Game is not disposed: that would shut MonoGame's sound down for the tests after it.
 	public void Dispose()
 	{
-		_Work.CompleteAdding();
-		_Thread.Join();
 		try { Directory.Delete(Home, true); } catch(IOException) { }
 	}
 }

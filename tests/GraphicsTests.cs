@@ -9,19 +9,38 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
-// One GraphicsDevice (under Xvfb) on one thread: its GL context is current only there.
-public sealed class GraphicsDeviceFixture : IDisposable
+// MonoGame takes the first thread that makes a Game as the one its window and GL context belong to:
+// every Game of the tests is made and used on this one thread, one after another.
+public static class GameThread
+{
+	static readonly BlockingCollection<Action> _Work = new BlockingCollection<Action>();
+
+	static GameThread()
+	{
+		new Thread(() => { foreach(Action a in _Work.GetConsumingEnumerable()) a(); }) { IsBackground = true }.Start();
+	}
+
+	public static void Run(Action action)
+	{
+		Exception error = null;
+		using(var done = new ManualResetEventSlim())
+		{
+			_Work.Add(() => { try { action(); } catch(Exception e) { error = e; } finally { done.Set(); } });
+			done.Wait();
+		}
+		if(error != null) throw new Exception(error.ToString(), error);
+	}
+}
+
+// One GraphicsDevice (under Xvfb), used on the game thread.
+public sealed class GraphicsDeviceFixture
 {
 	public const int Width = 320, Height = 240;
-	readonly BlockingCollection<Action> _Work = new BlockingCollection<Action>();
-	readonly Thread _Thread;
 	Game _Game;
 	public GraphicsDevice Device;
 
 	public GraphicsDeviceFixture()
 	{
-		_Thread = new Thread(() => { foreach(Action a in _Work.GetConsumingEnumerable()) a(); });
-		_Thread.Start();
 		Run(() =>
 		{
 			_Game = new Game();
@@ -34,22 +53,10 @@ public sealed class GraphicsDeviceFixture : IDisposable
 
 	public void Run(Action action)
 	{
-		Exception error = null;
-		using(var done = new ManualResetEventSlim())
-		{
-			_Work.Add(() => { try { action(); } catch(Exception e) { error = e; } finally { done.Set(); } });
-			done.Wait();
-		}
-		if(error != null) throw new Exception(error.Message, error);
+		GameThread.Run(action);
 	}
 
-	// The game is left to the end of the process: disposing a Game shuts MonoGame's sound down for
-	// every later test.
-	public void Dispose()
-	{
-		_Work.CompleteAdding();
-		_Thread.Join();
-	}
+	// The Game is not disposed: that would shut MonoGame's sound down for the tests after it.
 }
 
 [CollectionDefinition("GraphicsDevice")]
