@@ -67,7 +67,7 @@ namespace Rasternauts
 			_DetailsPanel = new Panel("Story Details",storyPanel.Area.Width - 555,0,555,storyPanel.Area.Height,GuiSkinDisplay.Border,storyPanel);
 			_DetailsPanel.SetColorScheme("ID Card",true);
 			_StoryName = new Label("","","Badge",15,15,_DetailsPanel.Area.Width - 30,30,GuiFormat.Centre,_DetailsPanel);
-			_Description = new Label("","","SPEECH",15,70,_DetailsPanel.Area.Width - 30,125,GuiFormat.Centre,_DetailsPanel);
+			_Description = new Label("","","SPEECH",15,70,_DetailsPanel.Area.Width - 30,125,GuiFormat.Multiline | GuiFormat.Centre,_DetailsPanel);
 			// Needs LoadContent to have run first, because _Thumbnails[0] is read here.
 			_Thumbnail = new Image("",_Thumbnails[0],15,200,_DetailsPanel);
 
