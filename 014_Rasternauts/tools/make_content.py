@@ -113,7 +113,7 @@ SOUNDS += ['Audio/Ambient/' + n for n in
            'Base|Rainfall|Cave|Storage Cube|Space|Forest Wind|Mountain Wind|Bombing'.split('|')]
 
 # Skin fonts (GameGui.LoadContent), point sizes.
-FONTS = {'Menu': 24, 'Help': 18, 'Metrics': 14, 'Speech': 16, 'BadgeBig': 20, 'BadgeSmall': 9}
+FONTS = {'Menu': 24, 'Help': 18, 'Metrics': 14, 'Speech': 12, 'BadgeBig': 20, 'BadgeSmall': 9}
 
 DATA = ['Data/Spawns/Spawns', 'Data/Weapons/Vector Weapons', 'Data/Weapons/Raster Weapons',
         'Data/Weapons/Modifiers', 'Data/Particles/Particles', 'Data/Particles/Emitters',
