@@ -143,8 +143,9 @@ namespace Rasternauts
                     // load the fire section
                     Rasternauts.Engine.Engine.LoadCheckpoint((int)MoonbaseSections.Fire, true);
 
-                    // show the hud
+                    // show the hud, and hand the player the controls Gameplay gave up on leaving
                     Rasternauts.Gui.SetScreen(Rasternauts.Gui.HudScreen);
+                    Rasternauts.Gameplay.ControlPad.Enabled = true;
 
                     // move to the next state
                     _State = State.PostCredits;
@@ -168,6 +169,7 @@ namespace Rasternauts
         #region Helper Methods
         private void ExitCredits()
         {
+            Rasternauts.Gameplay.ControlPad.Enabled = false;
             Rasternauts.SetGameState(GameState.FrontEnd, 0);
 
             // Save
