@@ -189,7 +189,8 @@ namespace DataWriter
         /// Area 0 "Final Boss" (the head rises at x 64): checkpoint 0 wakes it; its defeat runs
         /// script 1, which completes the game; the exit at the far right ends it too. Area 1 is the
         /// section played after the end credits (checkpoint 1, MoonbaseSections.Fire): a spitter
-        /// and the exit.
+        /// and the exit; its checkpoint fades the screen back in (the level's end faded it out, and
+        /// no Gameplay state runs beside the credits to fade in).
         /// </summary>
         private static LevelFile Finale()
         {
@@ -204,9 +205,10 @@ namespace DataWriter
             int fireStart = fire.SpawnPoint(4, 17);
             fire.Door(36, 17, true, 0);
             fire.Spitter(20, 16.5f, -90, 1500);
+            int fadeIn = level.Script("Fade in", LevelFile.Op(Instr.Event, 201, 0, 1000)); // Fade: FadeIn, 1000 ms
 
             level.Checkpoint(0, bossStart, reloadScript: rise);
-            level.Checkpoint(1, fireStart);
+            level.Checkpoint(1, fireStart, reloadScript: fadeIn);
             return level;
         }
     }
