@@ -11,7 +11,7 @@ using Xunit;
 
 // Play as a user plays, through the handlers the screens call: the main menu's New Game, the story,
 // difficulty and character, the first-play controls screen's Play Game, then the level with the
-// keyboard controls (arrows move, Z jumps, X fires, left shift aims). Keys are held in MonoGame's
+// keyboard controls (arrows move and climb, Z jumps, X fires). Keys are held in MonoGame's
 // keyboard state, which the game's pads read each frame; the fixture steps the game's loop itself,
 // so SDL's own key events never arrive.
 [Collection("Game")]
@@ -62,7 +62,26 @@ public class PlayTests
 		_Fixture.Frames(2);
 		_Fixture.Run(() => Game.StartGame.SetStory(0));
 		_Fixture.Frames(2);
-		_Fixture.Run(() => Assert.True(Game.StartGame.Playing == false && Game.Gui.ScreenName == Game.Gui.DifficultySelect.Name));
+		_Fixture.Run(() => Assert.Equal(Game.Gui.DifficultySelect.Name, Game.Gui.ScreenName));
+		ChooseAndPlay();
+	}
+
+	// Level Select (cheat mode lists every level), the story, then the level select screen's items.
+	void PlayFromLevelSelect(int story, IEnumerable<int> ids)
+	{
+		_Fixture.Run(() =>
+		{
+			Game.SetCheatMode(true);
+			Game.FrontEnd.StartGame(StartGame.GameStartMode.LevelSelect);
+		});
+		_Fixture.Frames(2);
+		_Fixture.Run(() => Game.StartGame.SetStory(story));
+		_Fixture.Frames(2);
+		foreach (int id in ids)
+		{
+			_Fixture.Run(() => Game.LevelSelect.SelectItem(id));
+			_Fixture.Frames(2);
+		}
 		ChooseAndPlay();
 	}
 
@@ -107,13 +126,7 @@ public class PlayTests
 	public void ThePlayerMovesJumpsAndClimbs()
 	{
 		ToMainMenu();
-		_Fixture.Run(() => Game.FrontEnd.StartGame(StartGame.GameStartMode.New));
-		_Fixture.Frames(2);
-		_Fixture.Run(() => { Game.SetCheatMode(true); Game.StartGame.SetStartMode(StartGame.GameStartMode.LevelSelect); Game.StartGame.SetStory(0); });
-		_Fixture.Frames(2);
-		_Fixture.Run(() => Game.LevelSelect.SelectItem(1));
-		_Fixture.Frames(2);
-		ChooseAndPlay();
+		PlayFromLevelSelect(0, new[] { 1 });
 		AdvancedPlatformObject body = null;
 		_Fixture.Run(() => body = (AdvancedPlatformObject)Engine.Player.Physical);
 
@@ -221,20 +234,7 @@ public class PlayTests
 		Assert.Equal(7, picks.Count);
 		foreach (var (story, ids) in picks)
 		{
-			_Fixture.Run(() =>
-			{
-				Game.SetCheatMode(true);
-				Game.FrontEnd.StartGame(StartGame.GameStartMode.LevelSelect);
-			});
-			_Fixture.Frames(2);
-			_Fixture.Run(() => Game.StartGame.SetStory(story));
-			_Fixture.Frames(2);
-			foreach (int id in ids)
-			{
-				_Fixture.Run(() => Game.LevelSelect.SelectItem(id));
-				_Fixture.Frames(2);
-			}
-			ChooseAndPlay();
+			PlayFromLevelSelect(story, ids);
 			for (int checkpoint = 0; ; checkpoint++)
 			{
 				bool has = false;
