@@ -88,10 +88,28 @@ public class PlayTests
 	// Pause with Escape, then the pause menu's Quit to Menu.
 	void QuitToMenu()
 	{
-		Hold(2, Keys.Escape);
-		Assert.Equal(GameState.GamePaused, Game.CurrentGameState);
+		Pause();
 		_Fixture.Run(() => Game.GamePaused.QuitToMenu());
 		Assert.True(_Fixture.FramesUntil(() => Game.CurrentGameState == GameState.FrontEnd, 300), "quit never reached the menu");
+	}
+
+	// Escape pauses play.
+	void Pause()
+	{
+		Assert.True(Tap(() => Game.CurrentGameState == GameState.GamePaused, Keys.Escape), "Escape did not pause");
+	}
+
+	// Presses the key (for some frames) and lets go, again until the condition holds. Gameplay
+	// reads a press when it draws, and a frame that catches up on time updates twice before it
+	// draws, so one press can go unseen, as a quick tap can in the game.
+	bool Tap(Func<bool> condition, Keys key, int frames = 1)
+	{
+		for (int i = 0; i < 5; i++)
+		{
+			if (HoldUntil(condition, frames, key) || _Fixture.FramesUntil(condition, 2))
+				return true;
+		}
+		return false;
 	}
 
 	void Hold(int frames, params Keys[] keys)
@@ -135,7 +153,7 @@ public class PlayTests
 		Assert.True(HoldUntil(() => body.PlatformMode == PlatformMode.Floor, 200, Keys.Down));
 		float floor = 0;
 		_Fixture.Run(() => floor = Engine.Player.Position.Y);
-		Assert.True(HoldUntil(() => Engine.Player.Position.Y < floor - 2, 60, Keys.Z), "the player did not jump");
+		Assert.True(Tap(() => Engine.Player.Position.Y < floor - 2, Keys.Z, 30), "the player did not jump");
 		_Fixture.Run(() => Game.SetCheatMode(false));
 		QuitToMenu();
 	}
@@ -199,7 +217,7 @@ public class PlayTests
 	public void ThePauseMenuResumesOrQuitsToTheMenu()
 	{
 		NewGame();
-		Hold(2, Keys.Escape);
+		Pause();
 		int time = 0;
 		_Fixture.Run(() =>
 		{
@@ -209,7 +227,7 @@ public class PlayTests
 		});
 		_Fixture.Frames(10);
 		_Fixture.Run(() => Assert.Equal(time, Engine.Score.Time));
-		Hold(2, Keys.Escape);
+		Assert.True(Tap(() => Game.CurrentGameState == GameState.Gameplay, Keys.Escape), "Escape did not resume");
 		_Fixture.Frames(10);
 		_Fixture.Run(() =>
 		{
