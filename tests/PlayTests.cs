@@ -11,7 +11,7 @@ using Xunit;
 
 // Play as a user plays, through the handlers the screens call: the main menu's New Game, the story,
 // difficulty and character, the first-play controls screen's Play Game, then the level with the
-// keyboard controls (arrows move, Z jumps, X fires, left shift aims). Keys are held in MonoGame's
+// keyboard controls (arrows move and climb, Z jumps, X fires). Keys are held in MonoGame's
 // keyboard state, which the game's pads read each frame; the fixture steps the game's loop itself,
 // so SDL's own key events never arrive.
 [Collection("Game")]
@@ -62,17 +62,54 @@ public class PlayTests
 		_Fixture.Frames(2);
 		_Fixture.Run(() => Game.StartGame.SetStory(0));
 		_Fixture.Frames(2);
-		_Fixture.Run(() => Assert.True(Game.StartGame.Playing == false && Game.Gui.ScreenName == Game.Gui.DifficultySelect.Name));
+		_Fixture.Run(() => Assert.Equal(Game.Gui.DifficultySelect.Name, Game.Gui.ScreenName));
+		ChooseAndPlay();
+	}
+
+	// Level Select (cheat mode lists every level), the story, then the level select screen's items.
+	void PlayFromLevelSelect(int story, IEnumerable<int> ids)
+	{
+		_Fixture.Run(() =>
+		{
+			Game.SetCheatMode(true);
+			Game.FrontEnd.StartGame(StartGame.GameStartMode.LevelSelect);
+		});
+		_Fixture.Frames(2);
+		_Fixture.Run(() => Game.StartGame.SetStory(story));
+		_Fixture.Frames(2);
+		foreach (int id in ids)
+		{
+			_Fixture.Run(() => Game.LevelSelect.SelectItem(id));
+			_Fixture.Frames(2);
+		}
 		ChooseAndPlay();
 	}
 
 	// Pause with Escape, then the pause menu's Quit to Menu.
 	void QuitToMenu()
 	{
-		Hold(2, Keys.Escape);
-		Assert.Equal(GameState.GamePaused, Game.CurrentGameState);
+		Pause();
 		_Fixture.Run(() => Game.GamePaused.QuitToMenu());
 		Assert.True(_Fixture.FramesUntil(() => Game.CurrentGameState == GameState.FrontEnd, 300), "quit never reached the menu");
+	}
+
+	// Escape pauses play.
+	void Pause()
+	{
+		Assert.True(Tap(() => Game.CurrentGameState == GameState.GamePaused, Keys.Escape), "Escape did not pause");
+	}
+
+	// Presses the key (for some frames) and lets go, again until the condition holds. Gameplay
+	// reads a press when it draws, and a frame that catches up on time updates twice before it
+	// draws, so one press can go unseen, as a quick tap can in the game.
+	bool Tap(Func<bool> condition, Keys key, int frames = 1)
+	{
+		for (int i = 0; i < 5; i++)
+		{
+			if (HoldUntil(condition, frames, key) || _Fixture.FramesUntil(condition, 2))
+				return true;
+		}
+		return false;
 	}
 
 	void Hold(int frames, params Keys[] keys)
@@ -107,13 +144,7 @@ public class PlayTests
 	public void ThePlayerMovesJumpsAndClimbs()
 	{
 		ToMainMenu();
-		_Fixture.Run(() => Game.FrontEnd.StartGame(StartGame.GameStartMode.New));
-		_Fixture.Frames(2);
-		_Fixture.Run(() => { Game.SetCheatMode(true); Game.StartGame.SetStartMode(StartGame.GameStartMode.LevelSelect); Game.StartGame.SetStory(0); });
-		_Fixture.Frames(2);
-		_Fixture.Run(() => Game.LevelSelect.SelectItem(1));
-		_Fixture.Frames(2);
-		ChooseAndPlay();
+		PlayFromLevelSelect(0, new[] { 1 });
 		AdvancedPlatformObject body = null;
 		_Fixture.Run(() => body = (AdvancedPlatformObject)Engine.Player.Physical);
 
@@ -122,7 +153,7 @@ public class PlayTests
 		Assert.True(HoldUntil(() => body.PlatformMode == PlatformMode.Floor, 200, Keys.Down));
 		float floor = 0;
 		_Fixture.Run(() => floor = Engine.Player.Position.Y);
-		Assert.True(HoldUntil(() => Engine.Player.Position.Y < floor - 2, 60, Keys.Z), "the player did not jump");
+		Assert.True(Tap(() => Engine.Player.Position.Y < floor - 2, Keys.Z, 30), "the player did not jump");
 		_Fixture.Run(() => Game.SetCheatMode(false));
 		QuitToMenu();
 	}
@@ -186,7 +217,7 @@ public class PlayTests
 	public void ThePauseMenuResumesOrQuitsToTheMenu()
 	{
 		NewGame();
-		Hold(2, Keys.Escape);
+		Pause();
 		int time = 0;
 		_Fixture.Run(() =>
 		{
@@ -196,7 +227,7 @@ public class PlayTests
 		});
 		_Fixture.Frames(10);
 		_Fixture.Run(() => Assert.Equal(time, Engine.Score.Time));
-		Hold(2, Keys.Escape);
+		Assert.True(Tap(() => Game.CurrentGameState == GameState.Gameplay, Keys.Escape), "Escape did not resume");
 		_Fixture.Frames(10);
 		_Fixture.Run(() =>
 		{
@@ -221,20 +252,7 @@ public class PlayTests
 		Assert.Equal(7, picks.Count);
 		foreach (var (story, ids) in picks)
 		{
-			_Fixture.Run(() =>
-			{
-				Game.SetCheatMode(true);
-				Game.FrontEnd.StartGame(StartGame.GameStartMode.LevelSelect);
-			});
-			_Fixture.Frames(2);
-			_Fixture.Run(() => Game.StartGame.SetStory(story));
-			_Fixture.Frames(2);
-			foreach (int id in ids)
-			{
-				_Fixture.Run(() => Game.LevelSelect.SelectItem(id));
-				_Fixture.Frames(2);
-			}
-			ChooseAndPlay();
+			PlayFromLevelSelect(story, ids);
 			for (int checkpoint = 0; ; checkpoint++)
 			{
 				bool has = false;
