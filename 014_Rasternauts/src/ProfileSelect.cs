@@ -86,6 +86,9 @@ namespace Rasternauts
             // -1 marks no profile; ValidateName then checks the name against that id.
             _CurrentProfileId = -1;
             GameProfile.ClearProfile();
+            // As when the current profile is deleted, the storage choice goes with the profile, so
+            // later saves are not tried with no profile folder to write to.
+            Rasternauts.GameStorageState.Reset();
             Rasternauts.Load(false);
             _TestLoadSuccess = true;
 
