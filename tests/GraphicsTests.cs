@@ -172,7 +172,10 @@ public class GraphicsTests
 			var emitterSettings = new EmitterSettings(new EmitterData { Lifespan = 0, Speed = 100, UseRotation = false });
 			Emitter emitter = Emitter.Get(0, emitterSettings, 1f, Angle.Zero, 0f);
 			emitter.Position = new Vector2(100, 100);
-			emitter.Color = Color.White; // pooled: an emitter the game used keeps its colour, as RoseParticle sets it each time
+			// Pooled: an emitter the game used keeps what it was given last; the game sets these each time.
+			emitter.Color = Color.White;
+			emitter.Layer = emitter.Z = 0;
+			emitter.Hidden = false;
 			world.FocusPosition = emitter.Position;
 			world.FocusWidth = world.FocusHeight = 1000;
 			world.AddObject(emitter);
