@@ -64,7 +64,7 @@ namespace Rasternauts.Engine
 			// The emitter visual is returned on top of the base return, so its particles also go
 			// back to their pool.
 			base.Return();
-			((Emitter)Visual)?.Return();
+			((Emitter)Visual).Return();
 			}
 
 		internal override void UpdateObjectCollision(RoseObject obj,ObjectCollisionEvent collision,RoseEngine engine)

@@ -65,7 +65,7 @@ namespace Rasternauts.Engine
 		public override void Return()
 		{
 			base.Return();
-			((Emitter)Visual)?.Return();
+			((Emitter)Visual).Return();
 		}
 
 		private void SetAxis(Axis axis)
