@@ -52,7 +52,7 @@ namespace Rasternauts
 			AddPanel(gui.GetPanel("ScreenNamePanel"),gui.TitleSafeArea.Left,gui.TitleSafeArea.Bottom - 60);
 
 			StoryEndMethod = new Label("",TrialFrankTitle,0,0,StoryEndPanel.Area.Width,30,GuiFormat.Centre,StoryEndPanel);
-			StoryEndMessage = new Label("",TrialFrankMessage,0,30,StoryEndPanel.Area.Width,220,GuiFormat.Centre,StoryEndPanel);
+			StoryEndMessage = new Label("",TrialFrankMessage,0,30,StoryEndPanel.Area.Width,220,GuiFormat.Multiline | GuiFormat.Centre,StoryEndPanel);
 			StoryEndMessage.ColorElement = ColorElement.Item;
 
 			Menu = new Menu("Menu",0,0,400,StoryEndPanel.Area.Height,30,StoryEndPanel);
