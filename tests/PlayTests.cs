@@ -237,6 +237,34 @@ public class PlayTests
 		QuitToMenu();
 	}
 
+	// Fired at from the level select start (the player's own shield kept up), the Vector Boss
+	// climbs out and drops back in at each new phase, dies on the arena's floor, and its defeat
+	// ends the level: the story goes on to the Finale.
+	[Fact]
+	public void TheVectorBossIsBeatenAndItsDefeatEndsTheLevel()
+	{
+		ToMainMenu();
+		PlayFromLevelSelect(1, new[] { 0, 0 });
+		RoseCharacter boss = null;
+		_Fixture.Run(() => boss = Engine.Level.GetArea(0).GetNPC(0));
+		for (int i = 0; i < 600 && !boss.Health.IsDead; i++)
+		{
+			Keys toward = Keys.Right;
+			_Fixture.Run(() =>
+			{
+				Engine.Player.SetInvulnerable(true);
+				toward = boss.Position.X < Engine.Player.Position.X ? Keys.Left : Keys.Right;
+			});
+			Hold(1, toward);
+			Hold(20, Keys.X);
+		}
+		Assert.True(boss.Health.IsDead, "the boss was never beaten");
+		_Fixture.Run(() => Assert.True(boss.Position.Y <= 17.5f, "the boss fell out of the arena"));
+		Assert.True(_Fixture.FramesUntil(() => Game.CurrentGameState == GameState.Gameplay && Engine.Level.Name == "Finale", 900), "the boss's defeat never ended the level");
+		_Fixture.Run(() => Game.SetCheatMode(false));
+		QuitToMenu();
+	}
+
 	// Every level of every story, picked on the level select screen (cheat mode shows them all),
 	// loads and runs from each of its checkpoints.
 	[Fact]

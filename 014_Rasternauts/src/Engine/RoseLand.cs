@@ -315,6 +315,10 @@ namespace Rasternauts.Engine
 
             _Actions.Add((int)ActionType.ClimbStop, new ActionSequence((int)ActionType.ClimbStop, ActionMode.Continuous));
 
+            _Actions.Add((int)ActionType.ClimbUp, new ActionSequence((int)ActionType.ClimbUp, ActionMode.Continuous));
+
+            _Actions.Add((int)ActionType.ClimbAttack, new ActionSequence((int)ActionType.ClimbAttack, ActionMode.Continuous));
+
             _Actions.Add((int)ActionType.Interact, new ActionSequence((int)ActionType.Interact,
                     ActionMode.Timed, ActionState.BeforeTime));
 
@@ -741,6 +745,8 @@ namespace Rasternauts.Engine
 
                             case ActionType.Climb: ActionClimb(time, _Action.Angle, true); break;
                             case ActionType.ClimbStop: ActionClimb(time, _Action.Angle, false); break;
+                            case ActionType.ClimbUp: ActionClimb(time, Angle.Up, true); break;
+                            case ActionType.ClimbAttack: ActionClimb(time, _Action.Angle, false); break;
 
                             case ActionType.Reel: ActionReel(time, _Action.Angle); break;
                             case ActionType.Dead: ActionDead(engine, time, _Action.Angle); break;

@@ -1453,9 +1453,6 @@ namespace Rasternauts.Engine
             // Setup
             AdvancedPlatformObject asPhysical = (AdvancedPlatformObject)Physical;
 
-            // Suspend collision
-            asPhysical.CollisionSupport &= ~CollisionSupport.Terrain;
-
             // Check that the boss is standing on a level
             Boolean stuckToMesh = (asPhysical.PlatformMode == PlatformMode.Floor);
 
@@ -1492,9 +1489,10 @@ namespace Rasternauts.Engine
 
                             SetAction((Int32)ActionType.ClimbUp);
 
-                            // Cancel gravity
+                            // Cancel gravity and suspend collision while climbing out
                             _InstructionActionFlag = true;
                             asPhysical.UseGravity = false;
+                            asPhysical.CollisionSupport &= ~CollisionSupport.Terrain;
                         }
                     }
                     // If off the level, then just fly
@@ -1542,6 +1540,7 @@ namespace Rasternauts.Engine
                         SetHidden(false);
                         _InstructionActionFlag = true;
                         asPhysical.UseGravity = true;
+                        asPhysical.CollisionSupport |= CollisionSupport.Terrain;
                     }
                     // Land state... if we're on a level
                     else if (stuckToMesh)

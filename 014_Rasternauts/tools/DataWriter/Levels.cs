@@ -50,15 +50,15 @@ namespace DataWriter
         }
 
         /// <summary>
-        /// A level of one 40 x 20 area with its floor at 17: a spawn point (object 0, checkpoint 0)
-        /// at the left and an exit (object 1) at the right.
+        /// A level of one area (40 x 20 unless told) with its floor at 17: a spawn point (object 0,
+        /// checkpoint 0) at the left and an exit (object 1) at the right.
         /// </summary>
-        private static LevelFile OneRoom(string name, string areaName, string background, out Area area, bool exitLocked = false)
+        private static LevelFile OneRoom(string name, string areaName, string background, out Area area, bool exitLocked = false, float width = 40)
         {
             LevelFile level = new LevelFile(name);
-            area = level.AddArea(new Area(areaName, 0, 0, 40, 20, 17, background));
+            area = level.AddArea(new Area(areaName, 0, 0, width, 20, 17, background));
             level.Checkpoint(0, area.SpawnPoint(4, 17));
-            area.Door(36, 17, true, 0, locked: exitLocked);
+            area.Door(width - 4, 17, true, 0, locked: exitLocked);
             return level;
         }
 
@@ -175,11 +175,13 @@ namespace DataWriter
         }
 
         /// <summary>
-        /// The vector boss; beating it ends the level (script 0), and the exit is open anyway.
+        /// The vector boss; beating it ends the level (script 0), and the exit is open anyway. The
+        /// arena is 80 wide: the boss lands 10 units from the player on the side of x 40, and first
+        /// at x 55.
         /// </summary>
         private static LevelFile Boss()
         {
-            LevelFile level = OneRoom("Boss", "Arena", "Caves", out Area area);
+            LevelFile level = OneRoom("Boss", "Arena", "Caves", out Area area, width: 80);
             int beaten = level.Script("Boss beaten", LevelFile.Op(Instr.Level, 60, 2 | 8, 0, -1)); // End: stop player, destroy enemies
             area.VectorBoss(26, 17, 0, beaten);
             return level;
