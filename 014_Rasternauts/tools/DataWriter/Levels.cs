@@ -186,8 +186,11 @@ namespace DataWriter
         }
 
         /// <summary>
-        /// Area 0 "Final Boss" (the head rises at x 64): checkpoint 0 wakes it; its defeat runs
-        /// script 1, which completes the game; the exit at the far right ends it too. Area 1 is the
+        /// Area 0 "Final Boss" fits the poses RoseBossFist takes from the head (risen at x 64, y -8):
+        /// the fists slam onto the floor at 13 and pull back to x 21-107, inside the walls; the
+        /// player starts between the opening double slam; the camera, kept above the area's bottom
+        /// at 16, shows the eyes. Checkpoint 0 wakes the boss; its defeat runs script 1, which
+        /// completes the game; the exit at the far right ends it too. Area 1 is the
         /// section played after the end credits (checkpoint 1, MoonbaseSections.Fire): a spitter
         /// and the exit; its checkpoint fades the screen back in (the level's end faded it out, and
         /// no Gameplay state runs beside the credits to fade in).
@@ -195,9 +198,9 @@ namespace DataWriter
         private static LevelFile Finale()
         {
             LevelFile level = new LevelFile("Finale");
-            Area boss = level.AddArea(new Area("Final Boss", 32, -16, 64, 40, 18, "Space Cloud"));
-            int bossStart = boss.SpawnPoint(38, 18);
-            boss.Door(92, 18, true, 0);
+            Area boss = level.AddArea(new Area("Final Boss", 16, -16, 96, 32, 13, "Space Cloud"));
+            int bossStart = boss.SpawnPoint(64, 13);
+            boss.Door(108, 13, true, 0);
             int rise = level.Script("Boss rises", LevelFile.Op(Instr.Boss, 40, 1));
             level.Script("Boss defeated", LevelFile.Op(Instr.Level, 61));
 
