@@ -119,6 +119,8 @@ namespace  Rasternauts.Engine
             _Physical.CollisionSupport = CollisionSupport.Terrain | CollisionSupport.Object | CollisionSupport.Report;
             _Physical.PopLock = true;
             _Physical.AlwaysTest = true;
+            // The boss moves its fists every frame, however far they are from the camera.
+            _Physical.FocusRules = FocusRules.AlwaysInFocus;
 
             // Every pose is the boss position plus an offset. Hand 0 uses the negated X of hand 1,
             // so both hands stay symmetric about the boss.
