@@ -26,7 +26,7 @@ public class PlayTests
 	public PlayTests(GameFixture fixture) { _Fixture = fixture; }
 
 	// Press start, Play Without Profile: the main menu.
-	void ToMainMenu()
+	internal void ToMainMenu()
 	{
 		_Fixture.Run(() =>
 		{
@@ -67,7 +67,7 @@ public class PlayTests
 	}
 
 	// Level Select (cheat mode lists every level), the story, then the level select screen's items.
-	void PlayFromLevelSelect(int story, IEnumerable<int> ids)
+	internal void PlayFromLevelSelect(int story, IEnumerable<int> ids)
 	{
 		_Fixture.Run(() =>
 		{
@@ -117,7 +117,7 @@ public class PlayTests
 		HoldUntil(() => false, frames, keys);
 	}
 
-	bool HoldUntil(Func<bool> condition, int maxFrames, params Keys[] keys)
+	internal bool HoldUntil(Func<bool> condition, int maxFrames, params Keys[] keys)
 	{
 		_Fixture.Run(() => HeldKeys.AddRange(keys));
 		try { return _Fixture.FramesUntil(condition, maxFrames); }
