@@ -81,7 +81,7 @@ namespace Calranix.BMaxStream
 		public static BMaxStream Write(String name)
 		{
 			BMaxStream stream = new BMaxStream(TitleContainer.OpenStream(name));
-			stream._BinaryWriter = new BinaryWriter(stream._Stream); 
+			stream._BinaryWriter = new BinaryWriter(stream._Stream, Encoding.Unicode); 
 			return stream;
 		}
 
@@ -107,10 +107,10 @@ namespace Calranix.BMaxStream
 
 		public void WriteColor(Color color)
 		{
-			WriteByte(color.A);
-			WriteByte(color.R);
-			WriteByte(color.G);
 			WriteByte(color.B);
+			WriteByte(color.G);
+			WriteByte(color.R);
+			WriteByte(color.A);
 		}
 
 		public void WriteString(String str)
