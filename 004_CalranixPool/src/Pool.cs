@@ -71,15 +71,19 @@ namespace Calranix.Pool
             // The lock is held across every ReturnAll call, so a pool constructed during
             // collection waits until all pools are reset.
             System.Threading.Monitor.Enter(_Collectible);
+            try
             {
                 foreach (var p in _Collectible)
                 {
                     p.ReturnAll();
                 }
             }
-            // Exit is not in a finally block, so an exception from any ReturnAll leaves the lock
-            // held.
-            System.Threading.Monitor.Exit(_Collectible);
+            finally
+            {
+                // Exit is in a finally block, so an exception from any ReturnAll still releases
+                // the lock.
+                System.Threading.Monitor.Exit(_Collectible);
+            }
         }
 
         /// <summary>
