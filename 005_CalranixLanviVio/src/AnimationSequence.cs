@@ -78,6 +78,11 @@ namespace Calranix.LanviVio
                 {
                     frameTime = (frameTime - Frames[frame].Time);
                     progress = NextFrame(ref frame);
+
+                    if (progress == AnimationProgress.Stop && Frames[frame].Time <= 0)
+                    {
+                        break;
+                    }
                 }
             }
 
