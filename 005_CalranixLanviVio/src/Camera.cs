@@ -788,7 +788,7 @@ namespace Calranix.LanviVio
 
                 // If _MinTrackSpeed is above _MaxTrackSpeed, the min wins only when the speed is
                 // below it.
-                if (speed > _MaxTrackSpeed) // Fast.
+                if (_MaxTrackSpeed > 0 && speed > _MaxTrackSpeed) // Fast.
 				{
                     speed = _MaxTrackSpeed;
 				}
@@ -1115,9 +1115,9 @@ namespace Calranix.LanviVio
 
                 foreach (LanviVioObject obj in _VisibleLights)
                 {
-                    // Lights are offset by the display origin so they land at 0,0 of the light
+                    // Lights are offset by the bound location so they land at 0,0 of the light
                     // map, which the finish projection places at _LightMapOrigin.
-                    obj.RenderLight(this, Color, -_DisplayOrigin);
+                    obj.RenderLight(this, Color, -_Bound.Location);
                 }
 
                 _LightMapBatch.End();
