@@ -226,6 +226,10 @@ namespace Calranix.LanviVio
 
                 if (_Focus)
                     CreateParticles(world, renderPosition);
+
+                // A single burst with no interval spawns one generation only
+                if (_Settings.LifeSpan == 0 && _TimeBetweenGenerations == 0)
+                    break;
             }
             _FirstUpdate = false;
             _PreviousPosition = compositePosition;
