@@ -70,8 +70,8 @@ namespace Calranix.LanviVio
         {
             get
             {
-                // TileWidth already includes Scale.X, so Scale.X is applied again here.
-                return MapWidth * TileWidth * Scale.X;
+                // TileWidth already includes Scale.X.
+                return MapWidth * TileWidth;
             }
         }
 
@@ -79,7 +79,7 @@ namespace Calranix.LanviVio
         {
             get
             {
-                return MapHeight * TileHeight * Scale.Y;
+                return MapHeight * TileHeight;
             }
         }
 
