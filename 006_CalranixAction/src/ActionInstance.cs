@@ -88,9 +88,10 @@ namespace Calranix.Action
 							case ActionMode.Looped:
 								_State = ActionState.Time;
 								// Keeps the overshoot: with RunTime 100 and elapsed 130, the loop
-								// restarts at 30. A Looped sequence with zero RunTime would divide
-								// by zero here.
-								_TimeElapsed %= _Sequence.RunTime;
+								// restarts at 30. A Looped sequence with zero RunTime restarts
+								// at 0.
+								if (_Sequence.RunTime > 0) _TimeElapsed %= _Sequence.RunTime;
+								else _TimeElapsed = 0;
 								break;
 							case ActionMode.Timed:
 								// Timed actions report Time for one update before moving on to
