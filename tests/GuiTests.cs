@@ -100,6 +100,14 @@ public class GuiTests
 			cursor.SetSelect();
 			gui.Update(16, true);
 			Assert.Contains((EventType.Select, (Gadget)menu, 10), Drain(gui));
+
+			// Emptied, as a list with nothing unlocked is, the menu ignores moves and Select.
+			menu.ClearItems();
+			cursor.SetDirection(CursorDirection.Down);
+			gui.Update(16, true);
+			cursor.SetSelect();
+			gui.Update(16, true);
+			Assert.DoesNotContain(Drain(gui), e => e.Item1 == EventType.Select);
 		});
 	}
 

@@ -581,8 +581,11 @@ namespace Calranix.GUI
             }
 
             // If no items are visible we want to show this gadgets first visible index.
-            if (_Items[magnitude].Hidden)
+            if (magnitude < 0 || magnitude >= Items || _Items[magnitude].Hidden)
                 magnitude = FirstVisibleIndex();
+
+            if (magnitude < 0 || magnitude >= Items)
+                return;
 
             _Items[magnitude].SetCursor(cursor);
 
@@ -608,11 +611,12 @@ namespace Calranix.GUI
         /// <param name="button">Button clicked on.</param>
         internal override void UpdateCursorHit(CalranixGUI gui, GuiCursor cursor, CursorButton button)
         {
-            // Only Select posts an event. It uses GadgetIndex without a bounds check.
+            // Only Select posts an event, and only when GadgetIndex refers to an item.
             switch (button)
             {
                 case CursorButton.Select:
-                    gui.PostEvent(EventType.Select, this, _Items[cursor.GadgetIndex].ID, 0, cursor.GadgetIndex);
+                    if (cursor.GadgetIndex >= 0 && cursor.GadgetIndex < Items)
+                        gui.PostEvent(EventType.Select, this, _Items[cursor.GadgetIndex].ID, 0, cursor.GadgetIndex);
                     break;
 
                 default: break;
