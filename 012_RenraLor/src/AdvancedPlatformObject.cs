@@ -423,9 +423,8 @@ namespace RenraLor
 									else if (responseFloor.Terrain is TerrainSpikes) floorType = FloorType.Spikes;
 									else floorType = FloorType.Normal;
 
-									// Built from FloorAngle before it is overwritten below, so it
-									// follows the previous floor's angle.
-									Vector2 floorNormal = VectorExtensions.CreateMagnitude(1, FloorAngle - Angle.Ninety);
+									// Built from the angle of the floor just sensed.
+									Vector2 floorNormal = VectorExtensions.CreateMagnitude(1, responseFloor.Angle - Angle.Ninety);
 
 									// While climbing, a climbing mesh under the sensors is not
 									// treated as a floor.
