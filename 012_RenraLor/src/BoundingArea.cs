@@ -56,7 +56,11 @@ namespace RenraLor
 			{
 				if (area2 is BoundingCircle) overlap = TestCircleToCircle((BoundingCircle)area1, (BoundingCircle)area2, pos1, pos2, out projection);
 				else if (area2 is BoundingRect) overlap = TestCircleToRect((BoundingCircle)area1, (BoundingRect)area2, pos1, pos2, out projection);
-				else if (area2 is BoundingLine) overlap = TestLineToCircle((BoundingLine)area2, (BoundingCircle)area1, pos2, pos1, out projection);
+				else if (area2 is BoundingLine)
+				{
+					overlap = TestLineToCircle((BoundingLine)area2, (BoundingCircle)area1, pos2, pos1, out projection);
+					projection = Vector2.Negate(projection);
+				}
 			}
 			#endregion
 
