@@ -66,16 +66,16 @@ namespace RenraLor
 		/// <param name="handle">The handle flags</param>
 		public void SetAutoHandle(BoundingAutoHandle handle)
 		{
-			// The handle is offset by half the radius, not the full radius; for radius 10 with
-			// Top, Handle.Y is -5.
+			// The handle is offset by the full radius; for radius 10 with
+			// Top, Handle.Y is -10.
 			if ((handle & BoundingAutoHandle.Top) != 0)
-				Handle.Y = Radius * -0.5f;
+				Handle.Y = -Radius;
 			if ((handle & BoundingAutoHandle.Bottom) != 0)
-				Handle.Y = Radius * 0.5f;
+				Handle.Y = Radius;
 			if ((handle & BoundingAutoHandle.Left) != 0)
-				Handle.X = Radius * -0.5f;
+				Handle.X = -Radius;
 			if ((handle & BoundingAutoHandle.Right) != 0)
-				Handle.X = Radius * 0.5f;
+				Handle.X = Radius;
 		}
 	}
 }
