@@ -62,7 +62,17 @@ namespace RenraLor
 
             int size = Cells[0] + Cells[1];
             // Every cell is replaced by a freshly pooled one, so objects added before a resize are
-            // no longer in any cell while their GridCellIndex still points into the array.
+            // gathered from the old cells first and filed again into the new ones afterwards.
+            List<PlatformObject> existing = new List<PlatformObject>();
+            if (_GridCreated)
+            {
+                foreach (GridCell cell in _Grid)
+                {
+                    existing.AddRange(cell.Objects);
+                    cell.Return();
+                }
+                _ObjectCount = 0;
+            }
             Array.Resize<GridCell>(ref _Grid, size);
             for (int g = 0; g < size; g++)
             {
@@ -70,6 +80,12 @@ namespace RenraLor
             }
             
             _GridCreated = true;
+
+            foreach (PlatformObject obj in existing)
+            {
+                obj.GridCellIndex = NoIndex;
+                Add(obj);
+            }
         }
 
         private bool GetCellCoords(int grid, Vector2 worldPosition, out int x, out int y)
