@@ -137,6 +137,27 @@ public class PhysicsTests
 		Assert.Equal(-14.04, walker.FloorAngle.Degrees, 1);
 	}
 
+	// Walking right into a wall stops the walker at its face, popped from the right only, as
+	// HitsWall and the tanks read it to turn round or stop.
+	[Fact]
+	public void WalkerWalkingIntoAWallStopsAndIsPoppedFromThatSide()
+	{
+		PlatformWorld world = NewWorld(40, 30);
+		AddTerrain(world, 40, 30,
+			new TerrainBlock(new Vector2(0, 20), new Vector2(40, 30), false, TerrainRect.ShowLines.All),
+			new TerrainBlock(new Vector2(30, 10), new Vector2(40, 20), false, TerrainRect.ShowLines.All));
+		AdvancedPlatformObject walker = NewWalker(world, new Vector2(25, 20));
+
+		for(int i = 0; i < 120; i++)
+		{
+			walker.FloorVelocity = 3;
+			Frame(world, walker.Position);
+		}
+
+		Assert.InRange(walker.Bound.Right, 29.5f, 30.01f);
+		Assert.Equal(PopState.Right, walker.PopState & (PopState.Left | PopState.Right));
+	}
+
 	[Fact]
 	public void WalkerDroppedIntoLiquidIsSubmergedWithEvents()
 	{

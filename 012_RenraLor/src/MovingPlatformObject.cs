@@ -346,12 +346,13 @@ namespace RenraLor
 
         internal void SetPopState (Vector2 fix)
         {
-            // Each axis that moved more than 0.001 sets both of its direction flags, whatever the
-            // sign of the fix.
-            if (Math.Abs (fix.X) > 0.001f) PopState |= PopState.Left;
-            if (Math.Abs (fix.X) > 0.001f) PopState |= PopState.Right;
-            if (Math.Abs (fix.Y) > 0.001f) PopState |= PopState.Up;
-            if (Math.Abs (fix.Y) > 0.001f) PopState |= PopState.Down;
+            // Each axis that moved more than 0.001 sets one flag from the sign of the fix: Left
+            // and Right name the side pushed from (a wall on the left pushes right), as HitsWall
+            // reads them; Up is an upward push, as from a floor, which the landing check reads.
+            if (fix.X > 0.001f) PopState |= PopState.Left;
+            if (fix.X < -0.001f) PopState |= PopState.Right;
+            if (fix.Y < -0.001f) PopState |= PopState.Up;
+            if (fix.Y > 0.001f) PopState |= PopState.Down;
         }
 
         internal void SetFix (Vector2 fix)
