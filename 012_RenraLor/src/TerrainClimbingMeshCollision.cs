@@ -45,7 +45,7 @@ namespace RenraLor
 				if (boundingArea is BoundingRect)
 					overlap = bound.OverlapProjection(_Bound, out fix);
 				else if (boundingArea is BoundingCircle)
-					overlap = bound.OverlapCircleProjection(bound.Centre, boundingArea.Radius, out fix);
+					overlap = _Bound.OverlapCircleProjection(bound.Centre, boundingArea.Radius, out fix);
 
 				// Only an upward push counts as floor; sideways or downward fixes are dropped and
 				// reset to zero.
