@@ -172,8 +172,8 @@ namespace RenraLor
                         // Each sensor keeps the hit that lies furthest into the direction it is
                         // facing.
                         case SensorType.Floor: if (resultCollision.Y < collisionPoint.Y) { collisionPoint.Y = resultCollision.Y; angle = resultAngle; } break;
-                        case SensorType.LeftWall: if (resultCollision.X < collisionPoint.X) { collisionPoint.X = resultCollision.X; angle = resultAngle; } break;
-                        case SensorType.RightWall: if (resultCollision.X > collisionPoint.X) { collisionPoint.X = resultCollision.X; angle = resultAngle; } break;
+                        case SensorType.LeftWall: if (resultCollision.X > collisionPoint.X) { collisionPoint.X = resultCollision.X; angle = resultAngle; } break;
+                        case SensorType.RightWall: if (resultCollision.X < collisionPoint.X) { collisionPoint.X = resultCollision.X; angle = resultAngle; } break;
                         case SensorType.Ceiling: if (resultCollision.Y > collisionPoint.Y) { collisionPoint.Y = resultCollision.Y; angle = resultAngle; } break;
                         case SensorType.Custom:
                             float curDistance = sensor.Line.LengthYSquared(resultCollision.X);
@@ -236,7 +236,7 @@ namespace RenraLor
                 {
                     // If surfaces push in opposite directions on an axis, the object is wedged;
                     // that axis is set to zero and locked for the rest of the loop.
-                    if (setHorizontal && Math.Sign(resultFix.X) != Math.Sign(fix.X))
+                    if (setHorizontal && resultFix.X != 0 && Math.Sign(resultFix.X) != Math.Sign(fix.X))
                     {
                         fixHorizontal = false;
                         fix.X = 0;
@@ -251,7 +251,7 @@ namespace RenraLor
 
                 if (fixVertical)
                 {
-                    if (setVertical && Math.Sign(resultFix.Y) != Math.Sign(fix.Y))
+                    if (setVertical && resultFix.Y != 0 && Math.Sign(resultFix.Y) != Math.Sign(fix.Y))
                     {
                         fixVertical = false;
                         fix.Y = 0;
