@@ -25,7 +25,7 @@ namespace Calranix.Speech {
         // See if we are looking for a character id
         if (l[0] == '%') {
           // Finish off the current lines
-          if (gather) {
+          if (gather || currentLines.Count > 0) {
             // A '%' with no gathered lines just replaces the pending id.
             if (currentLines.Count > 0) {
               // Dictionary.Add throws if the same character id appears twice.
