@@ -152,6 +152,8 @@ namespace Rasternauts
                             // starts partway in rather than at zero.
                             this._Timer -= this._LoopTarget;
                         }
+                        else
+                            this.SetLoopTarget();
 
                         // Swaps the two copies: the one that was playing becomes the second copy
                         // and fades out while the new _Instance starts from silence.
