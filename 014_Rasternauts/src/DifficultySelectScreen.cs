@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Rasternauts
 {
-    public class DifficultySelectScreen : Screen
+    public partial class DifficultySelectScreen : Screen
     {
         /// <summary>
         /// Description and summary constants follow menu index 0 to 3. Their names are one step
