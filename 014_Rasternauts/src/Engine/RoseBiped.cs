@@ -667,6 +667,7 @@ namespace Rasternauts.Engine
                 // Climbing with any attack other than None turns the head with the torso aim,
                 // except straight up or down, where the torso angle would spin the head sideways.
                 if (_Action.ID == (int)ActionType.Climb
+                    && _Attack != null
                     && _Attack.ID != (int)AttackType.None)
                 {
                     // make head use same aim as torso
