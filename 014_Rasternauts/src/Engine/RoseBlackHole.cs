@@ -403,6 +403,7 @@ namespace Rasternauts.Engine
 			base.Reset();
 			
 			this.SetState(this._DefaultState);
+            this._Timer = 0.0f;
             
             // Lets orbiters be spawned again after a level reset. Objects spawned before are not
             // removed here.
