@@ -211,8 +211,8 @@ namespace Rasternauts.Engine
 
         internal void ToggleLight()
         {
-            // Raster has no partner, so toggling leaves it as it is; the graphics are not
-            // refreshed here.
+            // Raster has no partner, so toggling leaves it as it is; the graphics are then
+            // refreshed.
             switch (_Light)
             {
                 case DoorLight.Red:
@@ -223,6 +223,8 @@ namespace Rasternauts.Engine
                     _Light = DoorLight.Red;
                     break;
             }
+
+            UpdateGraphics();
         }
 
         // Perform additional tasks required to update the graphics
