@@ -395,6 +395,7 @@ namespace Rasternauts.Engine
             if (_Player != null)
             {
                 _Player.Return();
+                _Player = null;
             }
         }
 
