@@ -123,6 +123,7 @@ namespace Rasternauts.Engine
 				// Turning the laser on restarts a full on-period. Turning it off leaves _Timer as
 				// it is, so the next SetState(true) resets it.
 				_Timer = _OnTime;
+				EnableLaser();
 			}
 		}
 
@@ -134,6 +135,7 @@ namespace Rasternauts.Engine
 
 			_State = _DefaultState;
 			_Timer = _DefaultTimer;
+			EnableLaser();
 		}
 
 		internal override void Update(int time, RoseEngine engine)
