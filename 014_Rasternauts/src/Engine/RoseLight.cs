@@ -320,9 +320,9 @@ namespace Rasternauts.Engine
                 _BrokenOffTime = AverageOnTime + RandomNumber.Int(-OnTimeVariance, OnTimeVariance);
             }
 
-            // An unbroken light is forced on here every frame; a broken one is on only while its
+            // An unbroken light follows its state every frame; a broken one is on only while its
             // timer is non-negative.
-            SetLight(!_Broken || !(_BrokenTimer < 0));
+            SetLight(_Broken ? !(_BrokenTimer < 0) : _State);
         }
 
         /// <summary>
