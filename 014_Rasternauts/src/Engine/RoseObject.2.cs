@@ -404,8 +404,9 @@ namespace Rasternauts.Engine
             {
                 _Use = SwitchUseState.Once;
             }
-            // The light is not updated here, only the flame.
+            // The light and the flame follow the restored state.
             Flame.Paused = !_State;
+            Light.Hidden = !_State;
         }
         #endregion Inherited Methods
 
