@@ -174,14 +174,15 @@ namespace Rasternauts.Engine
                     if (!(obj is RoseBiped))
                     {
                         ((RoseCharacter)obj).SetDefeated(engine, CharacterDefeated.Shatter | CharacterDefeated.ConvertToToken);
-                        // Removed from the world here, then ClearList below returns non-Loaded
-                        // objects to the pool and empties the list.
+                        // Removed from the world here and returned to the pool if not Loaded; it
+                        // is dropped from the list below.
                         _World.RemoveObject(obj);
+                        if (!obj.Loaded) obj.Return();
                     }
                 }
-                // Bipeds are skipped above but still removed from _NPCs here, so the manager stops
-                // updating them although they were not taken out of the world.
-                ClearList(_NPCs);
+                // Bipeds are skipped above and stay in _NPCs, so the manager keeps updating them
+                // while they remain in the world.
+                _NPCs.RemoveAll(npc => !(npc is RoseBiped));
                 // Prevent projectiles from damaging anyone.
                 for (int index = 0; index < _Projectiles.Count; index++)
                     ((RoseProjectile)_Projectiles[index]).DestroyNonPlayer(engine);
