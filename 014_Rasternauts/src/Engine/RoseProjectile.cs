@@ -437,9 +437,9 @@ namespace Rasternauts.Engine
 
 			// The half-arc grows with the shard count. For example, 3 shards give a half-arc of 5
 			// + 15 = 20°, a step of 40/2 = 20°, and shards at -20°, 0° and +20°.
-			Angle fullSpread = Angle.FromDegrees(ShrapnelSpread + (_ImpactCount * ShrapnelSpread));
-			// With exactly one shard this divides by zero.
-			Angle step = (fullSpread * 2d) / (double)(_ImpactCount - 1); // 2 times arc spread distributed over _ImpactCount shards
+			Angle fullSpread = _ImpactCount > 1 ? Angle.FromDegrees(ShrapnelSpread + (_ImpactCount * ShrapnelSpread)) : Angle.Zero;
+			// A single shard flies straight along the impact angle.
+			Angle step = _ImpactCount > 1 ? (fullSpread * 2d) / (double)(_ImpactCount - 1) : fullSpread; // 2 times arc spread distributed over _ImpactCount shards
 			float speed = initialVelocity.Length();
 			float length = _Length * ShrapnelSize;
 			float radius = _Radius * ShrapnelSize;
@@ -493,7 +493,8 @@ namespace Rasternauts.Engine
 				{
 					// Distances are compared as squares, which keeps the order while skipping the
 					// square root.
-					float shortestDistance = 0f;
+					float shortestDistance = float.MaxValue;
+					if (_HomingTarget != null && !_HomingTarget.Active) _HomingTarget = null;
 					List<PlatformObject> nearbyObjects = engine.World.Physical.GetNearbyObjects(Position, Physical.Layer, HomingDistance);
 					foreach (PlatformObject obj in nearbyObjects)
 					{
