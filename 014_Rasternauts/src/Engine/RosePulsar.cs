@@ -100,10 +100,14 @@ namespace Rasternauts.Engine
                     _Timer += time;
                     if (_Timer >= _PulseRate)
                     {
-                        Pulse(engine);
-                        // Pulse sets _Timer to WaitTime just before this line, so the modulo is
-                        // applied to that cooldown value.
-                        _Timer %= _PulseRate;
+                        int remainder = _Timer % _PulseRate;
+                        if (_State)
+                        {
+                            Pulse(engine);
+                        }
+                        // Pulse sets _Timer to WaitTime, so the remainder taken before it is
+                        // restored here.
+                        _Timer = remainder;
                     }
                 break;
             }
