@@ -249,9 +249,8 @@ namespace Rasternauts.Engine {
         private void SetWorkingStations(bool working, float[] stations, bool setDefault = false) {
             // Continously work
             _Stations = stations;
-            // This chained assignment already sets the default working flag, whatever setDefault
-            // is.
-            _Working = _DefaultWorking = working;
+            // The default working flag is only set when setDefault is true.
+            _Working = working;
             if (setDefault) {
                 _DefaultWorking = working;
                 _DefaultStations[0] = stations[0];
