@@ -471,6 +471,7 @@ namespace Rasternauts.Engine
             }
 
             this.Reset();
+            this.InstructionStarted = false;
             
             this.Cancelled = true;
         }
