@@ -121,7 +121,7 @@ namespace Rasternauts.Engine
         private bool HasSpawnsRemaining(DifficultyLevel difficulty)
         {
             bool hasSpawnsLeft;
-            // With ChangeMaxSpawns, Easy only spawns while the count is still at its full default,
+            // With ChangeMaxSpawns, Easy allows one spawn fewer by needing more than 1 left,
             // Extreme allows one extra spawn by accepting 0, and other levels need at least 1
             // left.
             if ((_DifficultyFlag & DifficultyFlag.ChangeMaxSpawns) != 0)
@@ -129,7 +129,7 @@ namespace Rasternauts.Engine
                 switch (difficulty)
                 {
                     case DifficultyLevel.Easy:
-                        hasSpawnsLeft = _SpawnsRemaining >= _DefaultSpawns;
+                        hasSpawnsLeft = _SpawnsRemaining > 1;
                         break;
                     case DifficultyLevel.Extreme:
                         hasSpawnsLeft = _SpawnsRemaining >= 0;
