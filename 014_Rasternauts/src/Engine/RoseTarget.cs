@@ -213,13 +213,15 @@ namespace Rasternauts.Engine
 			target._Script = script;
 			target._Flag = flag;
 			target._FlagBit = flagBit;
+			target._DefaultState = state;
+			target._DefaultDirection = direction;
 
 			return target;
 			}
 
 		/// <summary>
-		/// The loaded state and direction are not kept as the defaults, so a reset restores the
-		/// initial field values and not the ones from the level file.
+		/// The loaded state and direction are kept as the defaults, so a reset restores the
+		/// ones from the level file.
 		/// </summary>
 		internal override void Reset()
 			{
