@@ -15,7 +15,7 @@ namespace Rasternauts.Engine
     /// which action to show and whose tile (1,0) is rewritten with the button frame for the current
     /// pad layout.
     /// </summary>
-    internal class RoseTilemap : Tilemap
+    internal partial class RoseTilemap : Tilemap
     {
         private const int SmallTile = 64;
         private const int LargeTile = 128;
