@@ -169,10 +169,10 @@ internal class RoseArea
     internal void Reset()
     {
         for (var i = 0; i < Objects; i++)
-            _Objects[i].Reset();
+            _Objects[i]?.Reset();
 
         for (var i = 0; i < NPCs; i++)
-            _NPCs[i].Reset();
+            _NPCs[i]?.Reset();
 
         for (var i = 0; i < Tokens; i++)
             _Tokens[i].Reset();
@@ -302,10 +302,10 @@ internal class RoseArea
     public void Clear()
     {
         foreach (var obj in _Objects)
-            obj.Return();
+            obj?.Return();
 
         foreach (var npc in _NPCs)
-            npc.Return();
+            npc?.Return();
 
         foreach (var token in _Tokens)
             token.Return();

@@ -238,6 +238,8 @@ namespace Rasternauts.Engine
             // Level tokens are placed with no gravity, and the zero mass is set afterwards,
             // overriding the mass Setup gives Stable tokens.
             RoseToken token = RoseToken.Get(true, TokenType.Stable, new Vector2(x, y));
+            if (token == null)
+                return null;
             token.SetLayer(layer);
             // The stored frame replaces the random one Setup picked and also sets the matching
             // spark colour.
