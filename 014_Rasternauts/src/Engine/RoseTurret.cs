@@ -158,8 +158,8 @@ namespace Rasternauts.Engine
                 FireMode.Always);
 
             // The arguments go in as (duration, interval, start timer), so the default gives a
-            // 1000 ms duration, a 1000 ms interval and a 1000 ms start.
-            SetFireTiming(DefaultFireInterval, DefaultFireDuration, DefaultFireInterval);
+            // 0 ms duration, a 1000 ms interval and a 1000 ms start.
+            SetFireTiming(DefaultFireDuration, DefaultFireInterval, DefaultFireInterval);
 
             //Finalise
             SetAction((Int32)ActionType.Aim, 0D, false);
@@ -212,6 +212,7 @@ namespace Rasternauts.Engine
                 case RotateSpeed.Medium: rotateSpeedMod = MediumRotateSpeed; break;
                 case RotateSpeed.Fast: rotateSpeedMod = FastRotateSpeed; break;
                 case RotateSpeed.VeryFast: rotateSpeedMod = VeryFastRotateSpeed; break;
+                case RotateSpeed.Instant: rotateSpeedMod = 0f; break;
                 default: rotateSpeedMod = MediumRotateSpeed; break;
             }
             // Turns the fraction of a circle into an angle per second, e.g. Medium is 0.5 of
@@ -531,7 +532,7 @@ namespace Rasternauts.Engine
                 if (_FireTimer < 0 && _FireType == FireType.Intervals)
                 {
                     // Time elapsed in the current burst, from 0 up to _FireDuration.
-                    Int32 overDrawn = _FireDuration - Math.Abs(_FireTimer);
+                    Int32 overDrawn = Math.Abs(_FireTimer);
                     if (overDrawn >= 0 && overDrawn < FlameSlowDownTime)
                     {
                         //Slow up to start position. Careful here :)
