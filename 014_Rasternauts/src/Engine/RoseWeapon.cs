@@ -344,7 +344,7 @@ namespace Rasternauts.Engine
         {
             // Clamped between the minimum upgrade and MaxLevel. Ammo level follows the upgrade
             // level.
-            this._AmmoLevel = this._UpgradeLevel = Math.Max(Math.Min(level, this.MaxLevel), this._MinimumUpgrade);
+            this._AmmoLevel = this._UpgradeLevel = Math.Min(Math.Max(level, this._MinimumUpgrade), this.MaxLevel);
             this._ShotsReady = this.WeaponFiring.FireLimit;
         }
 
@@ -375,7 +375,7 @@ namespace Rasternauts.Engine
 
         internal void Reset()
         {
-            this._UpgradeLevel = this._MinimumUpgrade;
+            this._UpgradeLevel = Math.Min(this._MinimumUpgrade, this.MaxLevel);
             this._ShotsReady = this.WeaponFiring.FireLimit;
             this.Modifier = this._DefaultModifier;
             this._KickTimer = 0;
