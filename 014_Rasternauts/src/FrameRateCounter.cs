@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
-public class FrameRateCounter : DrawableGameComponent
+public partial class FrameRateCounter : DrawableGameComponent
 {
     ContentManager content;
     SpriteBatch spriteBatch;
