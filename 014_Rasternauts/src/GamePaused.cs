@@ -11,7 +11,7 @@ namespace Rasternauts
     /// <summary>
     /// The pause screen and menu
     /// </summary>
-    public class GamePaused : GameStateComponent
+    public partial class GamePaused : GameStateComponent
     {
         //State
         private int MenuItem;
