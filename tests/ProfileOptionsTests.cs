@@ -90,6 +90,12 @@ public class ProfileOptionsTests
 		Assert.Equal(DifficultyLevel.Hard, RoseDifficulty.Difficulty);
 		Assert.True(File.Exists(GameProfile.Path + "/Saved Characters.sav"));
 		Assert.True(File.Exists(GameProfile.Path + "/Saved Progress.sav"));
+
+		// A file written again holds only the new, shorter data.
+		Assert.True(GameProfile.OpenForWriting("Saved Progress.sav", out BinaryWriter writer));
+		writer.Write((byte)1);
+		writer.Close();
+		Assert.Equal(1, new FileInfo(GameProfile.Path + "/Saved Progress.sav").Length);
 		BackToTheTitle();
 	}
 
@@ -180,6 +186,17 @@ public class ProfileOptionsTests
 		Assert.DoesNotContain("doomed", GameProfile.GetProfileNames());
 		Assert.False(Directory.Exists(folder));
 		Assert.False(GameProfile.IsActive);
+
+		// A folder named with capitals is selected by its listed name, and an index that names no
+		// profile deletes nothing (not the saves folder).
+		string kept = Path.Combine(Path.GetDirectoryName(folder), "Kept");
+		Directory.CreateDirectory(kept);
+		GameProfile.Initialise();
+		Assert.True(GameProfile.SelectProfile(GameProfile.GetProfileNames().IndexOf("Kept")));
+		Assert.Equal("Kept", GameProfile.Name);
+		Assert.False(GameProfile.DeleteProfile(-1));
+		Assert.True(Directory.Exists(kept));
+		Assert.True(GameProfile.DeleteProfile(GameProfile.GetProfileNames().IndexOf("Kept")));
 
 		_Fixture.Run(() => Game.ProfileSelect.GoBack());
 		Assert.True(_Fixture.FramesUntil(() => Game.CurrentGameState == GameState.FrontEnd, 100));

@@ -251,11 +251,10 @@ namespace Rasternauts
 			}
 			else
 			{
-				// The profile name will be checked for extra spaces and converted to
-				// all lowercase before checking if the profile exists.
-				// This generally fixes the problem about saves at the expense
-				// of potentially loading the wrong profile by accident.
-				name = name.Trim().ToLower();
+				// The profile name will be checked for extra spaces
+				// before checking if the profile exists.
+				// This generally fixes the problem about saves.
+				name = name.Trim();
 				path = GameProfile.BuildPath(name);
 
 				if (System.IO.Directory.Exists(path))
@@ -429,7 +428,7 @@ namespace Rasternauts
 
 			bool success = false;
 
-			if (System.IO.Directory.Exists(path))
+			if (!string.IsNullOrEmpty(profileName) && System.IO.Directory.Exists(path))
 			{
 				try
 				{
@@ -520,7 +519,7 @@ namespace Rasternauts
 					Directory.CreateDirectory(GameProfile._ProfilePath);
 				}
 
-				writer = new BinaryWriter(File.OpenWrite(resultPath));
+				writer = new BinaryWriter(File.Create(resultPath));
 				success = true;
 			}
 			catch (UnauthorizedAccessException exception)
