@@ -11,7 +11,7 @@ namespace Rasternauts
     /// Base for game states. Enter shows the component (drawn only if Drawable) and fades the
     /// engine view according to _EngineDisplay; NoChange leaves the fade as it is.
     /// </summary>
-    public class GameStateComponent : DrawableGameComponent
+    public partial class GameStateComponent : DrawableGameComponent
     {
         public const int EnterCodeNormal = 0;
         public const int EnterCodeBack = 1;
