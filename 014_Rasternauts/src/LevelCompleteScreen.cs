@@ -5,7 +5,7 @@ namespace Rasternauts
 	/// <summary>
 	/// The GUI screen for announcing the complete status of the level
 	/// </summary>
-	public class LevelCompleteScreen : Screen
+	public partial class LevelCompleteScreen : Screen
 	{
 		private Label _LevelComplete;
 
