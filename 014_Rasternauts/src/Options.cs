@@ -594,6 +594,7 @@ namespace Rasternauts
             SetSpeechSpeed(true);
             SetHudPosition(0, 0, 0);
             SetMomentum(false);
+            SetVibration(true);
 
             DisplayControlsOnPlaying = true;
 
@@ -605,7 +606,7 @@ namespace Rasternauts
             SetKeyboardControls(Rasternauts.Gui.KeyboardSettings.Reset());
 
             // The gadgets are refreshed after applying the defaults, so the menu shows them.
-            // Rumble is shown as true, although SetVibration is not called here.
+            // Rumble is shown as true, matching the SetVibration call above.
             Rasternauts.Gui.AudioSettings.SetValues(_SfxVolume, _MusicVolume);
             Rasternauts.Gui.VisualSettings.SetValues((_QuickSpeechSpeed ? 1 : 0), 
                 _BackgroundDetail);
