@@ -10,7 +10,7 @@ namespace Rasternauts
     /// <summary>
     /// The screen that appears before the user logs in or when logged out
     /// </summary>
-    public class TitleScreen : Screen
+    public partial class TitleScreen : Screen
     {
         //Constants
         private const int LogoFadeTime = 1500;
