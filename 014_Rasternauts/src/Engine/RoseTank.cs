@@ -985,9 +985,10 @@ internal class RoseTank : RoseLand
 			tankType = TankType.Robot;
 		}
 
-		// Get returns null when the pool yields no tank, and the next line dereferences the result
-		// without a check.
+		// Get returns null when the pool yields no tank, and then no tank is loaded.
 		RoseTank tank = RoseTank.Get(tankType, speed, weapon, rotateMode);
+		if(tank == null)
+			return null;
 		tank.SetBehaviour(moving, ignoreEdges, moveReaction, aimReaction, attackReaction);
 		// Only a rotating turret takes its start aim from the level orientation; fixed modes set
 		// the aim from Orientation or Angle.Up inside ActionAim.

@@ -1864,13 +1864,15 @@ namespace Rasternauts.Engine
         {
             // Get already runs Setup with defaults. Here Setup runs again with the four bytes from
             // the stream, read in the order behaviour, alertness, reaction, fireball, which must
-            // match the written format. Get returns null when the pool is empty, and this line
-            // does not check for it.
+            // match the written format. Get returns null when the pool is empty, and then no
+            // vectornaut is loaded.
             RoseVectornaut vector = Get((VectornautType)subType);
             IdleBehaviour behaviour = (IdleBehaviour)stream.ReadByte();
             Alertness alertness = (Alertness)stream.ReadByte();
             Reaction reaction = (Reaction)stream.ReadByte();
             FireballType attack = (FireballType)stream.ReadByte();
+            if (vector == null)
+                return null;
 
             vector.Setup((VectornautType)subType, behaviour, alertness, reaction, attack);
             vector.Physical.FocusRules = FocusRules.NoUpdate;
