@@ -83,9 +83,9 @@ namespace Rasternauts.Engine
         /// </summary>
         private enum HideWeapon
         {
-            AlwaysHare = 0,
-            NeverHare,
-            AlwaysPare
+            Always = 0,
+            Never,
+            AlwaysWithGunArm
         }
 
         protected Sprite GunArm
@@ -192,12 +192,12 @@ namespace Rasternauts.Engine
 
         internal void SetCharacter(int character)
         {
-            bool hasWeapon = false;
-            // Ids of 100 and above select the same character as id minus 100, but with the weapon
-            // flag set. For example, 103 gives character 3 with hasWeapon true.
+            bool unarmed = false;
+            // Ids of 100 and above select the same character as id minus 100, but unarmed. For
+            // example, 103 gives character 3 with unarmed true.
             if (character >= 100)
             {
-                hasWeapon = true;
+                unarmed = true;
                 character -= 100;
             }
             _SubType = (byte)character;
@@ -212,9 +212,9 @@ namespace Rasternauts.Engine
 
             _Weapon = new RoseWeapon(WeaponGroup.Raster, CharacterData[character].Weapon);
 
-            // The stored flag is the inverse of the offset marker: ids below 100 start with
-            // _HasWeapon true, and ids of 100 and above start with it false.
-            _HasWeapon = !hasWeapon;
+            // Ids below 100 start with _HasWeapon true, and ids of 100 and above start with it
+            // false.
+            _HasWeapon = !unarmed;
 
             // Sheets with six or more sprite layers carry a separate gun arm layer, and that
             // switches on analogue aiming. GunArm and Bubble read their layer index from this
@@ -519,15 +519,15 @@ namespace Rasternauts.Engine
         {
             switch (weaponState)
             {
-                case (int)HideWeapon.AlwaysHare:
+                case (int)HideWeapon.Always:
                     _HasWeapon = false;
                     _HideGunArm = false;
                     break;
-                case (int)HideWeapon.NeverHare:
+                case (int)HideWeapon.Never:
                     _HasWeapon = true;
                     _HideGunArm = false;
                     break;
-                case (int)HideWeapon.AlwaysPare:
+                case (int)HideWeapon.AlwaysWithGunArm:
                     _HasWeapon = false;
                     _HideGunArm = true;
                     break;
