@@ -316,7 +316,7 @@ namespace Rasternauts.Engine {
                         }
                     } else if (Visual.Visible) {
                         bool teleport = false;
-                        bool searching = (this.Physical as AdvancedPlatformObject).PlatformMode == PlatformMode.Floor;
+                        bool onFloor = (this.Physical as AdvancedPlatformObject).PlatformMode == PlatformMode.Floor;
                         // Periodically look for the player
                         if (playerDist >= PlayerAttentionRange) {
                             // The attention timer only runs down while the player is at least 5
@@ -325,7 +325,7 @@ namespace Rasternauts.Engine {
                             if (_CaptiveTimer < 0) {
                                 //
                                 // Look around
-                                if (searching && _TeleportTimer <= 0) {
+                                if (onFloor && _TeleportTimer <= 0) {
                                     SetAction((int)ScientistAction.Teleport, 0.0, false);
                                     teleport = true;
                                 }
@@ -336,7 +336,7 @@ namespace Rasternauts.Engine {
                         }
                         //
                         // Does the player seem close enough to turn around
-                        if (searching && !teleport && playerDist >= PlayerMinRange) {
+                        if (onFloor && !teleport && playerDist >= PlayerMinRange) {
                             if (_Orientation.FacesLeft() && playerX > this.Position.X) {
                                 SetAction((int)RoseLand.ActionType.Stand, Angle.Right, false);
                             } else if (_Orientation.FacesRight() && playerX < this.Position.X) {

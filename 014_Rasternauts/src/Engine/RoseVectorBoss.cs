@@ -307,14 +307,14 @@ namespace Rasternauts.Engine
             ExplosionSize = RoseEffectsManager.EffectSize.Big;
 
             // Physical member
-            AdvancedPlatformObject asteroiddphysical = (AdvancedPlatformObject)Physical;
+            AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
             Visual = new CompositeSprite(_Texture, BlendState.Additive, SamplerState.LinearClamp);
             Visual.Mode = LanviVioObject.RenderMode.Object;
             _CollisionDamage = new HitPoints(1f);
-            asteroiddphysical.CarrierSupport |= CarrierSupport.Carrier;
-            asteroiddphysical.WorldBoundary = PlatformBoundary.Horizontal;
-            asteroiddphysical.CollisionSupport = CollisionSupport.Report | CollisionSupport.Object | CollisionSupport.Terrain | CollisionSupport.TopOnly;
-            asteroiddphysical.PopLock = true;
+            physical.CarrierSupport |= CarrierSupport.Carrier;
+            physical.WorldBoundary = PlatformBoundary.Horizontal;
+            physical.CollisionSupport = CollisionSupport.Report | CollisionSupport.Object | CollisionSupport.Terrain | CollisionSupport.TopOnly;
+            physical.PopLock = true;
 
             _Weapon = null;
             _ReelWhenHit = false;
@@ -1270,14 +1270,14 @@ namespace Rasternauts.Engine
         {
             Boolean attacked = false;
             AdvancedPlatformObject asPhysical = (AdvancedPlatformObject)Physical;
-            Boolean noPlatformMode = (asPhysical.PlatformMode == PlatformMode.Floor);
+            Boolean onFloor = (asPhysical.PlatformMode == PlatformMode.Floor);
 
             // Once charged, the boss only jumps when it is walking. In the air it keeps blocking
             // until it lands, so the jump and the timer reset wait for the ground.
             if (_AttackTimer >= patternTime)
             {
                 // Jump when walking, otherwise wait until landed
-                if (noPlatformMode)
+                if (onFloor)
                 {
                     SetAction((Int32)ActionType.Jump);
                     // Reduce attack timer
@@ -1312,7 +1312,7 @@ namespace Rasternauts.Engine
 
                 // The boss blocks other actions while airborne or climbing, and leaves them free
                 // only while walking.
-                blocking = !noPlatformMode;
+                blocking = !onFloor;
             }
 
             return attacked;
