@@ -93,14 +93,14 @@ namespace Calranix.Speech {
       Refresh(gui, x, y);
       if (_Hidden) return;
       // Get the colors
-      var fore = Color.Multiply(GetColor(ColorElement.Main, ColorType.Background), parentFade * _FadeValue);
-      var back = Color.Multiply(GetColor(ColorElement.Main, ColorType.Text), parentFade * _FadeValue);
+      var bubbleColor = Color.Multiply(GetColor(ColorElement.Main, ColorType.Background), parentFade * _FadeValue);
+      var textColor = Color.Multiply(GetColor(ColorElement.Main, ColorType.Text), parentFade * _FadeValue);
       var font = GetFont();
       Rectangle r = _Area;
       r.X += x; r.Y += y;
       // Render to the GUI
       gui.BeginSprites(BlendState, SamplerState);
-      gui.Skin.Graphics.Render(gui, r, fore, GuiSkinDisplay.Background);
+      gui.Skin.Graphics.Render(gui, r, bubbleColor, GuiSkinDisplay.Background);
       if (Arrow != null) {
         // Draw the arrow pointing at the character
         float arrowX = r.X, arrowY = r.Y;
@@ -120,10 +120,10 @@ namespace Calranix.Speech {
         } else {
           arrowY += r.Height - ArrowOverlap;
         }
-        gui.SpriteBatch.Draw(Arrow, new Vector2(arrowX, arrowY), null, fore, 
+        gui.SpriteBatch.Draw(Arrow, new Vector2(arrowX, arrowY), null, bubbleColor, 
           0, Vector2.Zero, 1, flip, 0);
       }
-      Text.Render(gui, r.X + BorderSize, r.Y + BorderSize, font, back);
+      Text.Render(gui, r.X + BorderSize, r.Y + BorderSize, font, textColor);
       if (_ShowNotifier) {
         var image = gui.Skin.GetImage(Speech.NotifyImage);
         if (image != null) {

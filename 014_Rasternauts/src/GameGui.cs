@@ -193,9 +193,9 @@ namespace Rasternauts
 
             Cursor = _Gui.AddCursor();
 
-            Calranix.GUI.Panel scrnamepanel = new Panel("ScreenNamePanel", _Gui.TitleSafeArea.Width, 25, GuiSkinDisplay.Background);
-            _Gui.AddPanel(scrnamepanel);
-            _ScreenName = new Label("", "", "Help", 0, 0, scrnamepanel.Area.Width, scrnamepanel.Area.Height, GuiFormat.Right, scrnamepanel);
+            Calranix.GUI.Panel screenNamePanel = new Panel("ScreenNamePanel", _Gui.TitleSafeArea.Width, 25, GuiSkinDisplay.Background);
+            _Gui.AddPanel(screenNamePanel);
+            _ScreenName = new Label("", "", "Help", 0, 0, screenNamePanel.Area.Width, screenNamePanel.Area.Height, GuiFormat.Right, screenNamePanel);
             _ScreenName.ColorElement = ColorElement.Item;
 
             // // // 

@@ -86,9 +86,9 @@ namespace Rasternauts
         public void UpdateMenu(bool fromFrontEnd, bool cheatMode)
         {
             // Refresh the auto-sign-in toggle
-            bool ausi = GameIni.Settings.ReadBool("profile.autosignin");
+            bool autoSignIn = GameIni.Settings.ReadBool("profile.autosignin");
             // Maps the stored flag to the value index: true shows Yes, false shows No.
-            _AutoSignIn.SetValue(ausi ? 1 : 0);
+            _AutoSignIn.SetValue(autoSignIn ? 1 : 0);
         }
 
         public override void EventHandler(GuiEvent guiEvent, object game)

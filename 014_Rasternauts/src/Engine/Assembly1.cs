@@ -790,11 +790,11 @@ namespace Rasternauts
             controls.SetValue(0);
             Menu.AddItem(controls);
 
-            TextValueMenuItem mpness = new TextValueMenuItem("Player Movement", (int)MenuOption.Momentum);
-            mpness.Values.Add("Gripped");
-            mpness.Values.Add("Slippery");
-            mpness.SetValue(0);
-            Menu.AddItem(mpness);
+            TextValueMenuItem momentumItem = new TextValueMenuItem("Player Movement", (int)MenuOption.Momentum);
+            momentumItem.Values.Add("Gripped");
+            momentumItem.Values.Add("Slippery");
+            momentumItem.SetValue(0);
+            Menu.AddItem(momentumItem);
 
             Menu.AddItem(new MenuItem("Define Controls", (int)MenuOption.ChangeControls));
 

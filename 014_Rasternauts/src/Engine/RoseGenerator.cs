@@ -159,8 +159,7 @@ namespace Rasternauts.Engine
             float scaleY = stream.ReadFloat();
 
             // Build the generator.
-            RoseGenerator zone = new RoseGenerator(spawnType, profile, useAngle, orientation, angle, rate, concurrentSpawns, scaleY, total, rolling, defaultTimer);
-            return zone;
+            return new RoseGenerator(spawnType, profile, useAngle, orientation, angle, rate, concurrentSpawns, scaleY, total, rolling, defaultTimer);
         }
     }
 }

@@ -126,27 +126,27 @@ namespace Rasternauts.Engine
 
         internal void SetupGeometry(GeometryType geomType)
         {
-            MovingPlatformObject spt = this.Physical as MovingPlatformObject;
+            MovingPlatformObject physical = this.Physical as MovingPlatformObject;
             switch (geomType)
             {
             case GeometryType.Homer:
                 this._Health = new HitPoints(CharHealth);
                 this.TopSpeed = CharHomerSpeed;
                 this._Acceleration = CharAcceleration;
-                spt.CollisionSupport = CharCollision;
-                spt.FocusRules = FocusRules.NoUpdate;
-                spt.BoundingArea = _BoundArea[0];
-                spt.Mass = CharMass;
+                physical.CollisionSupport = CharCollision;
+                physical.FocusRules = FocusRules.NoUpdate;
+                physical.BoundingArea = _BoundArea[0];
+                physical.Mass = CharMass;
                 break;
 
             case GeometryType.Buzzer:
                 this._Health = new HitPoints(CharHealth);
                 this.TopSpeed = CharBuzzerSpeed;
                 this._Acceleration = CharAcceleration;
-                spt.CollisionSupport = CharCollision;
-                spt.FocusRules = FocusRules.NoUpdate;
-                spt.BoundingArea = _BoundArea[0];
-                spt.Mass = CharMass;
+                physical.CollisionSupport = CharCollision;
+                physical.FocusRules = FocusRules.NoUpdate;
+                physical.BoundingArea = _BoundArea[0];
+                physical.Mass = CharMass;
                 break;
 
             // Brute keeps the base collision and leaves mass as it was, unlike the other
@@ -155,30 +155,30 @@ namespace Rasternauts.Engine
                 this._Health = new HitPoints(CharBruteHealth);
                 this.TopSpeed = CharBruteSpeed;
                 this._Acceleration = CharAcceleration;
-                spt.CollisionSupport = CharBaseCollision;
-                spt.FocusRules = FocusRules.NoUpdate;
-                spt.BoundingArea = _BoundArea[1];
+                physical.CollisionSupport = CharBaseCollision;
+                physical.FocusRules = FocusRules.NoUpdate;
+                physical.BoundingArea = _BoundArea[1];
                 break;
 
             // Zero acceleration sends Move to the base implementation; the focus rules stay the
             // normal ones.
             case GeometryType.Invincible:
                 this._Health = HitPoints.Invincible;
-                spt.CollisionSupport = CharCollision;
+                physical.CollisionSupport = CharCollision;
                 this.TopSpeed = CharHomerSpeed;
                 this._Acceleration = 0;
-                spt.FocusRules = FocusRules.NoUpdate;
-                spt.BoundingArea = _BoundArea[1];
+                physical.FocusRules = FocusRules.NoUpdate;
+                physical.BoundingArea = _BoundArea[1];
                 break;
 
             case GeometryType.Shard:
             // Shard and Ricochet never set TopSpeed, so they keep whatever value they already had.
             case GeometryType.Ricochet:
                 this._Health = new HitPoints(CharHealth);
-                spt.CollisionSupport = CharCollision;
+                physical.CollisionSupport = CharCollision;
                 this._Acceleration = 0;
-                spt.BoundingArea = _BoundArea[2];
-                spt.Mass = CharMass;
+                physical.BoundingArea = _BoundArea[2];
+                physical.Mass = CharMass;
                 break;
 
             default:

@@ -666,7 +666,7 @@ namespace Rasternauts.Engine
                 AdvancedPlatformObject physical = (AdvancedPlatformObject)Physical;
                 // The hurt and death facing is opposite to the current horizontal velocity. A
                 // velocity of zero counts as moving right and gives Left.
-                Angle character180 = physical.Velocity.X < 0 ? Angle.Right : Angle.Left;
+                Angle hurtFacing = physical.Velocity.X < 0 ? Angle.Right : Angle.Left;
                 if (damage != HitPoints.None && _ShieldTimer <= 0)
                 {
                     bool knockback;
@@ -698,14 +698,14 @@ namespace Rasternauts.Engine
                         Visual.StopFlash();
                         _Shielded = false;
                         SetInvulnerable(false);
-                        SetAction((int)RoseLand.ActionType.Reel, (double)character180, false);
+                        SetAction((int)RoseLand.ActionType.Reel, (double)hurtFacing, false);
 
                         engine.World.Audio.PlaySound(RoseSoundCategory.Pain, _PainSfx, Position);
                     }
                     else if (_Tokens > 0)
                     {
                         LoseTokens(engine);
-                        SetAction((int)RoseLand.ActionType.Reel, (double)character180, false);
+                        SetAction((int)RoseLand.ActionType.Reel, (double)hurtFacing, false);
 
                         engine.World.Audio.PlaySound(RoseSoundCategory.Pain, _PainSfx, Position);
 
@@ -719,7 +719,7 @@ namespace Rasternauts.Engine
                         // the player is killed.
                         KnockBack(angle, 1, true);
 
-                        Kill(engine, PlayerDeathTimer, character180, CharacterDefeated.Explode);
+                        Kill(engine, PlayerDeathTimer, hurtFacing, CharacterDefeated.Explode);
                     }
                 }
             }
