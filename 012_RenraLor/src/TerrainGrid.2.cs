@@ -1,7 +1,0 @@
-#region Using Statements
-using AllaLin;
-#endregion
-
-namespace RenraLor
-{
-}
