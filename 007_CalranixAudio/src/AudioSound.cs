@@ -262,7 +262,7 @@ namespace Calranix.Audio
 
         #endregion
 
-        private static Calranix.Pool.Pool<AudioSound> _Pool = new Pool.Pool<AudioSound>(250, true, true, false);
+        private static Calranix.Pool.Pool<AudioSound> _Pool = new Pool.Pool<AudioSound>(PoolSize, true, true, false);
         public static Calranix.Pool.PoolMetric GetPoolMetrics()
         {
             return _Pool.GetMetrics();

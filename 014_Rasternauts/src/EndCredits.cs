@@ -124,11 +124,11 @@ namespace Rasternauts
                         Rasternauts.Gui.EndCredits.HideCredit(_CurrentCredit);
                         _CurrentCredit++;
 
-                        if (_CurrentCredit < 13)
+                        if (_CurrentCredit < TotalCredits)
                         {
                             _State = State.PreCredits;
-                            // A 500 ms blank gap (PreCreditTime) comes before each later credit.
-                            _Timer = 500;
+                            // A 500 ms blank gap comes before each later credit.
+                            _Timer = PreCreditTime;
                         }
                         else
                         {

@@ -153,7 +153,7 @@ namespace Rasternauts.Engine
 
                     this.Visual.Color = Color.FromNonPremultiplied(200, 40, 40, 255);
                     this.Spiral.Scale = new Vector2(SmallSpiralScale);
-                    this._RotateSpeed = Angle.FromDegrees(-90.0f);
+                    this._RotateSpeed = Angle.FromDegrees(SmallSpiralRotateSpeed);
 
                     break;
             }

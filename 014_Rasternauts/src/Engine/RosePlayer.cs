@@ -12,7 +12,7 @@ namespace Rasternauts.Engine
 
     internal class RosePlayer : RoseBiped
     {
-        public static bool UseHighMomentum = false;
+        public static bool UseHighMomentum = DefaultHighMomentum;
 
         private const float CharTopSpeed = 8;
         private const float CharSprintSpeed = 12;
@@ -177,15 +177,15 @@ namespace Rasternauts.Engine
                 physical.WorldBoundary |= PlatformBoundary.UseTempLockArea;
 
                 Light = RoseLight.CreateLight(RoseLight.LightGraphics.Raster, RoseLight.LightType.Point, RoseLight.LightSize.Small);
-                ((Sprite)Light).Scale = new Vector2(12);
+                ((Sprite)Light).Scale = new Vector2(VisibleRadius);
                 Light.Mode = LanviVioObject.RenderMode.Light;
                 Light.Color = new Color(128, 128, 128, 128);
-                LightOffset = new Vector2(0, -1);
+                LightOffset = new Vector2(0, VisibilityOffset);
             }
 
             SetBubble(false);
 
-            physical.Mass = 1;
+            physical.Mass = CharMass;
 
             Pad = pad;
         }

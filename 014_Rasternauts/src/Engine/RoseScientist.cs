@@ -68,7 +68,7 @@ namespace Rasternauts.Engine {
         /// </summary>
         public RoseScientist/*Member Function*/(bool freed, byte subType) {
             // Set Primary Attributes
-            SetCharacteristics(true, 3.0f, 7.0f, 8.0f, 2.0f);
+            SetCharacteristics(true, CharTopSpeed, CharSprintSpeed, CharAcceleration, CharJumpHeight);
             _SubType = subType;
             // _SubType must be set before this call, because the torso offset is picked from it.
             CalculateTorsoOffset();
@@ -84,7 +84,7 @@ namespace Rasternauts.Engine {
             //
             // Light
             this.Light = RoseLight.CreateLight(RoseLight.LightGraphics.Raster, RoseLight.LightType.Point, RoseLight.LightSize.Small);
-            ((Sprite)this.Light).Scale = new Vector2(2.0f);
+            ((Sprite)this.Light).Scale = new Vector2(VisibleRadius);
             this.Light.Mode = LanviVioObject.RenderMode.Light;
             this.Light.Color = new Color(128, 128, 128, 128);
             this.LightOffset = new Vector2(0.0f, VisibilityOffset);
