@@ -31,8 +31,7 @@ namespace Calranix.LanviVio
 
         public Vector2 GetPixelCoordinates(Vector2 worldCoordinates)
         {
-            var pixelCoordinates = Vector2.Multiply(worldCoordinates, Projection);
-            return pixelCoordinates;
+            return Vector2.Multiply(worldCoordinates, Projection);
         }
 
         /// <summary>
@@ -40,8 +39,7 @@ namespace Calranix.LanviVio
         /// </summary>
         public Vector2 GetWorldCoordinates(Vector2 pixelCoordinates)
         {
-            var worldCoordinates = Vector2.Divide(pixelCoordinates, Projection);
-            return worldCoordinates;
+            return Vector2.Divide(pixelCoordinates, Projection);
         }
     }
 }

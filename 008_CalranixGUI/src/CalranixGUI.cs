@@ -265,7 +265,7 @@ namespace Calranix.GUI
             // The lock area is the design rectangle expressed in display pixels: the origin scaled
             // up, shrunk by the same margin on both sides. In the example it is (0, 96) with size
             // 1024x576.
-            Vector2 lockOrigin = new Vector2((float)_Origin.X * xMultiplier, (float)_Origin.Y * yMultiplier);
+            Vector2 lockOrigin = new Vector2(_Origin.X * xMultiplier, _Origin.Y * yMultiplier);
             Bound bound = new Bound(lockOrigin, screenWidth - (lockOrigin.X * 2), screenHeight - (lockOrigin.Y * 2));
             Mouse.SetLockArea(bound);
         }

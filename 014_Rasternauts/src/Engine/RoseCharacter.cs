@@ -714,9 +714,7 @@ namespace Rasternauts.Engine
         {
             destroyProjectile = false;
 
-            bool ret = !Health.IsDead && !IgnoreProjectiles && Physical.InFocus;
-
-            return ret;
+            return !Health.IsDead && !IgnoreProjectiles && Physical.InFocus;
         }
 
         internal virtual void HitPlayer (RoseEngine engine, Angle angle)

@@ -428,8 +428,7 @@ namespace Rasternauts.Engine
         {
             // The stream is not read; only the subtype decides the new enemy, which may be null
             // when the pool is empty.
-            RoseGeometry obj = RoseGeometry.Get((GeometryType)subType);
-            return obj;
+            return RoseGeometry.Get((GeometryType)subType);
         }
     }
 }

@@ -818,7 +818,7 @@ namespace Rasternauts.Engine
                     break;
             }
 
-            float step = acceleration * ((float)time / 1000f);
+            float step = acceleration * (time / 1000f);
 
             // At half submersion or more, both acceleration and top speed are halved.
             if (physical.LiquidSubmersion >= LiquidSubmersion.Partial)
@@ -994,7 +994,7 @@ namespace Rasternauts.Engine
                 if (deceleration > 0f)
                 {
                     float newSpeed = Math.Abs(xVelocity) -
-                        (deceleration * ((float)time / 1000f));
+                        (deceleration * (time / 1000f));
 
                     if (newSpeed < 0f)
                         newSpeed = 0f;

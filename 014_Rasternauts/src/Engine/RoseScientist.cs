@@ -303,7 +303,7 @@ namespace Rasternauts.Engine {
                     float playerX = engine.Player.Physical.Bound.Centre.X;
                     //
                     // Get the distance from the player for interactivity
-                    float playerDist = (float)Math.Abs(playerX - this.Position.X);
+                    float playerDist = Math.Abs(playerX - this.Position.X);
                     //
                     // Is this character already in a bubble?
                     if (_InBubble) {

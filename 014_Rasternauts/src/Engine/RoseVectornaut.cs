@@ -1024,7 +1024,7 @@ namespace Rasternauts.Engine
                     _Jumped = false;
 
                     bool run = false;
-                    float distanceToPlayer = (float)Math.Abs(playerDist.X);
+                    float distanceToPlayer = Math.Abs(playerDist.X);
 
                     switch (_Reaction)
                     {
