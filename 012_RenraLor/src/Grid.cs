@@ -67,11 +67,8 @@ namespace RenraLor
             if (_GridCreated)
             {
                 foreach (GridCell cell in _Grid)
-                {
                     existing.AddRange(cell.Objects);
-                    cell.Return();
-                }
-                _ObjectCount = 0;
+                Clear();
             }
             Array.Resize<GridCell>(ref _Grid, size);
             for (int g = 0; g < size; g++)
