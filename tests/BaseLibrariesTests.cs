@@ -32,7 +32,7 @@ public class BaseLibrariesTests
 	}
 
 	[Fact]
-	public void BMaxStreamReadsAFileInItsLayout()
+	public void BMaxStreamReadsAndWritesAFileInItsLayout()
 	{
 		var bytes = new MemoryStream();
 		using(var writer = new BinaryWriter(bytes))
@@ -55,6 +55,18 @@ public class BaseLibrariesTests
 		Assert.Equal(new Color(255, 64, 16, 128), stream.ReadColor());
 		Assert.Equal(7, stream.ReadByte());
 		stream.Close();
+
+		// Written back, the same values give the same bytes.
+		string written = Path.Combine(AppContext.BaseDirectory, "bmax-test-written.bkg");
+		stream = BMaxStream.Write(written);
+		stream.WriteString("Sky");
+		stream.WriteBool(true);
+		stream.WriteInt(-3);
+		stream.WriteFloat(1.5f);
+		stream.WriteColor(new Color(255, 64, 16, 128));
+		stream.WriteByte(7);
+		stream.Close();
+		Assert.Equal(bytes.ToArray(), File.ReadAllBytes(written));
 	}
 
 	[Fact]

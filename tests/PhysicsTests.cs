@@ -211,6 +211,39 @@ public class PhysicsTests
 		Assert.True(movers[0].Bound.Right <= movers[1].Bound.Left + 0.0001f);
 	}
 
+	// A shot's line body flying into a round body is pushed back only as far as it went in: its
+	// front end ends on the circle grown by the line's radius.
+	[Fact]
+	public void LineBodyHittingACircleIsPushedOutByItsDepth()
+	{
+		PlatformWorld world = NewWorld(40, 30);
+		MovingPlatformObject ball = new MovingPlatformObject(null);
+		ball.Initialise();
+		ball.BoundingArea = new BoundingCircle(1);
+		ball.CollisionSupport = CollisionSupport.Object | CollisionSupport.Report;
+		ball.UseGravity = false;
+		ball.PopLock = true;
+		ball.SetPosition(new Vector2(20, 10));
+		world.AddObject(ball);
+		MovingPlatformObject shot = new MovingPlatformObject(null);
+		shot.Initialise();
+		shot.BoundingArea = new BoundingLine(0.5f, 0.1f);
+		shot.CollisionSupport = CollisionSupport.Object | CollisionSupport.Report;
+		shot.UseGravity = false;
+		shot.SetPosition(new Vector2(16, 10));
+		shot.Velocity = new Vector2(6, 0);
+		world.AddObject(shot);
+
+		bool hit = false;
+		for(int i = 0; i < 60 && !hit; i++)
+			foreach(Seen s in Frame(world, new Vector2(20, 10)))
+				hit |= s.Second != null;
+
+		Assert.True(hit);
+		float front = shot.Position.X + 0.25f;
+		Assert.InRange(ball.Position.X - front, 1.1f, 1.11f);
+	}
+
 	[Fact]
 	public void LineBodyFallingOntoABlockStopsAtItsTop()
 	{

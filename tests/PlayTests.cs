@@ -133,6 +133,7 @@ public class PlayTests
 		_Fixture.Run(() =>
 		{
 			Assert.Equal("Trial 1", Engine.Level.Name);
+			Assert.NotEqual(0, Engine.Level.GetArea(0).Tokens);
 			Assert.Equal(new Vector2(4, 17), Engine.Player.Position);
 			Assert.Equal(PlatformMode.Floor, ((AdvancedPlatformObject)Engine.Player.Physical).PlatformMode);
 		});
@@ -234,6 +235,52 @@ public class PlayTests
 			Assert.Equal(GameState.Gameplay, Game.CurrentGameState);
 			Assert.True(Engine.Score.Time > time);
 		});
+		QuitToMenu();
+	}
+
+	// Room A's generator shrinks as it loses hit points, and only its own bound shrinks: one made
+	// afterwards, as a script makes one, is full size.
+	[Fact]
+	public void AHitGeneratorShrinksWithItsHealth()
+	{
+		ToMainMenu();
+		PlayFromLevelSelect(0, new[] { 2, 0 });
+		_Fixture.Run(() =>
+		{
+			RoseArea area = Engine.Level.GetArea(0);
+			RoseCharacter generator = null;
+			for (int i = 0; i < area.NPCs; i++)
+				generator ??= area.GetNPC(i) as RoseGenerator;
+			generator.Hit(new HitPoints(1), Angle.Left, Engine);
+			Assert.InRange(generator.Physical.BoundingArea.Radius, 0.9f, 0.93f);
+			Assert.Equal(0.9375f, RoseCharacter.Create(RoseCharacterType.Generator, 0).Physical.BoundingArea.Radius);
+		});
+		_Fixture.Run(() => Game.SetCheatMode(false));
+		QuitToMenu();
+	}
+
+	// A script's move with stop, to the left, ends only once Room B's second rasternaut stands still.
+	[Fact]
+	public void AScriptedMoveWithStopEndsStandingStill()
+	{
+		ToMainMenu();
+		PlayFromLevelSelect(0, new[] { 2, 1 });
+		RoseCharacter naut = null;
+		_Fixture.Run(() =>
+		{
+			RoseArea area = Engine.Level.GetArea(0);
+			for (int i = 0; i < area.NPCs; i++)
+				naut ??= area.GetNPC(i) as RosePlayer;
+			naut.Script = new RoseCharScript("Move");
+			naut.Script.AddInstruction(new RoseCharInstruction("MOVE", new[] { 6f, 1f }));
+		});
+		Assert.True(_Fixture.FramesUntil(() => naut.Script == null, 300), "the move never ended");
+		_Fixture.Run(() =>
+		{
+			Assert.Equal(0f, ((AdvancedPlatformObject)naut.Physical).FloorVelocity);
+			Assert.InRange(naut.Position.X, 5.75f, 6.25f);
+		});
+		_Fixture.Run(() => Game.SetCheatMode(false));
 		QuitToMenu();
 	}
 

@@ -80,7 +80,7 @@ namespace Calranix.BMaxStream
 
 		public static BMaxStream Write(String name)
 		{
-			BMaxStream stream = new BMaxStream(TitleContainer.OpenStream(name));
+			BMaxStream stream = new BMaxStream(File.Create(name));
 			stream._BinaryWriter = new BinaryWriter(stream._Stream, Encoding.Unicode); 
 			return stream;
 		}

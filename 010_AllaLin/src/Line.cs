@@ -226,10 +226,18 @@ namespace AllaLin
 		/// </summary>
 		public static bool CircleIntersection(Line line, Vector2 centre, float radius)
 		{
-			Vector2 direction = line.End - line.Start;
+			return Vector2.DistanceSquared(line.ClosestPoint(centre), centre) <= radius * radius;
+		}
+
+		/// <summary>
+		/// The point of the segment nearest to the given point.
+		/// </summary>
+		public Vector2 ClosestPoint(Vector2 point)
+		{
+			Vector2 direction = End - Start;
 			float length = direction.LengthSquared();
-			float along = length == 0 ? 0 : MathHelper.Clamp(Vector2.Dot(centre - line.Start, direction) / length, 0, 1);
-			return Vector2.DistanceSquared(line.Start + direction * along, centre) <= radius * radius;
+			float along = length == 0 ? 0 : MathHelper.Clamp(Vector2.Dot(point - Start, direction) / length, 0, 1);
+			return Start + direction * along;
 		}
 
 		static float Cross(Vector2 a, Vector2 b)

@@ -148,7 +148,10 @@ namespace RenraLor
 				Line sensorLine = line.Line + pos1;
 				Vector2 centre = circle.Centre(pos2);
 				overlap = Line.CircleIntersection(sensorLine, centre, circle.Radius + line.Radius);
-				projection = VectorExtensions.CreateMagnitude(circle.Radius - line.Radius, VectorExtensions.AngleAToB(centre, pos1));
+				// The push is how far the line's nearest point lies inside the circle grown by the
+				// line's radius.
+				if (overlap)
+					projection = VectorExtensions.CreateMagnitude(circle.Radius + line.Radius - Vector2.Distance(sensorLine.ClosestPoint(centre), centre), VectorExtensions.AngleAToB(centre, pos1));
 			}
 
 			return overlap;

@@ -213,9 +213,9 @@ namespace Calranix.Speech {
 
       // Offset pushes the bubble away from the arrow side on both axes.
       if ((_ArrowPosition & ArrowPosition.Top) != ArrowPosition.Normal)
-        pos.Y -= display.Offset.Y;
-      else
         pos.Y += display.Offset.Y;
+      else
+        pos.Y -= display.Offset.Y;
 
       // Peform the drawing position
       if ((_ArrowPosition & ArrowPosition.Right) != ArrowPosition.Normal)

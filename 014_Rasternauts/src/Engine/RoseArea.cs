@@ -175,7 +175,7 @@ internal class RoseArea
             _NPCs[i]?.Reset();
 
         for (var i = 0; i < Tokens; i++)
-            _Tokens[i].Reset();
+            _Tokens[i]?.Reset();
 
         for (var i = 0; i < Terrains; i++)
             _Terrains[i].Reset();
@@ -246,7 +246,7 @@ internal class RoseArea
         var tokenCount = stream.ReadInt();
         area._Tokens.Capacity = tokenCount;
         for (var i = 0; i < tokenCount; i++)
-            area._Objects.Add(RoseToken.Load(stream));
+            area._Tokens.Add(RoseToken.Load(stream));
 
         // The spawn zone data sits between the token and focus area blocks in the stream, so this
         // call has to stay exactly here.
@@ -308,6 +308,6 @@ internal class RoseArea
             npc?.Return();
 
         foreach (var token in _Tokens)
-            token.Return();
+            token?.Return();
     }
 }

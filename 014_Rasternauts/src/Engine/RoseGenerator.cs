@@ -22,7 +22,7 @@ namespace Rasternauts.Engine
         private const int CharTokens = 5;
 
         private static AnimTexture _Texture; // The textures used to represent the generator.
-        private static BoundingArea _BoundArea; // The BoundingArea for all the generator, which never changes.
+        private static BoundingArea _BoundArea; // The full-size BoundingArea each generator copies, which never changes.
 
         // Provides access to the generators Emitter component.
         internal Emitter Emitter
@@ -56,9 +56,9 @@ namespace Rasternauts.Engine
             Visual.Color = col;
             Visual.Z = -20;
 
-            // Add the bounding area.
+            // Add the bounding area: each generator gets its own circle, since SetSize resizes it.
             Physical.CollisionSupport = CollisionSupport.Report;
-            Physical.BoundingArea = _BoundArea;
+            Physical.BoundingArea = new BoundingCircle(_BoundArea.Radius);
 
             // Add hit points, so we can damage the generator.
             _Health = new HitPoints(CharHealth);
@@ -87,8 +87,8 @@ namespace Rasternauts.Engine
 
             // Handle the generator's size depending on its health.
             float percentage = (float)Health.Value / 200f;
-            // Size grows linearly with health: at 0 health it is CharMinSize, and at 100 health
-            // with NearRange 0.5 it is 0.75 + 0.25 = 1.0.
+            // Size grows linearly with health: at 0 health it is CharMinSize, and at full health
+            // (CharHealth, held as 200) with NearRange 0.25 it is 0.75 + 0.25 = 1.0.
             SetSize(CharMinSize + NearRange * percentage);
             // Timer speed falls as health rises: at 0 health it is 5, and at a percentage of 1 it
             // is 5 - 4 = 1.
@@ -102,8 +102,8 @@ namespace Rasternauts.Engine
         private void SetSize(float size)
         {
             Sprite.Scale = new Vector2(size * CharSpriteScale);
-            // This writes to the BoundingArea object itself; _BoundArea is one static instance
-            // shared by every generator, so each resize changes the bound of all of them.
+            // This writes to the generator's own BoundingArea; the shared _BoundArea keeps the
+            // full size.
             Physical.BoundingArea.Radius = CharRadius * size;
         }
 

@@ -550,11 +550,11 @@ namespace Rasternauts.Engine
                         float xDist = destination.X - Position.X;
 
                         // Within 0.25 of the target, arrival is done unless the character is
-                        // airborne, or must stop and is still moving with positive floor velocity.
+                        // airborne, or must stop and is still moving along the floor.
                         if (Math.Abs(xDist) < 0.25f)
                         {
                             if (physical.PlatformMode != PlatformMode.Floor ||
-                                (stop && physical.FloorVelocity > 0f))
+                                (stop && physical.FloorVelocity != 0f))
                             {
                                 blocking = true;
                             }

@@ -190,9 +190,10 @@ namespace Rasternauts.Engine
         internal static RoseSpawnProfile GetProfile(string name)
         {
             RoseSpawnProfile p;
-            _Profiles.TryGetValue(name, out p);
+            _Profiles.TryGetValue(name ?? "", out p);
 
-            // Unknown names give the default profile, which is null if none were loaded.
+            // Unknown names, and the null of a spawn or generator made on the fly, give the
+            // default profile, which is null if none were loaded.
             if (p == null)
                 p = _DefaultProfile;
 
