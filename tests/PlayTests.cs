@@ -124,6 +124,16 @@ public class PlayTests
 		finally { _Fixture.Run(() => { foreach (Keys key in keys) HeldKeys.Remove(key); }); }
 	}
 
+	// The first NPC of the level's first area that is a T.
+	T FirstNPC<T>() where T : RoseCharacter
+	{
+		RoseArea area = Engine.Level.GetArea(0);
+		for (int i = 0; i < area.NPCs; i++)
+			if (area.GetNPC(i) is T npc)
+				return npc;
+		return null;
+	}
+
 	// The first level loads from its file and the player stands on its floor at the spawn point.
 	[Fact]
 	public void NewGameLoadsTheFirstLevelWithThePlayerOnItsFloor()
@@ -247,10 +257,7 @@ public class PlayTests
 		PlayFromLevelSelect(0, new[] { 2, 0 });
 		_Fixture.Run(() =>
 		{
-			RoseArea area = Engine.Level.GetArea(0);
-			RoseCharacter generator = null;
-			for (int i = 0; i < area.NPCs; i++)
-				generator ??= area.GetNPC(i) as RoseGenerator;
+			RoseCharacter generator = FirstNPC<RoseGenerator>();
 			generator.Hit(new HitPoints(1), Angle.Left, Engine);
 			Assert.InRange(generator.Physical.BoundingArea.Radius, 0.9f, 0.93f);
 			Assert.Equal(0.9375f, RoseCharacter.Create(RoseCharacterType.Generator, 0).Physical.BoundingArea.Radius);
@@ -268,9 +275,7 @@ public class PlayTests
 		RoseCharacter naut = null;
 		_Fixture.Run(() =>
 		{
-			RoseArea area = Engine.Level.GetArea(0);
-			for (int i = 0; i < area.NPCs; i++)
-				naut ??= area.GetNPC(i) as RosePlayer;
+			naut = FirstNPC<RosePlayer>();
 			naut.Script = new RoseCharScript("Move");
 			naut.Script.AddInstruction(new RoseCharInstruction("MOVE", new[] { 6f, 1f }));
 		});
