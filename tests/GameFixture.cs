@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using Rasternauts;
 using Xunit;
 
@@ -12,6 +15,10 @@ public sealed class GameFixture : IDisposable
 {
 	public readonly string Home = Path.Combine(Path.GetTempPath(), "rasternauts-test-" + Guid.NewGuid().ToString("N"));
 	public global::Rasternauts.Rasternauts Game;
+
+	static readonly FieldInfo GameTimer = typeof(Microsoft.Xna.Framework.Game).GetField("_gameTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+	static readonly FieldInfo PreviousTicks = typeof(Microsoft.Xna.Framework.Game).GetField("_previousTicks", BindingFlags.NonPublic | BindingFlags.Instance);
+	static readonly FieldInfo AccumulatedTime = typeof(Microsoft.Xna.Framework.Game).GetField("_accumulatedElapsedTime", BindingFlags.NonPublic | BindingFlags.Instance);
 
 	public GameFixture()
 	{
@@ -41,9 +48,24 @@ public sealed class GameFixture : IDisposable
 		Run(() =>
 		{
 			for(int i = 0; i < maxFrames && !(met = condition()); i++)
-				Game.Tick();
+				Tick();
 		});
 		return met;
+	}
+
+	// One frame at the game's rate: one update, then one draw, as on a machine that keeps up.
+	// Software GL under Xvfb draws slowly, and MonoGame's fixed time step then catches up with
+	// two or more updates before a draw: a press is polled in the first and gone by the draw
+	// that the game reads it in.
+	void Tick()
+	{
+		Stopwatch timer = (Stopwatch)GameTimer.GetValue(Game);
+		long wait = Game.TargetElapsedTime.Ticks - (timer.Elapsed.Ticks - (long)PreviousTicks.GetValue(Game));
+		if (wait > 0)
+			Thread.Sleep(TimeSpan.FromTicks(wait));
+		PreviousTicks.SetValue(Game, timer.Elapsed.Ticks);
+		AccumulatedTime.SetValue(Game, Game.TargetElapsedTime);
+		Game.Tick();
 	}
 
 	public void Frames(int count)
