@@ -99,9 +99,8 @@ public class PlayTests
 		Assert.True(Tap(() => Game.CurrentGameState == GameState.GamePaused, Keys.Escape), "Escape did not pause");
 	}
 
-	// Presses the key (for some frames) and lets go, again until the condition holds. Gameplay
-	// reads a press when it draws, and a frame that catches up on time updates twice before it
-	// draws, so one press can go unseen, as a quick tap can in the game.
+	// Presses the key (for some frames) and lets go, again until the condition holds: a press
+	// made as a level has only just started (the Finale after the Vector Boss) can go unseen.
 	bool Tap(Func<bool> condition, Keys key, int frames = 1)
 	{
 		for (int i = 0; i < 5; i++)
